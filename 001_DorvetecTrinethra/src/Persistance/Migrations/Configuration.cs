@@ -1,0 +1,22 @@
+namespace Dorvetec.Trinethra.Persistance.Migrations
+{
+    using System.Data.Entity;
+    using System.Data.Entity.Migrations;
+
+    internal sealed class Configuration : DbMigrationsConfiguration<Dorvetec.Trinethra.Persistance.DataContext>
+    {
+        public Configuration()
+        {
+            AutomaticMigrationsEnabled = false;
+            MigrationsAssembly = typeof(Dorvetec.Trinethra.Persistance.DataContext).Assembly;
+        }
+
+        protected override void Seed(Dorvetec.Trinethra.Persistance.DataContext context)
+        {
+            //  This method will be called after migrating to the latest version.
+
+            //  You can use the DbSet<T>.AddOrUpdate() helper extension method 
+            //  to avoid creating duplicate seed data.
+        }
+    }
+}

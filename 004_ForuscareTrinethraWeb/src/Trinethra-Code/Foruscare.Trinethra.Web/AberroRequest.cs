@@ -1,0 +1,7 @@
+namespace Dorvetec.Trinethra.Web
+{
+    public class AberroRequest
+    {
+        public string file { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+
+namespace DicomExport
+{
+    class Program
+    {
+        private static void Main(string[] args)
+        {
+            try
+            {
+                ConvertToDCM mobj = new ConvertToDCM();
+
+                var format = "yyyyMMddHHmmss";
+                DateTime FromDate;
+                DateTime.TryParseExact(args[0], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out FromDate);
+                DateTime ToDate;
+                DateTime.TryParseExact(args[1], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out ToDate);
+
+                mobj.Fun_ConvertToDCM(FromDate, ToDate, args[2]);
+                Console.ReadKey();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Main :" + ex.Message);
+            }
+        }
+    }
+}

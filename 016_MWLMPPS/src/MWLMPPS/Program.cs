@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+namespace MWLMPPS
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+        }
+    }
+}

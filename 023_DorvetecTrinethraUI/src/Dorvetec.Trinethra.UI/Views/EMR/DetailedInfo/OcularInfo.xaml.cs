@@ -1,0 +1,32 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Dorvetec.Trinethra.UI.ViewModels.EMR;
+using Dorvetec.Trinethra.Validation;
+
+namespace Dorvetec.Trinethra.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for OcularInfo.xaml
+    /// </summary>
+    public partial class OcularInfo : UserControl
+    {
+        Details SPVM;
+        public OcularInfo()
+        {
+            InitializeComponent();
+            SPVM = this.DataContext as Details;
+        }
+        private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            string sender_name = sender.GetType().GetProperty("Name").GetValue(sender).ToString();
+            string text = e.Text;
+            int txtlen;
+            string extraParams = "";
+            int minLength = 0;
+            txtlen = sender.GetType().GetProperty("Text").GetValue(sender).ToString().Length;
+            e.Handled = !InputValidator.StringValidator(text.Trim(), sender_name, txtlen, extraParams, minLength);
+        }
+    }
+}

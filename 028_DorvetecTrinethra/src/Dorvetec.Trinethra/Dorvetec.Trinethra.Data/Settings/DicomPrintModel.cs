@@ -1,0 +1,47 @@
+namespace Dorvetec.Trinethra.Data
+{
+    /// <summary>
+    /// Class for managing DICOM print model settings.
+    /// </summary>
+    public class DicomPrintModel
+    {
+        /// <summary>
+        /// Gets or sets the local Application Entity (AE) title.
+        /// </summary>
+        public string LoaclAET { get; set; }
+
+        /// <summary>
+        /// Gets or sets the local port number.
+        /// </summary>
+        public int LocalPort { get; set; }
+
+        /// <summary>
+        /// Gets or sets the SCP (Service Class Provider) AE title.
+        /// </summary>
+        public string ScpAET { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the SCP.
+        /// </summary>
+        public string ScpName { get; set; }
+
+        /// <summary>
+        /// Gets or sets the IP address of the SCP.
+        /// </summary>
+        public string ScpAddress { get; set; }
+
+        /// <summary>
+        /// Gets or sets the port number of the SCP.
+        /// </summary>
+        public int ScpPort { get; set; }
+
+        /// <summary>
+        /// Clones the current instance of DicomPrintModel.
+        /// </summary>
+        /// <returns>A new instance of DicomPrintModel that is a copy of the current instance.</returns>
+        public DicomPrintModel Clone()
+        {
+            return (DicomPrintModel)MemberwiseClone();
+        }
+    }
+}

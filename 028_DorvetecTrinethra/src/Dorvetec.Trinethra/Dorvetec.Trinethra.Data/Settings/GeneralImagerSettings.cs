@@ -1,0 +1,7 @@
+namespace Dorvetec.Trinethra.Data
+{
+    public class GeneralImagerSettings
+    {
+        public int RGBSettings { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dorvetec.Trinethra.Com
+{
+    class JSONDiscardedVersions
+    {
+        public string discardVersion { get; set; } 
+    }
+}
