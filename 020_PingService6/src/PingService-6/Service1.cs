@@ -25,6 +25,7 @@ namespace DeviceConnectPingService
         {
             try
             {
+                XmlConfigurator.Configure();
                 checkSpoolerService_VPD_Status();
                 checkSqlService_VPD();
 
