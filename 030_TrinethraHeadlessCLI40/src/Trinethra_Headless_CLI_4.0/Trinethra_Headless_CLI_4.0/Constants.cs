@@ -8,8 +8,9 @@ namespace Dorvetec.Trinethra.Com
         DOWNLOAD,
         UPGRADE,
         NONE,
-        
-
+        DownloadAvaiable = DOWNLOAD,
+        InstallerDownloadedReadyForInstallation = UPGRADE,
+        AlreadyDownloadInProgress = 3,
     }
 
     public enum LicenseFormat
@@ -25,7 +26,12 @@ namespace Dorvetec.Trinethra.Com
         Standard,
         TeleMedicine,
         All,
-        None
+        None,
+        StandAlone = 4,
+        Oemmode = 5,
+        Hybrid = 6,
+        EvalMode = 7,
+        Df = Standard
     }
 
     public enum ErrorCode
@@ -41,7 +47,16 @@ namespace Dorvetec.Trinethra.Com
         LICENSEXPIRED = 8,
         LICENSE_DEACTIVATED = 9,
         LICENSE_INVALIDATED = 10,
-
+        NOLICENSE = 11,
+        Success = SUCCESS,
+        NOINTERNET = NO_INTERNET,
+        NetworkIssue = NO_INTERNET,
+        EXISTINGKEY = DUPLICATE_LICENSE,
+        REGISTRYERROR = NOT_ADDED_TO_REGISTRY,
+        INVALIDURL = INVALID_URL,
+        Failed = FAILURE,
+        EXPIRED = LICENSEXPIRED,
+        BlockedLicense = LICENSE_DEACTIVATED,
     }
     public enum LicenseStatus
     {
@@ -55,6 +70,14 @@ namespace Dorvetec.Trinethra.Com
         DEACTIVATED = 7,
         INVALIDATED = 8,
         EXPIRED = 9,
-        DUPLICATE = 10
+        DUPLICATE = 10,
+        NotExists = 11,
+        ExpiryClose = 12,
+        NotActivated = NEW,
+        TamperingExists = CRACKED,
+        InvalidEntries = INVALID,
+        Expired = EXPIRED,
+        Deactivated = DEACTIVATED,
+        Invalidated = INVALIDATED
     }
 }

@@ -52,7 +52,7 @@ namespace Dorvetec.Trinethra.Com
                         try
                         {
                             doc.Load(stream);
-                            var versions = doc.SelectNodes("item");
+                            var versions = doc.SelectNodes("//item");
                             if (versions != null)
                                 foreach (XmlNode version in versions)
                                 {
