@@ -1,7 +1,4 @@
-using Dorvetec.Trinethra.Enums_Interfaces;
 using Dorvetec.Trinethra.Loging;
-using Dorvetec.Trinethra.Persistence;
-using Dorvetec.Trinethra.Util.GeneralUtil;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,26 +13,15 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
 using Dorvetec.Trinethra.Com;
-using Microsoft.Practices.Unity;
-using Dorvetec.Trinethra.Com.ImageCapture;
 using System.Management;
 using System.Threading;
 using Newtonsoft.Json;
-using Dorvetec.Trinethra.Util.ImageUtil;
-using Dorvetec.Trinethra.Com.Capture;
-using Dorvetec.Trinethra.Location.Entity.Externalmachine;
-using Dorvetec.Trinethra.Imaging;
-using Dorvetec.Trinethra.Com.CaptureUtil;
-using Dorvetec.Trinethra.Persistence.SqlConnection;
 using System.Net.WebSockets;
-using Dorvetec.Trinethra.Util.FileUtil;
 using System.Timers;
 using Timer = System.Timers.Timer;
-using Dorvetec.Trinethra.Print;
 using static System.Net.Mime.MediaTypeNames;
 using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
-using Processing;
 using System.Security.Policy;
 
 namespace Dorvetec.Trinethra.Util

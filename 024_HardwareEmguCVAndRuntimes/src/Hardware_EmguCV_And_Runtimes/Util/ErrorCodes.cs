@@ -39,12 +39,12 @@ namespace Dorvetec.Trinethra.Util
 
         public static string GetErrorIcon(int code)
         {
-            return (errors != null ? errors.Find(e => { return e.Id == code; }).Icon : "");
+            return (errors != null ? errors.Find(e => { return e.Id == code; })?.Icon : "");
         }
 
         public static string GetTextColor(int code)
         {
-            var colorname = errors.Find(e => { return e.Id == code; }).Color;
+            var colorname = errors?.Find(e => { return e.Id == code; })?.Color;
             return string.IsNullOrEmpty(colorname) ? "LightSecondaryTextColor" : colorname;
         }
 

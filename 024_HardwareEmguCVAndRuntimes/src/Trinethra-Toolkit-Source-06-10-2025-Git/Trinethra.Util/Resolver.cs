@@ -1,5 +1,6 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.RegistrationByConvention;
 using System.Linq;
 
 namespace Dorvetec.Trinethra.Util

@@ -17,10 +17,6 @@ namespace Dorvetec.Trinethra.Util
         private const int TIME_OUT_DURATION_MIN = 20;
         public string timeToDisp;
         private bool timerStatus = false;
-        public enum TimerState
-        {
-            INIT, RUNNING, STOPPED
-        }
         public TimerState CurrentTimerstate = TimerState.INIT;
         static Dictionary<string, string> getCurrentValues;
         string timerfilepath = "FFATimerValues";
@@ -66,11 +62,11 @@ namespace Dorvetec.Trinethra.Util
                     WritePrivateProfileString("PatMRN", "PatMRN", MRN, timerfilepath);
                     WritePrivateProfileString("PatVisitID", "PatVisitID", VisitID, timerfilepath);
                     WritePrivateProfileString("StartTime", "StartTime", dt.ToString(), timerfilepath);
+                    CurrentTimerstate = TimerState.RUNNING;
                     WritePrivateProfileString("TimerState", "TimerState", CurrentTimerstate.ToString(), timerfilepath);
 
                     startTime = dt;
                     timer.Start();
-                    CurrentTimerstate = TimerState.RUNNING;
 
                 }
                 else

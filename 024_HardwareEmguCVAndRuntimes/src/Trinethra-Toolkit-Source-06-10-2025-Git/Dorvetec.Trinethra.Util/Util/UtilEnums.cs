@@ -15,7 +15,9 @@ namespace Dorvetec.Trinethra.Util
         SINGLE_IMAGE = 0,
         TWO_IMAGE = 1,
         BURST = 2,
-        VIDEO = 3
+        VIDEO = 3,
+        FLASH_NORMAL,
+        FLASH_RECORD,
     }
 
     public enum Laterality
@@ -78,19 +80,27 @@ namespace Dorvetec.Trinethra.Util
     {
         NO_NETWORK = 0,
         OK = 1,
-        NOK = 2
+        NOK = 2,
+        PING_ERROR = NOK,
+        SUCCESS = OK,
+        Success = OK,
     }
 
     public enum ResponsneCode 
     {
         SUCCESS = 1,
-        FAILED = 0
+        FAILED = 0,
+        ERR_SUCCESS = SUCCESS,
+        Failure = FAILED,
+        Success = SUCCESS,
     }
 
     public enum StatusUploadType
     {
         FH_TELECARE = 0,
-        DICOM_STORE = 1
+        DICOM_STORE = 1,
+        DHP = FH_TELECARE,
+        Dicom = DICOM_STORE,
     }
 
     public enum UploadStatusType
@@ -112,7 +122,23 @@ namespace Dorvetec.Trinethra.Util
         [Description("UPLOADED")]
         PURGE = 8,
         [Description("REPORT_GENERATED")]
-        REPORT_GENERATED = 9
+        REPORT_GENERATED = 9,
+        Captured,
+        UploadPaused,
+        DHPDataPurged = PURGE,
+        DHPDataUploadFail = ERROR,
+        DHPDataUploaded = IN_PROGRESS,
+        DHPFileReceived = REPORT_GENERATED,
+        DHPPushCompleted = COMPLETED,
+        Error = ERROR,
+        Generated = REPORT_GENERATED,
+        NOT_REQUIRED = NA,
+        NeedToUpload = NEW,
+        NotApplicable = NA,
+        Pending = NEW,
+        READY = NEW,
+        UploadCanceled = ABORTED,
+        UploadSuccess = COMPLETED,
     }
 
     public enum DeviceStatus
@@ -157,7 +183,37 @@ namespace Dorvetec.Trinethra.Util
         Classic45 = 10,
         Classic45W = 11,
         VPD = 12,
-        SlitLamp = 13
+        SlitLamp = 13,
+        ANATOMY_TC,
+        ANTERIOR,
+        CALLISTO_EYE,
+        ClassicPlus,
+        DHN,
+        DORVETEC_ARTEMIS,
+        DORVETEC_ARTEMIS_2,
+        DORVETEC_ARTEMIS_WIDE,
+        DRALEREL_NHD,
+        DigiScan,
+        EVISIONSCOPE,
+        HMTL,
+        Icare_DP_Monoscopic,
+        MI,
+        Montage,
+        NFlash,
+        NHDCM,
+        NHDSE,
+        STARTER,
+        STD_PLUS,
+        Standard,
+        TRINETHRA_SINGLE_CAM,
+        TROPICL,
+        Trinethra,
+        Trinethra3,
+        Trinethra8,
+        TrinethraHD,
+        NEOHD = NeoHd,
+        NEO_HD = NeoHd,
+        NeoHD = NeoHd,
     }
     public enum ImageTypeFilter
     {
@@ -176,7 +232,15 @@ namespace Dorvetec.Trinethra.Util
         [Description("FA_OS")]
         FA_OS = 6,
         [Description("FA_OD")]
-        FA_OD =7
+        FA_OD =7,
+        LSwept,
+        RSwept,
+        Left = COLOUR_FUNDUS_OS,
+        Left20 = COLOUR_FUNDUS_20MP_OS,
+        Left5 = COLOUR_FUNDUS_5MP_OS,
+        Right = COLOUR_FUNDUS_OD,
+        Right20 = COLOUR_FUNDUS_20MP_OD,
+        Right5 = COLOUR_FUNDUS_5MP_OD,
 
     }
 
@@ -203,7 +267,82 @@ namespace Dorvetec.Trinethra.Util
         [Description("REFRACTION")]
         REFRACTION,
         TEAR_MINISCUS,
-        TWO_X_ZOOM
+        TWO_X_ZOOM,
+        Angio,
+        Angiography,
+        Autofluoroscence,
+        COLORFUNDUS,
+        DICMWindowStopped,
+        DefaultBitPlane,
+        DefaultBitPlaneStopped,
+        Dhp,
+        DikomPath,
+        EPI,
+        EXTERNAL,
+        EXTERNAL_EYE,
+        External,
+        ExternalFundus,
+        FAF2,
+        FLUORESCEIN,
+        FUNDUS,
+        FUNDUS_MOSAIC,
+        Fundus,
+        Fundus_NoMydriatic,
+        Fundus_hdr,
+        HDR,
+        ICGA,
+        IR,
+        IRCorona,
+        IR_BIO,
+        Internal,
+        InternalFundus,
+        Iris,
+        Jpeg,
+        Keratometry,
+        Keratoscopy,
+        LIPIDLAYER,
+        LLI,
+        LOWER_EYELID,
+        LiveCrop,
+        LiveRedFree,
+        Low,
+        MGD,
+        MI_SCALE,
+        Macula,
+        Montage,
+        Normal,
+        Null,
+        OCUPOC,
+        OVERLAY,
+        OpthalmoscopicLens,
+        Optomap,
+        QACrop,
+        RADIAL,
+        RETINOSCOPY,
+        RETRO_ILLUMINATION,
+        RedCorona,
+        TEAR,
+        TOMOGRAPHY,
+        TOPCON,
+        TearFilm,
+        Torsion,
+        TrinethraStudy,
+        ULTRA_WIDE_FLUORESCEIN,
+        Video,
+        ANTERIOR = CORNEA,
+        Anterior = CORNEA,
+        Cornea = CORNEA,
+        FA = FFA,
+        MEIBOGRAPHY = MEIBOMIAN_GLAND,
+        MINISCUS = TEAR_MINISCUS,
+        Meibomian = MEIBOMIAN_GLAND,
+        RedFree = REDFREE,
+        Redfree = REDFREE,
+        Refraction = REFRACTION,
+        Sclera = SCLERA,
+        TearM = TEAR_MINISCUS,
+        TearMeniscus = TEAR_MINISCUS,
+        TearMiniscus = TEAR_MINISCUS,
 
     }
 
@@ -211,7 +350,8 @@ namespace Dorvetec.Trinethra.Util
     {
         [Description("Retina")]
         Posterior = 0,
-        Anterior
+        Anterior,
+        IR_BIO,
     }
     public enum ImageFilter
     { 
@@ -234,7 +374,26 @@ namespace Dorvetec.Trinethra.Util
         [Description("MARKED_IMAGES")]
         MARKED_IMAGES,
         [Description("COLOUR")]
-        COLOUR
+        COLOUR,
+        AddInReport,
+        DefaultImages,
+        FundusOnly,
+        FundusVideo,
+        Jpeg,
+        Normal,
+        OpthalmoscopicLens,
+        Refraction,
+        Reported,
+        Torsion,
+        All = ALL,
+        Angio = FA,
+        Anterior = ANTERIOR,
+        Fundus = POSTERIOR,
+        Left = ALL_LEFT,
+        LeftEyeImages = ALL_LEFT,
+        Marked = MARKED_IMAGES,
+        Right = ALL_RIGHT,
+        RightEyeImages = ALL_RIGHT,
     }
 
     public enum LeftRightImageFilter
@@ -325,7 +484,29 @@ namespace Dorvetec.Trinethra.Util
         IR,
         FFA,
         FFA_BLUE_LIGHT,
-        EXTERNAL
+        EXTERNAL,
+        CUSTOM,
+        HRImage,
+        Hyper,
+        HyperSpectralIR_730nm,
+        IA,
+        IMAGE_ALIGN,
+        IRA,
+        NIR,
+        NitrousFluorescein,
+        OVERLAY,
+        PhotoDocOrScreenTest,
+        Photometry,
+        RETRO,
+        Screening,
+        Single,
+        Single_HD,
+        Video,
+        Wave,
+        CORNEA = BOTH_CORNEA,
+        External = EXTERNAL,
+        Montage = MONTAGE,
+        Normal = NORMAL,
     }
 
     public enum CaptureModes1
@@ -369,7 +550,16 @@ namespace Dorvetec.Trinethra.Util
         PRESET_4 = 8,
         PRESET_5 = 9,
         STANDARD_FUNDUS = 10,
-        FA = 11
+        FA = 11,
+        NONE,
+        POST_MYDRIATIC,
+        VANTAGE_DIGITAL,
+        FLUOROSCEIN_ANGIOGRAPHY = FA,
+        OPTIC_DISC = OPTICS_DISC,
+        PRESET3 = PRESET_3,
+        PRESET4 = PRESET_4,
+        PRESET5 = PRESET_5,
+        Preset_Three = PRESET_3,
     }
     public enum TimerState
     {
@@ -383,7 +573,11 @@ namespace Dorvetec.Trinethra.Util
         [Description("COLOUR_SETTING_1")]
         Grayscale = 1,
         [Description("COLOUR_SETTING_2")]
-        Colour
+        Colour,
+        GREEN_CHANNEL,
+        RGB_GRAY,
+        RGB_NONE,
+        RGB_NORMAL,
     }
     public static class Resolution
     {
@@ -395,7 +589,10 @@ namespace Dorvetec.Trinethra.Util
     public enum AgeType 
     {
         Years,
-        Weeks
+        Weeks,
+        Unknown,
+        AgeInWeeks = Weeks,
+        AgeInYears = Years,
     }
 
     public struct ImagingTools_GlaucomaFeaturesType
@@ -431,7 +628,15 @@ namespace Dorvetec.Trinethra.Util
         CATRACT,
         LLI,
         TMA,
-        MGA
+        MGA,
+        CDRANALYSIS = GAT,
+        Glaucoma = GAT,
+        LipidLayer = LLI,
+        LipidLayerInterferometry = LLI,
+        MGD = MGA,
+        MieboScore = MGA,
+        TearM = TMA,
+        TearMiniscus = TMA,
     }
 
     public enum ImageAllignmentModes
@@ -440,7 +645,12 @@ namespace Dorvetec.Trinethra.Util
         OD,
         UpperLid,
         LowerLid,
-        NONE
+        NONE,
+        Standard,
+        LOWERLID = LowerLid,
+        Lower_Meibomiun_gland = LowerLid,
+        UPPERLID = UpperLid,
+        Upper_Meibomiun_gland = UpperLid,
     }
 
     public enum ImageEditType
