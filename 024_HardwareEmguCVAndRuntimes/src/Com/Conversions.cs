@@ -21,7 +21,7 @@ namespace Dorvetec.Trinethra.Util
                 try
                 {
                     string[] pointString = listofPoints.Split(new char[] { ',' });
-                    for (int i = 0; i < pointString.Length - 3; i = i + 2)
+                    for (int i = 0; i < pointString.Length - 1; i = i + 2)
                     {
                         pts.Add(new System.Drawing.Point(System.Convert.ToInt32(pointString[i]), System.Convert.ToInt32(pointString[i + 1])));
                     }
@@ -206,7 +206,7 @@ namespace Dorvetec.Trinethra.Util
                 {
                     return null;
                 }
-                var convertedYears = (weeks + 1) * 7 / 365;
+                var convertedYears = (weeks + 1) * 7 / 365.0;
                 return (int)Math.Round((double)convertedYears);
             }
             catch (Exception ex)
