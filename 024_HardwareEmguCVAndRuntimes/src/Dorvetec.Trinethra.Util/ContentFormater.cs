@@ -7,7 +7,7 @@ namespace Dorvetec.Trinethra.Util
     using System.Management;
     public class ContentFormater
     {
-        public static string CreateCsv(string[] args)
+        public static string CreateCsv(params string[] args)
         {
             if (args!=null)
             {
