@@ -129,7 +129,7 @@ namespace Dorvetec.Trinethra.Util
         }
         public static List<string> GetClassicVariants()
         {
-            return new List<string> { CLASSIC40, CLASSIC45 };
+            return new List<string> { CLASSIC40, CLASSIC45, CLASSIC45W };
         }
 
         public static List<string> GetClassicHDVariants()
