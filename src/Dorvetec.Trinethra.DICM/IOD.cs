@@ -41,6 +41,8 @@ namespace Dorvetec.Trinethra.DICM
             iod.AddOrUpdate(DicomTag.PatientBirthDate, string.Empty);
             iod.AddOrUpdate(DicomTag.PatientWeight, string.Empty);
             iod.AddOrUpdate(DicomTag.StudyInstanceUID, string.Empty);
+            iod.AddOrUpdate(DicomTag.StudyDate, string.Empty);
+            iod.AddOrUpdate(DicomTag.StudyDescription, string.Empty);
             iod.AddOrUpdate(DicomTag.ReferringPhysicianName, string.Empty);
             iod.AddOrUpdate(DicomTag.RequestedProcedureID, string.Empty);
             iod.AddOrUpdate(DicomTag.RequestedProcedureDescription, string.Empty);
