@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Net.Security;
@@ -16,8 +17,8 @@ namespace Dorvetec.Trinethra.Web
 
         private const string USER_ID = "<USER_ID>";
         private const string PASSWORD = "<PASSWORD>";
-        private const string URL = "https://localhost:55337/{0}";
-        private const string URL_Aberro = "http://localhost:5656/{0}";
+        private static string URL => (ConfigurationManager.AppSettings["DorvetecSmartURL"] ?? "https://localhost:55337/") + "{0}";
+        private static string URL_Aberro => (ConfigurationManager.AppSettings["AberroURL"] ?? "http://localhost:5656/") + "{0}";
 
         public static void Init()
         {
@@ -34,7 +35,7 @@ namespace Dorvetec.Trinethra.Web
             try
             {
                 string imagePath = AppDomain.CurrentDomain.BaseDirectory + @"Resources\SampleImagesForAI\CHD_Retina.Jpeg";
-                if (imagePath == null)
+                if (!System.IO.File.Exists(imagePath))
                 {
                     Logger.LogInfo("Sample Image not found while invoking IQA on application launch", null);
                 }
@@ -63,7 +64,7 @@ namespace Dorvetec.Trinethra.Web
             try
             {
                 string imagePath = AppDomain.CurrentDomain.BaseDirectory + @"Resources\SampleImagesForAI\CHD_Retina.Jpeg";
-                if (imagePath == null)
+                if (!System.IO.File.Exists(imagePath))
                 {
                     Logger.LogInfo("Sample Image not found while invoking GAT on application launch", null);
                 }
@@ -95,7 +96,7 @@ namespace Dorvetec.Trinethra.Web
             try
             {
                 string imagePath = AppDomain.CurrentDomain.BaseDirectory + @"Resources\SampleImagesForAI\CHD_MG.jpeg";
-                if (imagePath == null)
+                if (!System.IO.File.Exists(imagePath))
                 {
                     Logger.LogInfo("Sample Image not found while invoking MGA on application launch", null);
                 }
