@@ -78,7 +78,7 @@ namespace Pellucid.Query_Retrieve
 
             public override IList<SupportedSop> GetSupportedSopClasses()
             {
-                List<SopClass> sopClasses = new List<SopClass>() { SopClass.ModalityWorklistInformationModelFind };
+                List<SopClass> sopClasses = new List<SopClass>() { SopClass.PatientRootQueryRetrieveInformationModelFind, SopClass.StudyRootQueryRetrieveInformationModelFind, SopClass.PatientRootQueryRetrieveInformationModelMove, SopClass.StudyRootQueryRetrieveInformationModelMove };
                 return ScpHelper.GetSupportedSops(sopClasses);
             }
             #endregion Public Methods
@@ -406,7 +406,6 @@ namespace Pellucid.Query_Retrieve
                 if (!cont)
                 {
                     ImageMovingMethod( server, _studyDataRow);
-                    cont = true;
                 }
                 else
                 {
@@ -564,7 +563,7 @@ namespace Pellucid.Query_Retrieve
              path = Path.GetDirectoryName(path);
              path = Path.Combine(path, "DicomServerSettings.xml");
              DataSet dataSet = new DataSet();
-
+             _remoteAe = _ipAddress = _portNo = string.Empty;
              ReadXmlWithoutDtd(dataSet, path);
 
              for (int i = 0; i < dataSet.Tables["DicomNode"].Rows.Count; i++)

@@ -16,7 +16,9 @@ namespace PellucidDorvetecDicomApi
     public enum DicomModuleReadWrite
     {
         MODULE_READ,
-        MODULE_WRITE
+        MODULE_WRITE,
+        Read = MODULE_READ,
+        Write = MODULE_WRITE
     }
 
     public struct MediaStorageStructure

@@ -8,6 +8,7 @@ using System.IO;
 using Pellucid.Dicom.Iod;
 using Pellucid.Dicom.Common;
 using Pellucid.Dicom.Iod.Sequences;
+using PellucidSequences = Pellucid.Dicom.Iod.Sequences.PellucidSequences;
 using PellucidDorvetecDicomApi;
 
 
@@ -226,7 +227,7 @@ namespace DicomExport
                     Laterality= lDatatable.Rows[0]["Laterality"].ToString();
                     _Acqusitiondatetime= Convert.ToDateTime(lDatatable.Rows[0]["DateCreated"]);
 
-                    lDicomdestinationfilepath = lFolderName + "\\" + _seriesinstanceuid + "." + count + ".dcm";
+                    lDicomdestinationfilepath = Path.Combine(lFolderName, _seriesinstanceuid + "." + count + ".dcm");
 
                       DicomFileWriter.CreateDicomFile(lDicomdestinationfilepath);
 
@@ -431,7 +432,7 @@ namespace DicomExport
                        _sopinstanceuid = string.Empty;
                        SOPCommonModuleInformation.SopClassUid = "1.2.840.10008.5.1.4.1.1.77.1.5.1";
                        _sopinstanceuid = SOPCommonModuleInformation.SopInstanceUid = _seriesinstanceuid + "." + count;
-                       SOPCommonModuleInformation.SpecificCharacterSet = "ISO IR 100";
+                       SOPCommonModuleInformation.SpecificCharacterSet = "ISO_IR 100";
                        SOPCommonModuleInformation.InstanceNumber = Convert.ToString(instancenumber);
 
                        FillSOPCommonDetails(ref SOPCommonModuleInformation, Convert.ToString(instancenumber));
@@ -938,7 +939,7 @@ namespace DicomExport
             try
             {
                         SOPCommonModuleInformation.SopClassUid = "1.2.840.10008.5.1.4.1.1.77.1.5.1";
-                        SOPCommonModuleInformation.SpecificCharacterSet = "ISO IR 100";
+                        SOPCommonModuleInformation.SpecificCharacterSet = "ISO_IR 100";
                         SOPCommonModuleInformation.InstanceCreationDate = DateTime.Now;
                         SOPCommonModuleInformation.SopAuthorizationDateAndTime=DateTime.Now;
                         SOPCommonModuleInformation.InstanceCreatorUid = string.Empty;

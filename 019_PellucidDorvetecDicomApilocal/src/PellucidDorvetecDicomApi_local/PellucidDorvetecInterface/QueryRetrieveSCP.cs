@@ -57,7 +57,7 @@ namespace PellucidDorvetecInterface
             {
                 if (!string.IsNullOrEmpty(portnumber))
                 {
-                    DicomServerBase.StopListening(Convert.ToInt16(portnumber));
+                    DicomServerBase.StopListening(Convert.ToInt32(portnumber));
                     MessageBox.Show("Server successfully stopped", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 else

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 
+using Pellucid.Dicom.Network;
 using Pellucid.Dicom.Network.Scu;
 
 namespace PellucidDorvetecInterface
@@ -36,7 +37,7 @@ namespace PellucidDorvetecInterface
                     }
                     IList<StorageInstance> list = instancelist;
 
-                    StorageScu multiStoreSpecifiedSCU = new StorageScu(localAetitle, RemoteAetitle, RemoteHostAddress, Convert.ToInt16(RemotePort));
+                    StorageScu multiStoreSpecifiedSCU = new StorageScu(localAetitle, RemoteAetitle, RemoteHostAddress, Convert.ToInt32(RemotePort));
                     multiStoreSpecifiedSCU.ImageStoreCompleted += new EventHandler<StorageInstance>(storageScu_StoreCompleted);
                     multiStoreSpecifiedSCU.AddStorageInstanceList(list);
                     IAsyncResult ar = multiStoreSpecifiedSCU.BeginSend(new AsyncCallback(SendComplete), multiStoreSpecifiedSCU);

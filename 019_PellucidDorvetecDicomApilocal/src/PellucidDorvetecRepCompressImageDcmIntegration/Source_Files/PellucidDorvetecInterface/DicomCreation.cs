@@ -178,7 +178,7 @@ namespace PellucidDorvetecInterface
                         for (int ImportedImagesFilePathIndex = 0; ImportedImagesFilePathIndex < ImportedImagesFilePath.Count; ImportedImagesFilePathIndex++)
                         {
                             string filepath = string.Empty;
-                            filepath = MyFileLocation + "\\" + _seriesinstanceuid + "." + ImportedImagesFilePathIndex + ".dcm";
+                            filepath = Path.Combine(MyFileLocation, _seriesinstanceuid + "." + ImportedImagesFilePathIndex + ".dcm");
                             
                             
                             DicomFileWriter.CreateDicomFile(filepath);
@@ -352,7 +352,7 @@ namespace PellucidDorvetecInterface
 
                             SOPCommonModuleInformation.SopClassUid = "1.2.840.10008.5.1.4.1.1.77.1.5.1";
                             SOPCommonModuleInformation.SopInstanceUid = _sopinstanceuid = _seriesinstanceuid + "." + ImportedImagesFilePathIndex;
-                            SOPCommonModuleInformation.SpecificCharacterSet = "ISO IR 100";
+                            SOPCommonModuleInformation.SpecificCharacterSet = "ISO_IR 100";
                             SOPCommonModuleInformation.InstanceNumber = Convert.ToString(instanceInc);
 
                             FillSOPCommonDetails(ref SOPCommonModuleInformation, Convert.ToString(instanceInc));
@@ -400,7 +400,7 @@ namespace PellucidDorvetecInterface
                                 if (_bitmap != null)_bitmap.Dispose();
                                 if (clone != null) clone.Dispose();
 
-                                SavePatientDetailsInfromation(ref DicomStudyTags,_seriesinstanceuid, _studyinstanceuid, _location, ImportedImagesFilePath.Count());
+                                if (!_savepatient) SavePatientDetailsInfromation(ref DicomStudyTags,_seriesinstanceuid, _studyinstanceuid, _location, ImportedImagesFilePath.Count());
                                 _savepatient = true;
                             }
                         }
@@ -923,7 +923,7 @@ namespace PellucidDorvetecInterface
             try
             {
                 SOPCommonModuleInformation.SopClassUid = "1.2.840.10008.5.1.4.1.1.77.1.5.1";
-                SOPCommonModuleInformation.SpecificCharacterSet = "ISO IR 100";
+                SOPCommonModuleInformation.SpecificCharacterSet = "ISO_IR 100";
                 SOPCommonModuleInformation.InstanceCreationDate = DateTime.Now;
                 SOPCommonModuleInformation.SopAuthorizationDateAndTime = DateTime.Now;
                 SOPCommonModuleInformation.InstanceCreatorUid = string.Empty;
