@@ -11,7 +11,7 @@ using System.Data.Common;
 
 namespace Dorvetec.Trinethra.Dicm.Persistance
 {
-    public static class DbManager
+    public static partial class DbManager
     {
         static string connectionString = RegistryUtil.ConnectionString;
 
