@@ -1,5 +1,6 @@
 // Replacement for the toolkit's namespaces the suite imports without using a type of them
-// (Pellucid.Configuration, Pellucid.Dicom.Common, Pellucid.Dicom.Network.Scp.QueryRetrieve).
+// (Pellucid.Configuration, Pellucid.Dicom.Common, Pellucid.Dicom.Network.Scp.QueryRetrieve,
+// Pellucid.Dicom.Network.Messages, Pellucid.Dicom.Network.Messages.Services).
 namespace Pellucid.Configuration
 {
     internal static class ConfigurationNamespace
@@ -17,6 +18,20 @@ namespace Pellucid.Dicom.Common
 namespace Pellucid.Dicom.Network.Scp.QueryRetrieve
 {
     internal static class QueryRetrieveNamespace
+    {
+    }
+}
+
+namespace Pellucid.Dicom.Network.Messages
+{
+    internal static class MessagesNamespace
+    {
+    }
+}
+
+namespace Pellucid.Dicom.Network.Messages.Services
+{
+    internal static class ServicesNamespace
     {
     }
 }

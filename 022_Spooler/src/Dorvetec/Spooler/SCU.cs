@@ -28,7 +28,7 @@ namespace Dorvetec.Trinethra.Spooler
 					StorageInstance storageInstance = new StorageInstance(fileName);
 					storageInstanceList.Add(storageInstance);
 					storageInstances = storageInstanceList;
-					StorageScu scu = new StorageScu(PacsConfig.dcmStoreConfig.LoaclAET, PacsConfig.dcmStoreConfig.ScpAET, PacsConfig.dcmStoreConfig.ScpAddress, Convert.ToInt16(PacsConfig.dcmStoreConfig.ScpPort));
+					StorageScu scu = new StorageScu(PacsConfig.dcmStoreConfig.LoaclAET, PacsConfig.dcmStoreConfig.ScpAET, PacsConfig.dcmStoreConfig.ScpAddress, Convert.ToInt32(PacsConfig.dcmStoreConfig.ScpPort));
 					scu.ImageStoreCompleted += OnImageStoreComplete;
 					scu.AddStorageInstanceList(storageInstances);
 					scu.BeginSend(OnSendComplete, scu);
