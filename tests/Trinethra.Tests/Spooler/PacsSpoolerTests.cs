@@ -68,9 +68,9 @@ namespace Trinethra.Tests.Spooler
                 Assert.True(PacsConfig.ToEchoVerifyForSCU());
 
                 StorageScuSend(file);
-                Assert.True(log.WaitFor("DICOM: image1.dcm Successfully send to PACS.."), log.Text);
+                Assert.True(log.WaitFor("DICOM: Error deleting images"), log.Text);
                 Assert.Contains("error updating dicom status type for file uploaded", log.Text);
-                Assert.Contains("DICOM: Error deleting images", log.Text);
+                Assert.Contains("DICOM: image1.dcm Successfully send to PACS..", log.Text);
                 Assert.Single(Directory.GetFiles(received));
                 Assert.True(File.Exists(file));
             }
