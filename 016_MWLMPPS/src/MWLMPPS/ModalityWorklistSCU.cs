@@ -219,7 +219,7 @@ namespace MWLMPPS
 
             visitStat.CurrentPatientLocation = msg[DicomTags.CurrentPatientLocation].GetString(0, string.Empty);
 
-            visiReltion.refPatSequence.ReferencedSOPClassUID = msg[DicomTags.ReferencedSopInstanceUid].GetString(0, string.Empty);
+            visiReltion.refPatSequence.ReferencedSOPClassUID = msg[DicomTags.ReferencedSopClassUid].GetString(0, string.Empty);
             visiReltion.refPatSequence.ReferencedSOPInstanceUID =  msg[DicomTags.ReferencedSopInstanceUid].GetString(0, string.Empty);
             patientIden.PatientID = msg[DicomTags.PatientId].GetString(0, string.Empty);
             patientIden.PatientsName = msg[DicomTags.PatientsName].GetString(0, string.Empty);

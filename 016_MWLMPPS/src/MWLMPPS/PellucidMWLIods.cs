@@ -97,9 +97,9 @@ namespace MWLMPPS.Pellucid
         public string AdditionalPatientHistory
         {
 
-            get { return this.DicomAttributeProvider[0x00102110].GetString(0,string.Empty); }
+            get { return this.DicomAttributeProvider[0x001021B0].GetString(0,string.Empty); }
 
-            set { this.DicomAttributeProvider[0x00102110].SetStringValue(value); }
+            set { this.DicomAttributeProvider[0x001021B0].SetStringValue(value); }
 
         }
     }

@@ -85,7 +85,8 @@ namespace Pellucid.Dicom
         {
             foreach (DicomAttribute attribute in attributes.Values)
             {
-                text.AppendFormat("{0}{1} {2} [{3}]", indent, attribute.Tag, attribute.Tag.VR, attribute.Tag.VR.Kind == DicomVrKind.Sequence ? string.Empty : attribute.ToString()).AppendLine();
+                string name = System.Text.RegularExpressions.Regex.Replace(attribute.Tag.Name, "(?<=[a-z])(?=[A-Z])", " ");
+                text.AppendFormat("{0}({1:X4},{2:X4}) {3} {4} [{5}]", indent, attribute.Tag.Group, attribute.Tag.Element, attribute.Tag.VR, name, attribute.Tag.VR.Kind == DicomVrKind.Sequence ? string.Empty : attribute.ToString()).AppendLine();
                 var sequence = attribute as DicomAttributeSQ;
                 if (sequence != null)
                 {

@@ -33,6 +33,7 @@ namespace PellucidDorvetecInterface
                     MWLNode _objMwlNode = new MWLNode();
                     MWLItemCollection mwlitemslist = new MWLItemCollection();
                     MWLNode.MWLNodeStruct mwlnode = new MWLNode.MWLNodeStruct();
+                    _objmodilityworkscu._deldgvloadMWLItemsCollection = (MWLItemCollection items, ref string error) => _objToLoadMWLItems(items, ref error);
 
                     //Read  AEtitlename
                     _objMwlNode = _objDicomConfigRead.ReadMWLNodeConfigValues(string.Empty, ref errormessage);
@@ -126,7 +127,14 @@ namespace PellucidDorvetecInterface
                             ((MPPSStatus == "Discontinued") && (_mppsNodeStruct.DiscontinuedMessage)) ||
                             ((MPPSStatus == "In Progress") && ((_mppsNodeStruct.InProgFirstImageAcq) || (_mppsNodeStruct.InProgPatietReg))))
                         {
-                            _objMPPSscu.SendNCreate(_objmwlItem, ref errormessage);
+                            if (MPPSStatus == "In Progress")
+                            {
+                                _objMPPSscu.SendNCreate(_objmwlItem, ref errormessage);
+                            }
+                            else
+                            {
+                                _objMPPSscu.SendNSet(_objmwlItem, ref errormessage);
+                            }
                         }
                     }
                     else

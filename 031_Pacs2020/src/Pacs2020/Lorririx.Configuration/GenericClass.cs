@@ -21,13 +21,19 @@ namespace MWLMPPS
         public enum FetchDataUsing
         {
             GENERICSTRUCT,
-            FULLSTRUCT
+            FULLSTRUCT,
+            UGWLM = GENERICSTRUCT,
+            AFTNMWLM = FULLSTRUCT,
+            SopInstanceUID
         }
 
         public enum NameofScu
         {
             MWLSCU,
-            MPPSSCU
+            MPPSSCU,
+            ModalityWorklistScu = MWLSCU,
+            MPPS_NCreate = MPPSSCU,
+            Server
         }
 
         /// <summary>
@@ -42,13 +48,16 @@ namespace MWLMPPS
             /// <summary>
             /// Read the Data from Scp Directly
             /// </summary>
-            SCP
+            SCP,
+            MWL = SCP
         }
 
         public enum DicomModuleReadWrite
         {
             MODULE_READ,
-            MODULE_WRITE
+            MODULE_WRITE,
+            Read = MODULE_READ,
+            Write = MODULE_WRITE
         }
 
         public enum DicomSettings
@@ -102,7 +111,7 @@ namespace MWLMPPS
         {
             System.Xml.XmlDocument doc = new XmlDocument();
             string FileInfo = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Dicom.xml";
-            if (File.Exists(FileInfo))
+            if (File.Exists(path))
             {
                 doc.Load(path);
             }

@@ -80,7 +80,7 @@ namespace MWLMPPS
 
                 # endregion Set to QueryParams PatientID 
             }
-            else if (fetchDataUsing == GenericClass.FetchDataUsing.AFTNMWLM)
+            else if (fetchDataUsing == GenericClass.FetchDataUsing.AFTNMWLM || fetchDataUsing == GenericClass.FetchDataUsing.SopInstanceUID)
             {
 
                 # region Set to QueryParams ScheduledStationAeTitle 

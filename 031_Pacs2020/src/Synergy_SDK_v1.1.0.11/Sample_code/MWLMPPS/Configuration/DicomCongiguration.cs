@@ -516,7 +516,7 @@ namespace MWLMPPS
                                     {
                                         dicomNodeStruct.AETitle = storeNode.SelectSingleNode("AETitle").InnerText;
                                         dicomNodeStruct.HostAddress = storeNode.SelectSingleNode("IPAddress").InnerText;
-                                        dicomNodeStruct.PortNumber = Convert.ToInt16(storeNode.SelectSingleNode("PortNo").InnerText);
+                                        dicomNodeStruct.PortNumber = Convert.ToInt32(storeNode.SelectSingleNode("PortNo").InnerText);
                                         dicomNodeStruct.AliasName = storeNode.SelectSingleNode("AliasName").InnerText;
                                         dicomNodeStruct.CallingAETitle = storeNode.SelectSingleNode("CallingAETitle").InnerText;
                                         readFromConfig = true;
@@ -539,7 +539,7 @@ namespace MWLMPPS
                                 {
                                     dicomNodeStruct.AETitle = dicomServer.SelectSingleNode("AETitle").InnerText;
                                     dicomNodeStruct.HostAddress = dicomServer.SelectSingleNode("IPAddress").InnerText;
-                                    dicomNodeStruct.PortNumber = Convert.ToInt16(dicomServer.SelectSingleNode("PortNo").InnerText);
+                                    dicomNodeStruct.PortNumber = Convert.ToInt32(dicomServer.SelectSingleNode("PortNo").InnerText);
                                     readFromConfig = true;
                                     break;
                                 }
@@ -595,7 +595,7 @@ namespace MWLMPPS
                                     {
                                         tempDcmNodeStr.AETitle = printDicom.SelectSingleNode("AETitle").InnerText;
                                         tempDcmNodeStr.HostAddress = printDicom.SelectSingleNode("IPAddress").InnerText;
-                                        tempDcmNodeStr.PortNumber = Convert.ToInt16(printDicom.SelectSingleNode("PortNo").InnerText);
+                                        tempDcmNodeStr.PortNumber = Convert.ToInt32(printDicom.SelectSingleNode("PortNo").InnerText);
                                         tempDcmNodeStr.AliasName = printDicom.SelectSingleNode("AliasName").InnerText;
                                         tempDcmNodeStr.CallingAETitle = printDicom.SelectSingleNode("CallingAETitle").InnerText;
                                         tempDicomNode.ModuleReadWriteDicomNodeStruct(ref tempDcmNodeStr, GenericClass.DicomModuleReadWrite.MODULE_WRITE);
@@ -663,7 +663,7 @@ namespace MWLMPPS
                             {
                                 tempDcmNodeStr.AETitle = mppsDicom.SelectSingleNode("AETitle").InnerText;
                                 tempDcmNodeStr.HostAddress = mppsDicom.SelectSingleNode("IPAddress").InnerText;
-                                tempDcmNodeStr.PortNumber = Convert.ToInt16(mppsDicom.SelectSingleNode("PortNo").InnerText);
+                                tempDcmNodeStr.PortNumber = Convert.ToInt32(mppsDicom.SelectSingleNode("PortNo").InnerText);
                                 tempDcmNodeStr.AliasName = mppsDicom.SelectSingleNode("AliasName").InnerText;
                                 tempDcmNodeStr.CallingAETitle = mppsDicom.SelectSingleNode("CallingAETitle").InnerText;
                                 tempDicomNode.ModuleReadWriteDicomNodeStruct(ref tempDcmNodeStr, GenericClass.DicomModuleReadWrite.MODULE_WRITE);
@@ -717,7 +717,7 @@ namespace MWLMPPS
                             {
                                 tempDcmNodeStr.AETitle = mwlDicom.SelectSingleNode("AETitle").InnerText;
                                 tempDcmNodeStr.HostAddress = mwlDicom.SelectSingleNode("IPAddress").InnerText;
-                                tempDcmNodeStr.PortNumber = Convert.ToInt16(mwlDicom.SelectSingleNode("PortNo").InnerText);
+                                tempDcmNodeStr.PortNumber = Convert.ToInt32(mwlDicom.SelectSingleNode("PortNo").InnerText);
                                 tempDcmNodeStr.AliasName = mwlDicom.SelectSingleNode("AliasName").InnerText;
                                 tempDcmNodeStr.CallingAETitle = mwlDicom.SelectSingleNode("CallingAETitle").InnerText;
                                 tempDicomNode.ModuleReadWriteDicomNodeStruct(ref tempDcmNodeStr, GenericClass.DicomModuleReadWrite.MODULE_WRITE);
