@@ -675,7 +675,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        echoIod.PatientIdentificationModule.PatientsSex = PatientsSex.Other;
+                        echoIod.PatientIdentificationModule.PatientsSex = PatientsSex.None;
                     }
                 }
                 if (queryParams.ContainsKey("PatientsWeight"))
@@ -745,7 +745,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        echoIod.PellucidRequestedProcedureStudySequence.RequestedProcedurePriority = RequestedProcedurePriority.Low;
+                        echoIod.PellucidRequestedProcedureStudySequence.RequestedProcedurePriority = RequestedProcedurePriority.None;
                     }
                 }
                 if (queryParams.ContainsKey("RequestedProcedureDescription"))
