@@ -43,7 +43,7 @@ namespace Emgu.CV
         }
     }
 
-    public class Image<TColor, TDepth> : IOutputArray, IDisposable
+    public partial class Image<TColor, TDepth> : IOutputArray, IDisposable
         where TColor : struct, IColor
         where TDepth : new()
     {
@@ -100,6 +100,15 @@ namespace Emgu.CV
                     Marshal.Copy(CvMat.Ptr(y), bytes, y * stride, rowBytes);
                 }
                 return bytes;
+            }
+            set
+            {
+                int rowBytes = Width * Channels;
+                int stride = (rowBytes + 3) & ~3;
+                for (int y = 0; y < Height; y++)
+                {
+                    Marshal.Copy(value, y * stride, CvMat.Ptr(y), rowBytes);
+                }
             }
         }
 

@@ -14,6 +14,7 @@ namespace Dorvetec.Trinethra.Data
         public double Gamma { get; set; }
         public double Percentile { get; set; }
         public double Target { get; set; }
+        public string status { get; set; }
     }
 
     /// <summary>

@@ -392,6 +392,7 @@ namespace Dorvetec.Trinethra.BIO
             }
             playerMode = 3;
             isPlaying = false;
+            tokenSource.Cancel();
             tokenSource.Dispose(); //dispose here
         }
 
@@ -562,7 +563,7 @@ namespace Dorvetec.Trinethra.BIO
                             case CaptureModes.Single: 
                                 playerMode = 2;
                                 Bitmap tempBmp = (Bitmap)sender;
-                                pCaptureImageBuffer = ImageUtil.BitmapToByteArray(tempBmp, ImageBuffers.LiveHeight, ImageBuffers.LiveWidth);
+                                pCaptureImageBuffer = ImageUtil.BitmapToByteArray(tempBmp, ImageBuffers.LiveWidth, ImageBuffers.LiveHeight);
                                 ProcessnDisplay(doProcess: false);
                                 break;
                             case CaptureModes.Single_HD: //Capture Mode Single_HD

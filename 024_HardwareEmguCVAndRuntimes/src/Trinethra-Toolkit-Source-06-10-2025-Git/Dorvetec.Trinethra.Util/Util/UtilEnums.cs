@@ -554,7 +554,7 @@ namespace Dorvetec.Trinethra.Util
         NONE,
         POST_MYDRIATIC,
         VANTAGE_DIGITAL,
-        FLUOROSCEIN_ANGIOGRAPHY = FA,
+        FLUOROSCEIN_ANGIOGRAPHY,
         OPTIC_DISC = OPTICS_DISC,
         PRESET3 = PRESET_3,
         PRESET4 = PRESET_4,

@@ -325,7 +325,7 @@ namespace Dorvetec.Trinethra.IdsPeak
                     Logger.LogInfo("nodeMapRemoteDevice is null in LoadUserSet function");
                     return;
                 }
-                if (value == CustomPreSet.FLUOROSCEIN_ANGIOGRAPHY.ToString())
+                if (value == CustomPreSet.FLUOROSCEIN_ANGIOGRAPHY.ToString() || value == CustomPreSet.FA.ToString())
                 {
                     nodeMapRemoteDevice.FindNode<EnumerationNode>("UserSetSelector").SetCurrentEntry("UserSet1");
                     this.image_bytes = new byte[ImageBuffers.CaptureWidthHighRes * ImageBuffers.CaptureHeightHighRes * 3];
