@@ -1,9 +1,5 @@
 using Dorvetec.Trinethra.Com;
-using Dorvetec.Trinethra.Data.Model;
 using Dorvetec.Trinethra.Loging;
-using Dorvetec.Trinethra.Model;
-using Dorvetec.Trinethra.Persistance.Repository;
-using Dorvetec.Trinethra.Service;
 using Dorvetec.Trinethra.Util;
 using System;
 using System.Configuration;

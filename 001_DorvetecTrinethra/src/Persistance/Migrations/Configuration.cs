@@ -3,15 +3,15 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
     using System.Data.Entity;
     using System.Data.Entity.Migrations;
 
-    internal sealed class Configuration : DbMigrationsConfiguration<Dorvetec.Trinethra.Persistance.DataContext>
+    internal sealed class Configuration : DbMigrationsConfiguration<Dorvetec.Trinethra.Persistance.TrinethraDbContext>
     {
         public Configuration()
         {
             AutomaticMigrationsEnabled = false;
-            MigrationsAssembly = typeof(Dorvetec.Trinethra.Persistance.DataContext).Assembly;
+            MigrationsAssembly = typeof(Dorvetec.Trinethra.Persistance.TrinethraDbContext).Assembly;
         }
 
-        protected override void Seed(Dorvetec.Trinethra.Persistance.DataContext context)
+        protected override void Seed(Dorvetec.Trinethra.Persistance.TrinethraDbContext context)
         {
             //  This method will be called after migrating to the latest version.
 

@@ -9,7 +9,7 @@ namespace Dorvetec.Trinethra.Persistance.Entities
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int AnalysisID { get; set; }
         public int ImageID { get; set; }
-        [Column(TypeName = "VARCHAR(MAX)")]
+        [Column(TypeName = "VARCHAR")]
         [MaxLength]
         public string Result { get; set; }
 

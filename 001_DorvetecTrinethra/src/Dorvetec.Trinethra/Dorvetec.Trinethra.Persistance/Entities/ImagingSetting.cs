@@ -21,7 +21,7 @@ namespace Dorvetec.Trinethra.Persistance.Entities
         public int AutoGain { get; set; }
         public bool AiGradingEnabled { get; set; }
         public int LLIVideoDuration { get; set; }
-        [Column(TypeName = "VARCHAR(MAX)")]
+        [Column(TypeName = "VARCHAR")]
         [MaxLength]
         public string General { get; set; }
        

@@ -15,7 +15,7 @@ namespace Dorvetec.Trinethra.Persistance.Entities
         public int EHR_Status { get; set; }//FK
         public int DorvetecCare_Status { get; set; }//FK
         public String DCMFile_Path { get; set; }
-        [Column(TypeName = "VARCHAR(MAX)"), MaxLength]
+        [Column(TypeName = "VARCHAR"), MaxLength]
         public string Details { get; set; }
         [ForeignKey("ImageID")]
         public Image BasicInfo { get; set; }//NV
