@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace Dorvetec.Trinethra.Repositories.Db
 {
-    public class ImageRepository : IImageRepository, IRepository<ImageDetails>
+    public partial class ImageRepository : IImageRepository, IRepository<ImageDetails>
     {
         private TrinethraDbContext context;
 

@@ -1058,16 +1058,16 @@ namespace Dorvetec.Trinethra.Repositories.Db
         {
             int count;
             if (checkForMontage)
-                count = context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode == (int)ImageCaptureMode.Montage && i.IsDeleted == false).Count();
+                count = context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode == CaptureModes.MONTAGE && i.IsDeleted == false).Count();
             else
-                count = context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode != (int)ImageCaptureMode.Montage && i.IsVideo == false && i.IsDeleted == false).Count();
+                count = context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode != CaptureModes.MONTAGE && i.IsVideo == false && i.IsDeleted == false).Count();
             return count;
         }
 
         //Return the count of the dry eye marked images
         public int GetMarkedDryEye(int visitID)
         {
-            return context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode != (int)ImageCaptureMode.Montage && i.IsDeleted == false).Count();
+            return context.Images.Where(i => i.VisitID == visitID && i.IsAddinReport == true && i.ImageCaptureMode != CaptureModes.MONTAGE && i.IsDeleted == false).Count();
         }
 
         public VisitNotes GetVisitDetails(int visitID, int patientID)

@@ -2,6 +2,7 @@ namespace Dorvetec.Trinethra.Data
 {
     public class EllipseAnnotationElements
     {
+        public int EllipseID { get; set; }
         public int PatientId { get; set; }
         public int VisitId { get; set; }
         public int ImageId { get; set; }
@@ -16,6 +17,7 @@ namespace Dorvetec.Trinethra.Data
 
     public class ArrowAnnotationElements
     {
+        public int ArrowID { get; set; }
         public int PatientId { get; set; }
         public int VisitId { get; set; }
         public int ImageId { get; set; }

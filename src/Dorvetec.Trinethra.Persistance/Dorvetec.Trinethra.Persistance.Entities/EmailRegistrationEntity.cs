@@ -10,12 +10,13 @@ namespace Dorvetec.Trinethra.Persistance.Entities
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int Id { get; set; }
 
-        public string DeviceSerialNo { get; set; }
+        [StringLength(100)]
+        public string EmailAddress { get; set; }
 
-        [StringLength(50)]
-        public string OwnerEmail { get; set; }
+        [StringLength(200)]
+        public string AppPassword { get; set; }
 
-        [StringLength(50)]
-        public string OwnerMobile { get; set; }
+        [StringLength(100)]
+        public string SmtpServer { get; set; }
     }
 }

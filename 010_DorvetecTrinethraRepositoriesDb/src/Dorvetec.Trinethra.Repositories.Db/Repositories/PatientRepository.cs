@@ -11,7 +11,7 @@ using System.Transactions;
 using System.Windows;
 namespace Dorvetec.Trinethra.Repositories.Db
 {
-    public class PatientRepository : IPatientRepository, IRepository<PatientDetails>
+    public partial class PatientRepository : IPatientRepository, IRepository<PatientDetails>
     {
         private TrinethraDbContext context;
         public PatientRepository()
@@ -127,6 +127,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     patient.IsImported = false;
                     patient.MrnLocalID = model.MrnLocalId;
                     context.Patients.Add(patient);
+                    personalDetails.PatientIDPF = patient;
+                    contactDetails.PatientIDFK = patient;
                     try
                     {
                         context.SaveChanges();
@@ -570,6 +572,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                                 p.Active = true;
                                 p.IsImported = true;
                                 context.Patients.Add(p);
+                                personalDetails.PatientIDPF = p;
+                                contactDetails.PatientIDFK = p;
                                 context.SaveChanges();
                                 PatientVisit patientVisit = new PatientVisit();
                                 patientVisit.VisitDate = DateTime.Now;

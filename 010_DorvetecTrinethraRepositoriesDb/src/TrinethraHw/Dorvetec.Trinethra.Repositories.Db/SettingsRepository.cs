@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Dorvetec.Trinethra.Repositories.Db
 {
-    public class SettingsRepository : ISettingsRepository
+    public partial class SettingsRepository : ISettingsRepository
     {
         TrinethraDbContext context;
         public SettingsRepository()
@@ -37,6 +37,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     UpdateReportTemplate(RepostTemplateModel);
                     break;
                 case "imaging":
+                case "imagesettings":
                     ImagerSettings ImageSettingsModel = (ImagerSettings)Convert.ChangeType(TypeObject, typeof(T));
                     return UpdateImagingSettings(ImageSettingsModel);
                 case "advanced":
@@ -59,6 +60,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     DicomPrintModel dpm = (DicomPrintModel)Convert.ChangeType(TypeObject, typeof(T));
                     UpdateDicomPrintSettings(dpm);
                     break;
+                case "printsettings":
+                    return UpdatePrintSettings((PrintSettings)Convert.ChangeType(TypeObject, typeof(T)));
             }
             return 0;
         }
