@@ -13,7 +13,7 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         DetailsID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        Left_Eye_Output_Image = c.String(unicode: false),
+                        Details = c.String(unicode: false),
                     })
                 .PrimaryKey(t => t.DetailsID)
                 .ForeignKey("dbo.Images", t => t.ImageID)

@@ -7,14 +7,14 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
     {
         public override void Up()
         {
-            AddColumn("dbo.Images", "ImageResolution", c => c.String(nullable: false, maxLength: 2, defaultValue: "1"));
+            AddColumn("dbo.Images", "ImageResolution", c => c.String(maxLength: 2, unicode: false, defaultValue: "1"));
             AddColumn("dbo.Images", "IsIR", c => c.Boolean(nullable: false, defaultValue: false));
             AddColumn("dbo.Images", "EnhanceLevel", c => c.Int(nullable: false, defaultValue: 0));
             AddColumn("dbo.Images", "MaskXPos", c => c.Int(nullable: false, defaultValue: 0));
             AddColumn("dbo.Images", "MaskYPos", c => c.Int(nullable: false, defaultValue: 0));
             AddColumn("dbo.PatientVisits", "TimerStatus", c => c.Int());
-            AddColumn("dbo.PatientVisits", "FAStartTime", c => c.DateTime(nullable: false));
-            AlterColumn("dbo.Images", "VideoPath", c => c.String(nullable: false, maxLength: 500));
+            AddColumn("dbo.PatientVisits", "FAStartTime", c => c.DateTime());
+            AlterColumn("dbo.Images", "VideoPath", c => c.String(maxLength: 500, unicode: false));
         }
         
         public override void Down()

@@ -12,11 +12,10 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         NetworkConfigurationID = c.Int(nullable: false, identity: true),
-                        DeviceID = c.Int(nullable: false),
-                        ProductCode = c.String(maxLength: 1000),
-                        AutoSearhImportPath = c.Int(nullable: false),
-                        UpdateDate = c.DateTime(nullable: false),
-                        CreateDate = c.DateTime(nullable: false),
+                        ConfigurationValue = c.String(unicode: false),
+                        ConfigurationType = c.Int(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.NetworkConfigurationID);
             

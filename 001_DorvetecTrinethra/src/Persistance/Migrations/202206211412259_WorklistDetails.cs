@@ -34,9 +34,9 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                         WorklistID = t.Int(nullable: false, identity: true),
                         PatientID = t.Int(nullable: false),
                         VisitID = t.Int(nullable: false),
-                        SpecialtyType = t.String(maxLength: 500, unicode: false),
-                        CaseTitle = t.String(maxLength: 500, unicode: false),
-                        CaseDescription = t.String(maxLength: 500, unicode: false),
+                        AccessionNumber = t.String(maxLength: 50, unicode: false),
+                        StudyID = t.String(maxLength: 50, unicode: false),
+                        StudyDescription = t.String(maxLength: 200, unicode: false),
                     })
                 .PrimaryKey(t => t.WorklistID)
                 .ForeignKey("dbo.Patients", t => t.PatientID)

@@ -13,7 +13,7 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         DeviceHealthID = c.Int(nullable: false, identity: true),
                         DeviceID = c.Int(nullable: false),
-                        Data = c.String(maxLength: 1000, unicode: false),
+                        Status = c.String(maxLength: 1000, unicode: false),
                     })
                 .PrimaryKey(t => t.DeviceHealthID)
                 .ForeignKey("dbo.Devices", t => t.DeviceID)

@@ -12,9 +12,9 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                 {
                     Id = c.Int(nullable: false, identity: true),
-                    DeviceSerialNo = c.String(),
-                    OwnerEmail = c.String(maxLength: 50, unicode: false),
-                    OwnerMobile = c.String(maxLength: 50, unicode: false),
+                    EmailAddress = c.String(maxLength: 100),
+                    AppPassword = c.String(maxLength: 200),
+                    SmtpServer = c.String(maxLength: 100),
                 })
                 .PrimaryKey(t => t.Id);
 

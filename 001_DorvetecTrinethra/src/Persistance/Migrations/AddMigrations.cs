@@ -24,7 +24,7 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 try
                 {
                     var database = con.Database;
-                    dbMigrationsConfiguration.TargetDatabase = new DbConnectionInfo(database.Connection.ConnectionString, "System.Data.SqlClient");
+                    dbMigrationsConfiguration.TargetDatabase = new DbConnectionInfo(database.Connection.ConnectionString, ProviderName());
                     var migrator = new DbMigrator(dbMigrationsConfiguration);
 
                     if (!database.Exists())
@@ -67,6 +67,12 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     throw new Exception(ex.Message + " : " + script);
                 }
             }
+        }
+
+        private static string ProviderName()
+        {
+            string provider = ConfigurationManager.ConnectionStrings["TrinethraConnectionString"]?.ProviderName;
+            return string.IsNullOrEmpty(provider) ? "System.Data.SqlClient" : provider;
         }
 
         private static void UpdateCS_InConfigFile(string newCS)

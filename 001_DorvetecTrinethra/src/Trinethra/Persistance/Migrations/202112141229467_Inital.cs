@@ -16,16 +16,15 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         AdvancedSettingsID = c.Int(nullable: false, identity: true),
-                        SearchAreaWidthInPercent = c.Int(nullable: false),
-                        SensitiveRate = c.Double(nullable: false),
-                        SegmentationThreshold = c.Double(nullable: false),
-                        FacePartsWorking = c.Double(nullable: false),
-                        DVParametesWorking = c.Double(nullable: false),
-                        DDBescription = c.Double(nullable: false),
-                        GAAuto = c.String(nullable: false, maxLength: 10, unicode: false),
-                        BestPartSize = c.Int(nullable: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        Glare = c.Double(nullable: false),
+                        Artifact = c.Double(nullable: false),
+                        DiskSaturation = c.Double(nullable: false),
+                        Uniformity = c.Double(nullable: false),
+                        Darkness = c.Double(nullable: false),
+                        Normal = c.Double(nullable: false),
+                        ProductCode = c.String(maxLength: 10, unicode: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.AdvancedSettingsID);
             
@@ -35,10 +34,9 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         AnnotationID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        AnnotationType = c.Int(nullable: false),
-                        DisplayText = c.String(),
-                        X = c.Double(nullable: false),
-                        Y = c.Double(nullable: false),
+                        AnnotationText = c.String(maxLength: 500, unicode: false),
+                        Offset_X_Percentage = c.Double(nullable: false),
+                        Offset_Y_Percentage = c.Double(nullable: false),
                     })
                 .PrimaryKey(t => t.AnnotationID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -50,22 +48,27 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         ImageID = c.Int(nullable: false, identity: true),
                         VisitID = c.Int(nullable: false),
-                        DocID = c.Int(nullable: false),
-                        DocType = c.Int(nullable: false),
-                        Status = c.String(maxLength: 100),
-                        FolderGUID = c.String(maxLength: 500, unicode: false),
-                        FolderName = c.String(maxLength: 500, unicode: false),
-                        DentalMedicineStudyFlag = c.Boolean(nullable: false),
-                        PrintFlag = c.Boolean(nullable: false),
-                        Comment = c.String(maxLength: 500, unicode: false),
-                        ErrorCode = c.Int(nullable: false),
-                        Image = c.Binary(),
+                        ImageType = c.Int(nullable: false),
+                        ImageCaptureMode = c.Int(nullable: false),
+                        LocationDetails = c.String(maxLength: 100, unicode: false),
                         ImagePath = c.String(maxLength: 500, unicode: false),
-                        ImageType = c.String(maxLength: 10, unicode: false),
-                        StudyFlag = c.Boolean(nullable: false),
-                        UseJPEGCompression = c.Boolean(nullable: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        VideoPath = c.String(maxLength: 500, unicode: false),
+                        IsVideo = c.Boolean(nullable: false),
+                        IsVideoExtracted = c.Boolean(nullable: false),
+                        IsImported = c.Boolean(nullable: false),
+                        DeviceID = c.Int(nullable: false),
+                        ImageToolID = c.Int(nullable: false),
+                        Laterality = c.String(maxLength: 50, unicode: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
+                        Brightness = c.Int(nullable: false),
+                        Contrast = c.Int(nullable: false),
+                        IsAddinReport = c.Boolean(nullable: false),
+                        Sharpness = c.Int(nullable: false),
+                        ThumbNail = c.Binary(),
+                        IsDeleted = c.Boolean(nullable: false),
+                        IsEdited = c.Boolean(nullable: false),
+                        FocusRegion = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.ImageID)
                 .ForeignKey("dbo.PatientVisits", t => t.VisitID)
@@ -76,23 +79,31 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         VisitID = c.Int(nullable: false, identity: true),
-                        PatientID = c.Long(nullable: false),
-                        CheckInDateTime = c.DateTime(nullable: false, precision: 0),
-                        CheckOutDateTime = c.DateTime(nullable: false, precision: 0),
-                        AddedBy = c.String(nullable: false, maxLength: 500, unicode: false),
-                        AddedByID = c.String(maxLength: 50, unicode: false),
-                        AddedByADObjectId = c.String(maxLength: 200, unicode: false),
-                        AddedByPhoneNumber = c.String(maxLength: 20, unicode: false),
-                        AddedByEmail = c.String(maxLength: 200, unicode: false),
-                        AddedBySite = c.String(maxLength: 100, unicode: false),
-                        AddedByIPAddress = c.String(maxLength: 50, unicode: false),
-                        AddedByMacAddress = c.String(maxLength: 50, unicode: false),
-                        Channel = c.String(maxLength: 10, unicode: false),
-                        EscodValue = c.Int(nullable: false),
-                        StageComplete = c.Int(nullable: false),
-                        Status = c.String(maxLength: 100),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        PatientID = c.Int(nullable: false),
+                        VisitDate = c.DateTime(nullable: false),
+                        Complaint = c.String(maxLength: 500, unicode: false),
+                        Medication = c.String(maxLength: 500, unicode: false),
+                        IsImported = c.Boolean(nullable: false),
+                        Active = c.Boolean(nullable: false),
+                        OSFindings = c.String(maxLength: 500, unicode: false),
+                        ODFindings = c.String(maxLength: 500, unicode: false),
+                        Recommondation = c.String(maxLength: 500, unicode: false),
+                        VisitLocation = c.String(maxLength: 500, unicode: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
+                        ReportName = c.String(maxLength: 200, unicode: false),
+                        ReportGenerated = c.DateTime(),
+                        Location = c.String(maxLength: 100, unicode: false),
+                        Notes = c.String(maxLength: 200, unicode: false),
+                        ProductName = c.String(maxLength: 100, unicode: false),
+                        POG = c.String(maxLength: 50, unicode: false),
+                        PMA = c.String(maxLength: 50, unicode: false),
+                        Pathology = c.String(maxLength: 50, unicode: false),
+                        ReferredDoctor = c.String(maxLength: 100, unicode: false),
+                        CurrentWeight = c.Int(),
+                        Classification = c.String(maxLength: 50, unicode: false),
+                        Operator = c.String(maxLength: 50, unicode: false),
+                        ReadingDoctor = c.String(maxLength: 50, unicode: false),
                     })
                 .PrimaryKey(t => t.VisitID)
                 .ForeignKey("dbo.Patients", t => t.PatientID)
@@ -102,12 +113,13 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 "dbo.Patients",
                 c => new
                     {
-                        PatientID = c.Long(nullable: false),
-                        MRN = c.String(nullable: false, maxLength: 20, unicode: false),
-                        Anonymized = c.Boolean(nullable: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
-                        Image = c.Binary(),
+                        PatientID = c.Int(nullable: false, identity: true),
+                        MRN = c.String(maxLength: 20, unicode: false),
+                        Active = c.Boolean(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
+                        PatientPhoto = c.Binary(),
+                        IsImported = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.PatientID)
                 .Index(t => t.MRN, unique: true);
@@ -118,10 +130,13 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         AnnotationArrowID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        X2 = c.Double(nullable: false),
-                        Y2 = c.Double(nullable: false),
-                        X3 = c.Double(nullable: false),
-                        Y3 = c.Double(nullable: false),
+                        Width = c.Double(nullable: false),
+                        Height = c.Double(nullable: false),
+                        PositionTop = c.Double(nullable: false),
+                        PositionLeft = c.Double(nullable: false),
+                        Angle = c.Double(nullable: false),
+                        CenterX = c.Double(nullable: false),
+                        CenterY = c.Double(nullable: false),
                     })
                 .PrimaryKey(t => t.AnnotationArrowID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -131,30 +146,34 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 "dbo.AuditTrailEntities",
                 c => new
                     {
-                        AuditActionType = c.Int(nullable: false, identity: true),
-                        AuditEventDateTime = c.DateTime(nullable: false, precision: 0),
-                        AuditEventDescription = c.String(nullable: false, maxLength: 500, unicode: false),
+                        AuditTrailID = c.Int(nullable: false, identity: true),
+                        DataTableModelName = c.String(maxLength: 100, unicode: false),
+                        pkValue = c.String(maxLength: 50, unicode: false),
+                        ColumnName = c.String(maxLength: 100, unicode: false),
+                        OldValue = c.String(maxLength: 500, unicode: false),
+                        NewValue = c.String(maxLength: 500, unicode: false),
+                        UpdatedBy = c.String(maxLength: 100, unicode: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
-                .PrimaryKey(t => t.AuditActionType);
+                .PrimaryKey(t => t.AuditTrailID);
             
             CreateTable(
                 "dbo.ContactDetails",
                 c => new
                     {
                         ContactID = c.Int(nullable: false, identity: true),
-                        PatientID = c.Long(nullable: false),
-                        HomePhone = c.String(maxLength: 20, unicode: false),
-                        CellPhone = c.String(maxLength: 20, unicode: false),
-                        PrimaryEmail = c.String(maxLength: 150, unicode: false),
-                        SecondaryEmail = c.String(maxLength: 200, unicode: false),
+                        PatientID = c.Int(nullable: false),
+                        Mobile = c.String(maxLength: 20, unicode: false),
+                        Phone = c.String(maxLength: 20, unicode: false),
+                        Email = c.String(maxLength: 150, unicode: false),
                         AddressLine1 = c.String(maxLength: 200, unicode: false),
                         AddressLine2 = c.String(maxLength: 200, unicode: false),
-                        City = c.String(maxLength: 100, unicode: false),
-                        StateProvinceRegion = c.String(maxLength: 100, unicode: false),
-                        Country = c.String(maxLength: 50, unicode: false),
-                        PostalCode = c.String(maxLength: 50, unicode: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        City = c.String(maxLength: 200, unicode: false),
+                        State = c.String(maxLength: 100, unicode: false),
+                        Country = c.String(maxLength: 100, unicode: false),
+                        Zip = c.String(maxLength: 50, unicode: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.ContactID)
                 .ForeignKey("dbo.Patients", t => t.PatientID)
@@ -165,11 +184,11 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         DeviceID = c.Int(nullable: false, identity: true),
-                        ManufacturerDeviceType = c.String(maxLength: 100, unicode: false),
-                        DVWDeviceType = c.String(maxLength: 100, unicode: false),
-                        Comments = c.String(maxLength: 1000, unicode: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        DeviceNumber = c.String(maxLength: 50, unicode: false),
+                        BomVersion = c.String(maxLength: 50, unicode: false),
+                        DmrVersion = c.String(maxLength: 50, unicode: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.DeviceID);
             
@@ -178,22 +197,16 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         ID = c.Int(nullable: false, identity: true),
-                        DefaultPacsAETitle = c.String(maxLength: 50, unicode: false),
-                        scpHostName = c.String(maxLength: 100, unicode: false),
-                        scpPort = c.Int(nullable: false),
-                        DefaultSequences = c.String(maxLength: 500, unicode: false),
-                        ImplanationClassUID = c.String(maxLength: 50, unicode: false),
-                        RemoveAsIs = c.Boolean(nullable: false),
-                        RemoveDescriptorsWithLongValues = c.Boolean(nullable: false),
-                        RetainCodesSequenceValues = c.String(maxLength: 100, unicode: false),
-                        RetainDescriptorsWithCodesSequenceValues = c.String(maxLength: 100, unicode: false),
-                        RetainLongFullDates = c.Boolean(nullable: false),
-                        RetainLongModifDates = c.Boolean(nullable: false),
-                        RetainPatientCharacteristics = c.Boolean(nullable: false),
-                        RetainDeviceIdentity = c.Boolean(nullable: false),
-                        ValueCharactersMaximumLength = c.Int(nullable: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        AETitle = c.String(maxLength: 50, unicode: false),
+                        IPAddress = c.String(maxLength: 50, unicode: false),
+                        Port = c.Int(nullable: false),
+                        IsDICOMServer = c.Boolean(nullable: false),
+                        DICOMServerName = c.String(maxLength: 100, unicode: false),
+                        DICOMAETitle = c.String(maxLength: 50, unicode: false),
+                        DICOMIPAddress = c.String(maxLength: 50, unicode: false),
+                        DICOMPort = c.Int(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.ID);
             
@@ -203,9 +216,9 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         DiscandCupInformationEntityID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        DiscandCupSide = c.String(maxLength: 20, unicode: false),
-                        DiscandCupEye = c.String(maxLength: 20, unicode: false),
-                        DiscandCupDevice = c.String(maxLength: 20, unicode: false),
+                        DiscPoints = c.String(),
+                        CupPoints = c.String(),
+                        MeasurementValues = c.String(),
                     })
                 .PrimaryKey(t => t.DiscandCupInformationEntityID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -219,10 +232,11 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                         ImageID = c.Int(nullable: false),
                         Width = c.Double(nullable: false),
                         Height = c.Double(nullable: false),
-                        VReal = c.Double(nullable: false),
-                        HReal = c.Double(nullable: false),
-                        VRealTwo = c.Double(nullable: false),
-                        HRealTwo = c.Double(nullable: false),
+                        PositionTop = c.Double(nullable: false),
+                        PositionLeft = c.Double(nullable: false),
+                        Angle = c.Double(nullable: false),
+                        CenterX = c.Double(nullable: false),
+                        CenterY = c.Double(nullable: false),
                     })
                 .PrimaryKey(t => t.AnnotationEllipseID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -233,11 +247,11 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         EmailSettingsID = c.Int(nullable: false, identity: true),
-                        StrSMTPServer = c.String(maxLength: 200, unicode: false),
-                        StrFromEmail = c.String(maxLength: 500, unicode: false),
-                        StrSystemUserName = c.String(maxLength: 100, unicode: false),
-                        StrSystemUserPWD = c.String(maxLength: 100, unicode: false),
-                        StrToEmail = c.String(maxLength: 500, unicode: false),
+                        Provider = c.String(maxLength: 50, unicode: false),
+                        PatientMailSubject = c.String(maxLength: 200, unicode: false),
+                        PatientMailBody = c.String(unicode: false),
+                        GmailSecretID = c.String(maxLength: 500, unicode: false),
+                        GmailClientID = c.String(maxLength: 500, unicode: false),
                     })
                 .PrimaryKey(t => t.EmailSettingsID);
             
@@ -247,8 +261,8 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         AnalysisID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        Analysis_Ouput = c.String(maxLength: 500, unicode: false),
-                        Analysis_Score = c.Int(nullable: false),
+                        Result = c.String(unicode: false),
+                        AnalysisType = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.AnalysisID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -259,16 +273,17 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         ImagingSettingssID = c.Int(nullable: false, identity: true),
-                        SettingKey = c.String(maxLength: 10, unicode: false),
-                        YearAllowedSaveImage = c.Int(nullable: false),
-                        WholeImageEnhancementMangement = c.Boolean(nullable: false),
-                        PartialImageEnhancementMangement = c.Boolean(nullable: false),
-                        RFAITransactionHandling = c.Boolean(nullable: false),
-                        RFAITransactionRecover = c.Boolean(nullable: false),
-                        RFAITransactionRecheck = c.Boolean(nullable: false),
-                        ConstantValue = c.Int(nullable: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        ImageFormat = c.String(maxLength: 10, unicode: false),
+                        ImagePreview = c.Int(nullable: false),
+                        LateralityDetection = c.Boolean(nullable: false),
+                        PosteriorIRImages = c.Boolean(nullable: false),
+                        AnteriorIRImages = c.Boolean(nullable: false),
+                        DiscMarking = c.Boolean(nullable: false),
+                        PupilMarking = c.Boolean(nullable: false),
+                        AutoGain = c.Int(nullable: false),
+                        AiGradingEnabled = c.Boolean(nullable: false),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.ImagingSettingssID);
             
@@ -278,9 +293,9 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         LesionInformationEntityID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        AnnotatedArea = c.String(maxLength: 10, unicode: false),
-                        AnnotatedQuadrant = c.String(maxLength: 10, unicode: false),
-                        AnnotatedQuadrantAndClock = c.String(maxLength: 10, unicode: false),
+                        MousePosition = c.String(),
+                        ListofPoints = c.String(),
+                        Boundary = c.String(),
                     })
                 .PrimaryKey(t => t.LesionInformationEntityID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -291,72 +306,76 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         HistoryID = c.Int(nullable: false, identity: true),
-                        PatientID = c.Long(nullable: false),
-                        HaveysBeenTreatedForDiabetes = c.Boolean(nullable: false),
-                        TreatmentStartDate = c.DateTime(nullable: false, precision: 0),
-                        DiabetesRelatedDays = c.Int(nullable: false),
-                        DiabetesRelatedMonths = c.Int(nullable: false),
-                        DiabetesRelatedYears = c.Int(nullable: false),
-                        SmokeAtLeastOnceADay = c.Boolean(nullable: false),
-                        CigarettesPerDay = c.Decimal(nullable: false, precision: 18, scale: 2),
-                        AlcoholicBeveragesPerWeek = c.Decimal(nullable: false, precision: 18, scale: 2),
-                        BaselineA1C = c.Int(nullable: false),
-                        HowLongApplicableDayWise = c.Int(nullable: false),
-                        HowLongApplicableMonthWise = c.Int(nullable: false),
-                        HowLongApplicableYearWise = c.Int(nullable: false),
-                        ArePuilsDialtor = c.String(maxLength: 500, unicode: false),
-                        Results = c.String(maxLength: 500, unicode: false),
-                        ByWhom = c.String(maxLength: 50, unicode: false),
-                        OptomitristReading = c.String(maxLength: 50, unicode: false),
-                        SpecialistReading = c.String(maxLength: 50, unicode: false),
-                        DoYouAreUsingSpectacles = c.String(maxLength: 500, unicode: false),
-                        ForWhichEye = c.String(maxLength: 10, unicode: false),
-                        ForFarVision = c.String(maxLength: 10, unicode: false),
-                        ForNearVision = c.String(maxLength: 10, unicode: false),
-                        Diagnosed = c.Boolean(nullable: false),
-                        SnellenVisualAcquityRight = c.String(maxLength: 10, unicode: false),
-                        SnellenVisualAcquityLeft = c.String(maxLength: 10, unicode: false),
-                        IfyesOfWhichEye = c.String(maxLength: 10, unicode: false),
-                        PerinatalRelevantHistories = c.String(maxLength: 500, unicode: false),
-                        AnyDifficulties = c.String(maxLength: 500, unicode: false),
-                        WhenYourFirstSchool = c.String(maxLength: 500, unicode: false),
-                        DataL1Cat = c.String(maxLength: 50, unicode: false),
-                        DataL2Cat = c.String(maxLength: 50, unicode: false),
-                        DataL3Cat = c.String(maxLength: 50, unicode: false),
-                        DataL4Cat = c.String(maxLength: 50, unicode: false),
-                        DataW1Cat = c.Int(nullable: false),
-                        DataW2Cat = c.Int(nullable: false),
-                        DataL1Dog = c.String(maxLength: 50, unicode: false),
-                        DataL2Dog = c.String(maxLength: 50, unicode: false),
-                        DataL3Dog = c.String(maxLength: 50, unicode: false),
-                        DataL4Dog = c.String(maxLength: 50, unicode: false),
-                        DataL1Bike = c.String(maxLength: 50, unicode: false),
-                        DataL2Bike = c.String(maxLength: 50, unicode: false),
-                        DataL3Bike = c.String(maxLength: 50, unicode: false),
-                        DataL4Bike = c.String(maxLength: 50, unicode: false),
-                        DataL1ReadingBook = c.String(maxLength: 50, unicode: false),
-                        DataL2ReadingBook = c.String(maxLength: 50, unicode: false),
-                        DataL3ReadingBook = c.String(maxLength: 50, unicode: false),
-                        DataL4ReadingBook = c.String(maxLength: 50, unicode: false),
-                        DataL1Talking = c.String(maxLength: 500, unicode: false),
-                        DataL2Talking = c.String(maxLength: 500, unicode: false),
-                        DataL3Talking = c.String(maxLength: 500, unicode: false),
-                        DataL4Talking = c.String(maxLength: 500, unicode: false),
-                        DataL1Food = c.String(maxLength: 50, unicode: false),
-                        DataL2Food = c.String(maxLength: 50, unicode: false),
-                        DataL3Food = c.String(maxLength: 50, unicode: false),
-                        DataL4Food = c.String(maxLength: 50, unicode: false),
-                        DataL1Watching = c.String(maxLength: 50, unicode: false),
-                        DataL2Watching = c.String(maxLength: 50, unicode: false),
-                        DataL3Watching = c.String(maxLength: 50, unicode: false),
-                        DataL4Watching = c.String(maxLength: 50, unicode: false),
-                        DataL1Colors = c.String(maxLength: 50, unicode: false),
-                        DataL2Colors = c.String(maxLength: 50, unicode: false),
-                        DataL3Colors = c.String(maxLength: 50, unicode: false),
-                        DataL4Colors = c.String(maxLength: 50, unicode: false),
-                        AddedBy = c.String(maxLength: 500, unicode: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        PatientID = c.Int(nullable: false),
+                        VisitID = c.Int(nullable: false),
+                        CataractLeft = c.String(maxLength: 10, unicode: false),
+                        CataractRight = c.String(maxLength: 10, unicode: false),
+                        CataractFMHX = c.Boolean(nullable: false),
+                        CataractNotes = c.String(maxLength: 500, unicode: false),
+                        EyeSurgeryLeft = c.String(maxLength: 10, unicode: false),
+                        EyeSurgeryRight = c.String(maxLength: 10, unicode: false),
+                        EyeSurgeryFMHX = c.Boolean(nullable: false),
+                        EyeSurgeryNotes = c.String(maxLength: 500, unicode: false),
+                        GlaucomaLeft = c.String(maxLength: 50, unicode: false),
+                        GlaucomaRight = c.String(maxLength: 50, unicode: false),
+                        GlaucomaFMHX = c.Boolean(nullable: false),
+                        GlaucomaNotes = c.String(maxLength: 500, unicode: false),
+                        RetinopathyLeft = c.String(maxLength: 50, unicode: false),
+                        RetinopathyRight = c.String(maxLength: 50, unicode: false),
+                        RetinopathyFMHX = c.Boolean(nullable: false),
+                        RetinopathyNotes = c.String(maxLength: 500, unicode: false),
+                        Diabetes = c.String(maxLength: 50, unicode: false),
+                        DiabetesFMHX = c.Boolean(nullable: false),
+                        DiabetesNotes = c.String(maxLength: 500, unicode: false),
+                        HeartDisease = c.String(maxLength: 50, unicode: false),
+                        HeartDiseaseFMHX = c.Boolean(nullable: false),
+                        HeartDiseaseNotes = c.String(maxLength: 500, unicode: false),
+                        HyperTension = c.String(maxLength: 50, unicode: false),
+                        HyperTensionFMHX = c.Boolean(nullable: false),
+                        HyperTensionNotes = c.String(maxLength: 500, unicode: false),
+                        weightType = c.String(maxLength: 50, unicode: false),
+                        BpSys = c.Decimal(nullable: false, precision: 18, scale: 2),
+                        BpDya = c.Decimal(nullable: false, precision: 18, scale: 2),
+                        HemoglobinA = c.Int(nullable: false),
+                        FBS = c.Int(nullable: false),
+                        PPBS = c.Int(nullable: false),
+                        DefectiveVisonNotes = c.String(maxLength: 500, unicode: false),
+                        DefectiveVisonLeft = c.String(maxLength: 50, unicode: false),
+                        DefectiveVisonRight = c.String(maxLength: 50, unicode: false),
+                        HeadacheType = c.Boolean(),
+                        HeadacheNotes = c.String(maxLength: 500, unicode: false),
+                        TraumaNotes = c.String(maxLength: 500, unicode: false),
+                        TraumaLeft = c.String(maxLength: 500, unicode: false),
+                        TraumaRight = c.String(maxLength: 50, unicode: false),
+                        LossVisionNotes = c.String(maxLength: 500, unicode: false),
+                        LossVisionLeft = c.String(maxLength: 500, unicode: false),
+                        LossVisionRight = c.String(maxLength: 500, unicode: false),
+                        PainNotes = c.String(maxLength: 500, unicode: false),
+                        PainLeft = c.String(maxLength: 50, unicode: false),
+                        PainRight = c.String(maxLength: 50, unicode: false),
+                        WateringNotes = c.String(maxLength: 500, unicode: false),
+                        WateringLeft = c.String(maxLength: 50, unicode: false),
+                        WateringRight = c.String(maxLength: 50, unicode: false),
+                        DischargeNotes = c.String(maxLength: 500, unicode: false),
+                        DischargeLeft = c.String(maxLength: 50, unicode: false),
+                        DischargeRight = c.String(maxLength: 50, unicode: false),
+                        WearingGlasses = c.Boolean(),
+                        WearingGlassesNotes = c.String(maxLength: 500, unicode: false),
+                        OtherOcularSurgery = c.String(maxLength: 50, unicode: false),
+                        OtherOcularSurgeryNotes = c.String(maxLength: 500, unicode: false),
+                        IOPLeft = c.String(maxLength: 10, unicode: false),
+                        IOPRight = c.String(maxLength: 10, unicode: false),
+                        IOPNotes = c.String(maxLength: 500, unicode: false),
+                        DiabetesDuration = c.String(maxLength: 50, unicode: false),
+                        HypertentionDuration = c.String(maxLength: 50, unicode: false),
+                        HeartdieseaseDuration = c.String(maxLength: 50, unicode: false),
+                        CancerDuration = c.String(maxLength: 50, unicode: false),
+                        CancerNotes = c.String(maxLength: 500, unicode: false),
+                        HeartdieseaseNotes = c.String(maxLength: 500, unicode: false),
+                        HypertentionNotes = c.String(maxLength: 500, unicode: false),
+                        Height = c.Decimal(nullable: false, precision: 18, scale: 2),
+                        weight = c.Decimal(nullable: false, precision: 18, scale: 2),
+                        GlassPrescription = c.String(maxLength: 500, unicode: false),
                     })
                 .PrimaryKey(t => t.HistoryID)
                 .ForeignKey("dbo.Patients", t => t.PatientID)
@@ -367,19 +386,19 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         InfoID = c.Int(nullable: false, identity: true),
-                        PatientID = c.Long(nullable: false),
-                        GenderBorn = c.String(maxLength: 10, unicode: false),
-                        CurrentGender = c.String(maxLength: 10, unicode: false),
-                        DVWCode = c.String(maxLength: 10, unicode: false),
-                        DOB = c.DateTime(nullable: false, precision: 0),
-                        FirstName = c.String(nullable: false, maxLength: 100),
-                        LastName = c.String(nullable: false, maxLength: 100),
-                        MiddleName = c.String(maxLength: 100),
-                        IsMortal = c.String(maxLength: 20, unicode: false),
-                        DateOfDeath = c.DateTime(nullable: false, precision: 0),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
-                        Race = c.String(maxLength: 100, unicode: false),
+                        PatientID = c.Int(nullable: false),
+                        Salutation = c.String(maxLength: 10, unicode: false),
+                        FirstName = c.String(maxLength: 100, unicode: false),
+                        LastName = c.String(maxLength: 100, unicode: false),
+                        Gender = c.String(maxLength: 10, unicode: false),
+                        Age = c.Int(),
+                        DateOfBirth = c.DateTime(),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
+                        BirthWeight = c.Int(),
+                        IdProffType = c.String(maxLength: 100, unicode: false),
+                        IdProffNumber = c.String(maxLength: 100, unicode: false),
+                        ParentName = c.String(maxLength: 200, unicode: false),
                     })
                 .PrimaryKey(t => t.InfoID)
                 .ForeignKey("dbo.Patients", t => t.PatientID)
@@ -390,13 +409,11 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         PrintID = c.Int(nullable: false, identity: true),
-                        PrintingToScale = c.Boolean(nullable: false),
-                        ScalingWidthInCm = c.Int(nullable: false),
-                        ScalingHeightInCm = c.Int(nullable: false),
-                        RowCount = c.Int(nullable: false),
-                        ColumnCount = c.Int(nullable: false),
-                        HorizontalMarginInCm = c.Int(nullable: false),
-                        VerticalMarginInCm = c.Int(nullable: false),
+                        IsLock = c.Boolean(nullable: false),
+                        RedValue = c.Int(nullable: false),
+                        GreenValue = c.Int(nullable: false),
+                        BlueValue = c.Int(nullable: false),
+                        Brightness = c.Int(nullable: false),
                     })
                 .PrimaryKey(t => t.PrintID);
             
@@ -406,9 +423,10 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         PupilInformationID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        PupilSide = c.String(maxLength: 20, unicode: false),
-                        SearchAreaWidthInPercent = c.Int(nullable: false),
-                        SensitiveRate = c.Double(nullable: false),
+                        PointXY = c.String(maxLength: 30, unicode: false),
+                        Height = c.Int(nullable: false),
+                        Width = c.Int(nullable: false),
+                        OpacityPercentage = c.Double(nullable: false),
                     })
                 .PrimaryKey(t => t.PupilInformationID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -419,52 +437,28 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         TemplateID = c.Int(nullable: false, identity: true),
-                        ClinicName = c.String(maxLength: 200, unicode: false),
-                        PatientName = c.String(maxLength: 200, unicode: false),
-                        PatientAge = c.String(maxLength: 200, unicode: false),
-                        StatusOfPatientVisit = c.Boolean(nullable: false),
-                        StatusOfPatientVisitGiven = c.String(maxLength: 200, unicode: false),
-                        Gender = c.String(maxLength: 200, unicode: false),
-                        PatientID = c.String(maxLength: 200, unicode: false),
-                        PatientAddressLine1 = c.String(maxLength: 500, unicode: false),
-                        PatientHomePhoneNumber = c.String(maxLength: 200, unicode: false),
-                        PatientAddressLine2 = c.String(maxLength: 500, unicode: false),
-                        PatientCellPhoneNumber = c.String(maxLength: 200, unicode: false),
-                        PatientCityCode = c.String(maxLength: 200, unicode: false),
-                        PatientTeleNumber = c.String(maxLength: 200, unicode: false),
-                        PatientZipCode = c.String(maxLength: 200, unicode: false),
-                        PatientAddressCountry = c.String(maxLength: 200, unicode: false),
-                        PatientAddressState = c.String(maxLength: 200, unicode: false),
-                        PatientEmailAddress1 = c.String(maxLength: 200, unicode: false),
-                        PatientEmailAddress2 = c.String(maxLength: 200, unicode: false),
-                        ExaminationDate = c.String(maxLength: 200, unicode: false),
-                        BodyTemperature = c.String(maxLength: 200, unicode: false),
-                        ExaminedBy = c.String(maxLength: 200, unicode: false),
-                        PatientMRN = c.String(maxLength: 200, unicode: false),
-                        FirstName = c.String(maxLength: 200, unicode: false),
-                        MiddleName = c.String(maxLength: 200, unicode: false),
-                        LastName = c.String(maxLength: 200, unicode: false),
-                        Suffix = c.String(maxLength: 200, unicode: false),
-                        DateOfBirth = c.String(maxLength: 200, unicode: false),
-                        FinancialClass = c.String(maxLength: 200, unicode: false),
-                        BillingCategory = c.String(maxLength: 200, unicode: false),
-                        Interpreter = c.Boolean(nullable: false),
-                        AttestationSignatureFilePath = c.String(maxLength: 500, unicode: false),
-                        AdmittingProvider = c.String(maxLength: 200, unicode: false),
-                        ReferringProvider = c.String(maxLength: 200, unicode: false),
-                        PrimaryCareProvider = c.String(maxLength: 200, unicode: false),
-                        StatusOfDisplayTopDiabetes = c.Boolean(nullable: false),
-                        MedicalRecommendationForTopDiabetes = c.Boolean(nullable: false),
-                        LeftEyeDVPPresentStatus = c.Boolean(nullable: false),
-                        LeftEyeDVPPresentBasedOnSeverity = c.Boolean(nullable: false),
-                        LeftEyeDVPPresentBasedOnMaculaEdema = c.Boolean(nullable: false),
-                        LeftEyeDVPPresentRecomendation = c.Boolean(nullable: false),
-                        RightEyeDVPPresentStatus = c.Boolean(nullable: false),
-                        RightEyeDVPPresentBasedOnSeverity = c.Boolean(nullable: false),
-                        RightEyeDVPPresentBasedOnMaculaEdema = c.Boolean(nullable: false),
-                        RightEyeDVPPresentRecomendation = c.Boolean(nullable: false),
-                        StatusOfAdverseEventReport = c.Boolean(nullable: false),
-                        AddedBy = c.String(maxLength: 500, unicode: false),
+                        TemplateName = c.String(),
+                        TemplateMode = c.String(),
+                        HeaderSpace = c.Boolean(nullable: false),
+                        HeaderTextCenter = c.String(),
+                        HeaderTextRight = c.String(),
+                        HeaderTextLeft = c.String(),
+                        FooterLeftText = c.String(),
+                        FooterRightText = c.String(),
+                        FooterCenterText = c.String(),
+                        PageType = c.String(),
+                        FileStoredLocation = c.String(),
+                        HeaderImageLocation = c.String(),
+                        FooterImageLocation = c.String(),
+                        IsPasswordProtection = c.Boolean(nullable: false),
+                        ImagesinMultipage = c.Int(nullable: false),
+                        ImageBackground = c.Boolean(nullable: false),
+                        IsHeaderLeft = c.Boolean(nullable: false),
+                        IsHeaderCenter = c.Boolean(nullable: false),
+                        IsHeaderRight = c.Boolean(nullable: false),
+                        IsFooterLeft = c.Boolean(nullable: false),
+                        IsFooterCenter = c.Boolean(nullable: false),
+                        IsFooterRight = c.Boolean(nullable: false),
                     })
                 .PrimaryKey(t => t.TemplateID);
             
@@ -473,21 +467,18 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         SpoolerID = c.Int(nullable: false, identity: true),
-                        MessageType = c.Int(nullable: false),
-                        ImageID = c.Int(nullable: false),
+                        VisitID = c.Int(),
+                        ImageID = c.Int(),
                         DICOM_Status = c.Int(nullable: false),
                         EHR_Status = c.Int(nullable: false),
                         DorvetecCare_Status = c.Int(nullable: false),
-                        Number_Of_Retry = c.Int(nullable: false),
-                        ActionIdentity = c.Int(nullable: false),
-                        Status = c.Int(nullable: false),
-                        Acknowledgement = c.String(maxLength: 1000, unicode: false),
+                        DCMFile_Path = c.String(),
                     })
                 .PrimaryKey(t => t.SpoolerID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
                 .ForeignKey("dbo.StatusTypes", t => t.DICOM_Status)
-                .ForeignKey("dbo.StatusTypes", t => t.EHR_Status)
                 .ForeignKey("dbo.StatusTypes", t => t.DorvetecCare_Status)
+                .ForeignKey("dbo.StatusTypes", t => t.EHR_Status)
                 .Index(t => t.ImageID)
                 .Index(t => t.DICOM_Status)
                 .Index(t => t.EHR_Status)
@@ -498,10 +489,10 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         StatusTypeID = c.Int(nullable: false, identity: true),
-                        Code = c.String(maxLength: 200, unicode: false),
-                        Description = c.String(maxLength: 200, unicode: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        KEY = c.String(),
+                        DESC = c.String(),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.StatusTypeID);
             
@@ -511,16 +502,14 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                     {
                         AnnotationTextID = c.Int(nullable: false, identity: true),
                         ImageID = c.Int(nullable: false),
-                        AnnotationType = c.Int(nullable: false),
-                        DisplayText = c.String(),
-                        X = c.Double(nullable: false),
-                        Y = c.Double(nullable: false),
-                        X1 = c.Double(nullable: false),
-                        Y1 = c.Double(nullable: false),
-                        X2 = c.Double(nullable: false),
-                        Y2 = c.Double(nullable: false),
-                        X3 = c.Double(nullable: false),
-                        Y3 = c.Double(nullable: false),
+                        AnnotationText = c.String(maxLength: 500, unicode: false),
+                        Width = c.Double(nullable: false),
+                        Height = c.Double(nullable: false),
+                        PositionTop = c.Double(nullable: false),
+                        PositionLeft = c.Double(nullable: false),
+                        Angle = c.Double(nullable: false),
+                        CenterX = c.Double(nullable: false),
+                        CenterY = c.Double(nullable: false),
                     })
                 .PrimaryKey(t => t.AnnotationTextID)
                 .ForeignKey("dbo.Images", t => t.ImageID)
@@ -531,19 +520,17 @@ namespace Dorvetec.Trinethra.Persistance.Migrations
                 c => new
                     {
                         ID = c.Int(nullable: false, identity: true),
-                        SetAsDefault = c.Boolean(nullable: false),
-                        IsBasic = c.Boolean(nullable: false),
-                        IsAnnotations = c.Boolean(nullable: false),
-                        IsContrast = c.Boolean(nullable: false),
-                        Annotation_Text = c.String(maxLength: 100, unicode: false),
-                        Annotation_Arrow = c.String(maxLength: 100, unicode: false),
-                        Annotation_Ellipse = c.String(maxLength: 100, unicode: false),
-                        Contrast_Content = c.String(maxLength: 200, unicode: false),
-                        AddDate = c.DateTime(nullable: false, precision: 0),
-                        EditDate = c.DateTime(nullable: false, precision: 0),
+                        IsDICOMServer = c.Boolean(nullable: false),
+                        IsDorvetecCare = c.Boolean(nullable: false),
+                        IsRemoteTransfer = c.Boolean(nullable: false),
+                        RemoteTransferLocation = c.String(),
+                        BackupLocation = c.String(),
+                        RestorePoint = c.String(),
+                        AuditRecordingsLocation = c.String(),
+                        DateCreated = c.DateTime(nullable: false),
+                        DateUpdated = c.DateTime(nullable: false),
                     })
                 .PrimaryKey(t => t.ID);
-            
         }
     }
 }

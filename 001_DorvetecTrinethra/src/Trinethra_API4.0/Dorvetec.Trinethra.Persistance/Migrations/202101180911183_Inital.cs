@@ -25,10 +25,17 @@ namespace Dorvetec.Trinethra.Persistance.Migrations {
 
         private static bool Exists(string tableName)
         {
-            using (var ctx = new System.Data.Entity.DbContext(System.Configuration.ConfigurationManager.ConnectionStrings["TrinethraConnectionString"].ConnectionString))
+            using (var ctx = new TrinethraDbContext())
             {
-                var result = ctx.Database.SqlQuery<int>("SELECT COUNT(OBJECT_ID(@p0, 'U'))", tableName);
-                return (result.Any() && result.First() > 0);
+                try
+                {
+                    ctx.Database.SqlQuery<int>("SELECT 1 FROM " + tableName.Substring(tableName.IndexOf('.') + 1) + " WHERE 1 = 0").ToList();
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
             }
         }
     
