@@ -62,17 +62,17 @@ namespace Dorvetec.Trinethra.Repositories.Db
             var list = new List<PatientDetails>();
             try
             {
-                var rows = patients.OrderByDescending(p => p.DateUpdated).ThenByDescending(p => p.PatientID)
-                    .Skip((Math.Max(pageIndex, 1) - 1) * patientPerPage).Take(patientPerPage)
-                    .Select(p => new
-                    {
-                        Patient = p,
-                        Personal = context.PersonalDetails.Where(d => d.PatientID == p.PatientID).FirstOrDefault(),
-                        Contact = context.ContactDetails.Where(c => c.PatientID == p.PatientID).FirstOrDefault(),
-                        Visit = context.PatientVisits.Where(v => v.PatientID == p.PatientID).OrderByDescending(v => v.VisitDate).FirstOrDefault()
-                    }).ToList();
-                foreach (var row in rows)
+                var page = patients.OrderByDescending(p => p.DateUpdated).ThenByDescending(p => p.PatientID)
+                    .Skip((Math.Max(pageIndex, 1) - 1) * patientPerPage).Take(patientPerPage).ToList();
+                foreach (var patient in page)
                 {
+                    var row = new
+                    {
+                        Patient = patient,
+                        Personal = context.PersonalDetails.Where(d => d.PatientID == patient.PatientID).FirstOrDefault(),
+                        Contact = context.ContactDetails.Where(c => c.PatientID == patient.PatientID).FirstOrDefault(),
+                        Visit = context.PatientVisits.Where(v => v.PatientID == patient.PatientID).OrderByDescending(v => v.VisitDate).FirstOrDefault()
+                    };
                     var model = new PatientDetails
                     {
                         PatientID = row.Patient.PatientID,
@@ -134,16 +134,16 @@ namespace Dorvetec.Trinethra.Repositories.Db
             var list = new List<PatientVisitDataExportModel>();
             try
             {
-                var rows = visits.Select(v => new
+                foreach (var visit in visits.ToList())
                 {
-                    Visit = v,
-                    Patient = v.PatientIDFK,
-                    Personal = context.PersonalDetails.Where(d => d.PatientID == v.PatientID).FirstOrDefault(),
-                    Contact = context.ContactDetails.Where(c => c.PatientID == v.PatientID).FirstOrDefault(),
-                    History = context.MedicalHistory.Where(m => m.VisitID == v.VisitID).FirstOrDefault()
-                }).ToList();
-                foreach (var row in rows)
-                {
+                    var row = new
+                    {
+                        Visit = visit,
+                        Patient = context.Patients.Where(p => p.PatientID == visit.PatientID).First(),
+                        Personal = context.PersonalDetails.Where(d => d.PatientID == visit.PatientID).FirstOrDefault(),
+                        Contact = context.ContactDetails.Where(c => c.PatientID == visit.PatientID).FirstOrDefault(),
+                        History = context.MedicalHistory.Where(m => m.VisitID == visit.VisitID).FirstOrDefault()
+                    };
                     var model = new PatientVisitDataExportModel
                     {
                         PatientID = row.Patient.PatientID,

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using Dorvetec.Trinethra.Data;
+using AddMigrations = Dorvetec.Trinethra.Persistance.Migrations.AddMigrations;
+using Dorvetec.Trinethra.Repositories;
+using Dorvetec.Trinethra.Repositories.Db;
+using Dorvetec.Trinethra.Util;
+using Xunit;
+
+namespace Trinethra.Tests.Repositories
+{
+    /// <summary>
+    /// The repositories as the program joins them at start: migrate, set the context, register the repositories.
+    /// </summary>
+    public class RepositoryJobsTests
+    {
+        private static void Start()
+        {
+            AddMigrations.ApplyDatabaseMigrations("");
+            Repository.SetContext();
+            Repository.RegisterRepos();
+        }
+
+        private static void Result(object value)
+        {
+            AppDomain.CurrentDomain.SetData("result", Convert.ToString(value));
+        }
+
+        private static PatientDetails Register(string mrn, string firstName)
+        {
+            var patient = new PatientDetails { MRN = mrn, FirstName = firstName, LastName = "Rao", Gender = "F", Age = 40 };
+            return Resolver.Resolve<IPatientRepository>().Add(patient);
+        }
+
+        private static int NewVisit(PatientDetails patient)
+        {
+            patient.LatestVisit = DateTime.Now;
+            patient.LatestVisitPath = ImageUtil.CreateVisitPath();
+            return Resolver.Resolve<IPatientRepository>().AddVisit(patient);
+        }
+
+        [SQLiteFact]
+        public void DatabaseIsCreatedOnAnEmptyFileAndMigratedAgain()
+        {
+            CrossAppDomainDelegate job = () =>
+            {
+                Start();
+                var history = Repository.DataContext.Database.SqlQuery<string>("SELECT MigrationId FROM __MigrationHistory").ToList();
+                Result(history.Count + " " + history.Last() + " " + Repository.DataContext.StatusType.Count());
+            };
+            Assert.Equal("16 202601140625448_RGBSettings 11", TestDatabase.Run("migrate", job));
+            Assert.Equal("16 202601140625448_RGBSettings 11", TestDatabase.Run("migrate", job, fresh: false));
+        }
+
+        [SQLiteFact]
+        public void RegisteredPatientsAreFoundBySearchPageByPage()
+        {
+            string result = TestDatabase.Run("patients", () =>
+            {
+                Start();
+                for (int i = 0; i < 11; i++)
+                {
+                    Register("MRN" + i, "Asha" + i);
+                }
+                Register("OTHER", "Ravi");
+                var repo = Resolver.Resolve<IPatientRepository>();
+                var duplicate = Register("MRN3", "Again");
+                Result(string.Join(",", repo.GetSearchPatientListCount("Asha"), repo.GetPatientsByKey("Asha", 2, 10).Count,
+                    repo.GetPatientsByKey("MRN3", 1, 10).Single().FirstName, repo.GetPatientListCount(), repo.CountAllPatients(),
+                    duplicate == null, repo.GetPatientDetailsForVisitID(999) == null));
+            });
+            Assert.Equal("2,1,Asha3,2,12,True,True", result);
+        }
+
+        [SQLiteFact]
+        public void VisitsAreAddedAndListedInTheHistory()
+        {
+            string result = TestDatabase.Run("visits", () =>
+            {
+                Start();
+                var patient = Register("V1", "Meera");
+                int first = NewVisit(patient);
+                int second = NewVisit(patient);
+                var visits = Resolver.Resolve<IVisitRepository>().GetVisits(patient.PatientID);
+                var latest = Resolver.Resolve<IPatientRepository>().GetPatientDetailsForVisitID(second);
+                Result(string.Join(",", visits.Count, visits.Select(v => v.VisitID).Contains(first), latest.MRN, latest.LatestVisitId == second));
+            });
+            Assert.Equal("2,True,V1,True", result);
+        }
+
+        [SQLiteFact]
+        public void SettingsAreSavedAndReadBackForEachKey()
+        {
+            string result = TestDatabase.Run("settings", () =>
+            {
+                Start();
+                var settings = Resolver.Resolve<ISettingsRepository>();
+                settings.UpdateSettings(new AdvancedSettingsModel { Glare = 0.4, ProductCode = "NEOHD" }, "advanced");
+                settings.UpdateSettings(new DhpConfigurationModel { EnableDHP = true, Address = "http://127.0.0.1:8080" }, "dhpsettings");
+                settings.UpdateSettings(new DicomStoreModel { }, "dicomstoresettings");
+                settings.UpdateSettings(new EmailSettings { PatientMailSubject = "Report" }, "email");
+                settings.UpdateSettings(new PrintSettings { RedValue = 40, Brightness = 55 }, "PrintSettings");
+                settings.UpdateSettings(new ImagerSettings { }, "ImageSettings");
+                Result(string.Join(",", settings.GetAdvancedSettings().Glare, settings.GetDhpSettings().Address, settings.GetDicomStoreSettings() != null,
+                    settings.GetEmailSettings().PatientMailSubject, settings.GetPrintSettings().Brightness, settings.GetImagingSettings() != null,
+                    Resolver.Resolve<IReportRepository>().GetPrintSettings().RedValue));
+            });
+            Assert.Equal("0.4,http://127.0.0.1:8080,True,Report,55,True,40", result);
+        }
+
+        [SQLiteFact]
+        public void AnEditLeavesItsAuditTrail()
+        {
+            string result = TestDatabase.Run("audit", () =>
+            {
+                Start();
+                var patient = Register("E1", "Nila");
+                NewVisit(patient);
+                patient.FirstName = "Neela";
+                Resolver.Resolve<IPatientRepository>().Update(patient);
+                var trail = Resolver.Resolve<ISettingsRepository>().GetSavedAuditTrail().Single(t => t.ColumnName == "FirstName");
+                Result(trail.TableName + "," + trail.OldValue + "," + trail.NewValue);
+            });
+            Assert.Equal("PersonalDetails,Nila,Neela", result);
+        }
+    }
+}
