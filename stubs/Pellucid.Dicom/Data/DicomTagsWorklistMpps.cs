@@ -19,10 +19,7 @@ namespace Pellucid.Dicom
         public const uint PerformedProcedureTypeDescription = 0x00400255;
         public const uint PerformedProtocolCodeSequence = 0x00400260;
         public const uint ProcedureCodeSequence = 0x00081032;
-        public const uint ReferencedImageSequence = 0x00081140;
         public const uint ReferencedNonImageCompositeSopInstanceSequence = 0x00400220;
-        public const uint PerformingPhysiciansName = 0x00081050;
-        public const uint OperatorsName = 0x00081070;
         public const uint ArchiveRequested = 0x0040A16A;
         public const uint RequestingService = 0x00321033;
         public const uint ImagingServiceRequestComments = 0x00402400;

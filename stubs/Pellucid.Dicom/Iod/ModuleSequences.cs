@@ -2,10 +2,8 @@
 // name. Each wraps one sequence item; the file writer adds the items of the ones it is given.
 namespace Pellucid.Dicom.Iod.Sequences
 {
-    public abstract class ModuleSequenceItem
+    public abstract class ModuleSequenceItem : SequenceIodBase
     {
-        public DicomSequenceItem DicomSequenceItem { get; } = new DicomSequenceItem();
-
         protected string Get(uint tag)
         {
             return DicomSequenceItem[tag].GetString(0, string.Empty);
@@ -157,20 +155,6 @@ namespace Pellucid.Dicom.Iod.Sequences
     {
     }
 
-    public class ReferencedInstanceSequenceIod : ModuleSequenceItem
-    {
-        public string ReferencedSopClassUid
-        {
-            get { return Get(DicomTags.ReferencedSopClassUid); }
-            set { Set(DicomTags.ReferencedSopClassUid, value); }
-        }
-
-        public string ReferencedSopInstanceUid
-        {
-            get { return Get(DicomTags.ReferencedSopInstanceUid); }
-            set { Set(DicomTags.ReferencedSopInstanceUid, value); }
-        }
-    }
 }
 
 namespace Pellucid.Dicom.Iod.Modules

@@ -4,12 +4,6 @@ namespace Pellucid.Dicom
 {
     public partial class DicomMessage
     {
-        public string AffectedSopInstanceUid
-        {
-            get { return CommandSet[DicomTags.AffectedSopInstanceUid].GetString(0, string.Empty); }
-            set { CommandSet[DicomTags.AffectedSopInstanceUid].SetStringValue(value); }
-        }
-
         public string RequestedSopClassUid
         {
             get { return CommandSet[DicomTags.RequestedSopClassUid].GetString(0, string.Empty); }
@@ -21,17 +15,10 @@ namespace Pellucid.Dicom
             get { return CommandSet[DicomTags.RequestedSopInstanceUid].GetString(0, string.Empty); }
             set { CommandSet[DicomTags.RequestedSopInstanceUid].SetStringValue(value); }
         }
-
-        public DicomPriority Priority
-        {
-            get { return (DicomPriority)CommandSet[DicomTags.Priority].GetUInt16(0, 0); }
-            set { CommandSet[DicomTags.Priority].SetUInt16(0, (ushort)value); }
-        }
     }
 
     public partial class SopClass
     {
-        public static readonly SopClass ModalityWorklistInformationModelFind = Register("Modality Worklist Information Model - FIND", "1.2.840.10008.5.1.4.31");
         public static readonly SopClass ModalityPerformedProcedureStepSopClass = Register("Modality Performed Procedure Step SOP Class", "1.2.840.10008.3.1.2.3.3");
     }
 }

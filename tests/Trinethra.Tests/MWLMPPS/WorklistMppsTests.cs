@@ -62,7 +62,7 @@ namespace Trinethra.Tests.MWLMPPS
         {
             var received = new List<DicomMessage>();
             int mppsPort = DcmtkPeer.FreePort();
-            using (var scp = new DicomListener(IPAddress.Loopback, mppsPort, "MPPS", new[] { SopClass.ModalityPerformedProcedureStepSopClass }, (a, pcid, request) =>
+            var scp = new Pellucid.Dicom.Network.Scp.DicomListener("MPPS", mppsPort, new[] { new Pellucid.Dicom.Network.Scp.SupportedSop { SopClass = SopClass.ModalityPerformedProcedureStepSopClass } }, (a, pcid, request) =>
             {
                 lock (received)
                 {
@@ -74,8 +74,8 @@ namespace Trinethra.Tests.MWLMPPS
                 response.AffectedSopClassUid = SopClass.ModalityPerformedProcedureStepSopClass.Uid;
                 response.AffectedSopInstanceUid = request.CommandField == DicomCommandField.NCreateRequest ? request.AffectedSopInstanceUid : request.RequestedSopInstanceUid;
                 response.Status = DicomStatus.Success;
-                return response;
-            }))
+                a.SendMessage(pcid, response);
+            });
             using (var peer = new DcmtkPeer("wlmscpfs", "-dfp " + worklists))
             {
                 scp.Start();
@@ -104,6 +104,7 @@ namespace Trinethra.Tests.MWLMPPS
                 var steps = (DicomAttributeSQ)create.DataSet[DicomTags.ScheduledStepAttributesSequence];
                 Assert.Equal("ACC1001", steps[0][DicomTags.AccessionNumber].ToString());
                 Assert.Equal("SPS1001", steps[0][DicomTags.ScheduledProcedureStepId].ToString());
+                scp.Stop();
             }
         }
 
