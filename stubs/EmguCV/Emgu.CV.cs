@@ -37,6 +37,11 @@ namespace Emgu.CV
 
         public OpenCvSharp.Mat CvMat { get; private set; }
 
+        public IntPtr DataPointer
+        {
+            get { return CvMat.Data; }
+        }
+
         public void Dispose()
         {
             CvMat.Dispose();

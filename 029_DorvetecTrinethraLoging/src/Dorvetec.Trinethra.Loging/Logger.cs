@@ -57,7 +57,7 @@ namespace Dorvetec.Trinethra.Loging
             }
         }
 
-        public static void LogWarning(string warningMessage, Exception ex)
+        public static void LogWarning(string warningMessage, Exception ex = null)
         {
             try
             {

@@ -84,6 +84,8 @@ namespace Dorvetec.Trinethra.Base
         TearMeniscusAnalysis = TearMeniscus,
         LipidLayerInterferometer = LipidInterference,
         MeibomianGlandAnalysis = MieBo,
-        MontagePage = Mosaic
+        MontagePage = Mosaic,
+        FundusReviewPageC1 = AGA,
+        FundusReviewPageC2 = LMA
     }
 }

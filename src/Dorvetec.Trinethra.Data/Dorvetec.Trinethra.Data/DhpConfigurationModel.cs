@@ -3,7 +3,7 @@ namespace Dorvetec.Trinethra.Data
     /// <summary>
     /// Tele-ophthalmology (DHP) server settings kept as JSON in the network configurations.
     /// </summary>
-    public class DhpConfigurationModel
+    public partial class DhpConfigurationModel
     {
         public int NetworkConfigurationID { get; set; }
         public bool EnableDHP { get; set; }

@@ -11,7 +11,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
     /// <summary>
     /// Visits of a patient: history, clinical fields, report and export state, FA timer.
     /// </summary>
-    public class VisitRepository : IVisitRepository
+    public partial class VisitRepository : IVisitRepository
     {
         private TrinethraDbContext context;
 

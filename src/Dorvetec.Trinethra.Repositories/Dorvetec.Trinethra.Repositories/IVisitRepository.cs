@@ -12,6 +12,7 @@ namespace Dorvetec.Trinethra.Repositories
         PatientVisitDetails GetVisitInfo(int visitID, int patientID);
         PatientVisitDetails GetVisitReportInfoByVisitID(int visitID);
         List<Visit> GetVisits(int patientID);
+        List<StudyVisitModel> GetPatientVisitsByPatientID(int patientID);
         void UpdateExportStatus(int visitID, string status);
         void UpdateVisitStatus(int visitID, bool active);
         int GetVisitTimerStatus(int visitID);

@@ -88,7 +88,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.TeleMode
             CancelCommand = new RelayCommand(CancelState);
             UpgradeCommand = new RelayCommand(TriggerUpgrade);
             ResetCommand = new RelayCommand(ResetIqaValues);
-            DeviceData = ApplicationData.CurrentDeviceData;
+            DeviceData = (DeviceModel)ApplicationData.CurrentDeviceData;
             if (deviceData != null && deviceData.DeviceNumber != null)
             {
                 string id = deviceData.DeviceNumber;

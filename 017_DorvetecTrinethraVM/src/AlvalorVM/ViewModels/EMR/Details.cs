@@ -4,15 +4,12 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
     using Base;
     using Data;
     using EMR;
-    using EMR.OctScreens;
     using Dorvetec.Trinethra.Loging;
     using Dorvetec.Trinethra.Repositories;
     using Dorvetec.Trinethra.Resources;
-    using Dorvetec.Trinethra.Resources.Admin;
     using Dorvetec.Trinethra.Resources.UiElements;
     using Dorvetec.Trinethra.Util;
     using Dorvetec.Trinethra.Validation;
-    using Messenger;
     using Newtonsoft.Json;
     using Repositories.Db;
     using System;

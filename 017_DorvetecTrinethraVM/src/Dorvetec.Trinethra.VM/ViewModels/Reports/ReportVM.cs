@@ -1318,7 +1318,6 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
             PdfDocument document = PdfReader.Open(dest, "some text");
             PdfSecuritySettings securitySettings = document.SecuritySettings;
             securitySettings.UserPassword = GenerateReportPassword();
-            securitySettings.PermitAccessibilityExtractContent = false;
             securitySettings.PermitAnnotations = false;
             securitySettings.PermitAssembleDocument = false;
             securitySettings.PermitExtractContent = false;

@@ -135,7 +135,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
         public About()
         {
             UpgradeLicenseCommand = new RelayCommand(UpgradeExistingLicense);
-            DeviceData = ApplicationData.CurrentDeviceData;
+            DeviceData = (DeviceModel)ApplicationData.CurrentDeviceData;
             if (DeviceData != null && DeviceData.DeviceNumber != null)
             {
                 string deviceNumber = DeviceData.DeviceNumber;

@@ -16,7 +16,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
     using Microsoft.SqlServer.Management.Common;
     using Microsoft.SqlServer.Management.Smo;
     using Microsoft.Win32;
-    using System.Data.SqlClient;
+    using Microsoft.Data.SqlClient;
     using System.IO;
     using System.IO.Compression;
     using Dorvetec.Trinethra.Validation;

@@ -1,5 +1,4 @@
 using Dorvetec.Trinethra.Base;
-using Dorvetec.Trinethra.Base.DataWrapper;
 using Dorvetec.Trinethra.Com;
 using Dorvetec.Trinethra.Data;
 using Dorvetec.Trinethra.Loging;

@@ -93,6 +93,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 int readCount = 0;
                 using (reader)
                 {
+                    reader.Read(); reader.ReadHeader();
                     while (reader.Read())
                     {
                         var patient = new PatientDetails();
@@ -100,7 +101,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         var mandatoryId = false;
                         var mandatoryIdHasData = false;
                         var mandatoryfirstName = false;
-                        foreach (var item in reader.FieldHeaders)
+                        foreach (var item in reader.Context.HeaderRecord)
                         {
                             // preparing the string by removing all the spaces and making the string to lowercase to prevent user misspelling field headers
                             prepareString = item.Trim().Replace(" ", "").ToLower();
@@ -128,7 +129,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                             #region Import Patient Details to patientObj
                             if (mandatoryId && mandatoryIdHasData && mandatoryfirstName)
                             {
-                                foreach (var headerText in reader.FieldHeaders)
+                                foreach (var headerText in reader.Context.HeaderRecord)
                                 {
                                     // preparing the string by removing all the spaces and making the string to lowercase to prevent user misspelling field headers
                                     prepareString = headerText.Trim().Replace(" ", "").ToLower();
@@ -213,7 +214,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         }
                         catch (Exception ex)
                         {
-                            failedToExportRows.Add(reader.Row.ToString());
+                            failedToExportRows.Add(reader.Context.Row.ToString());
                             Logger.LogError("Error while importing patient details", ex);
                             continue;
                         }
