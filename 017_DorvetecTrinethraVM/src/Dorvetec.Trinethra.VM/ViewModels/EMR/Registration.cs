@@ -467,8 +467,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     Patient = repo.Add(Patient);
                     if (patient != null)
                     {
-                        CreateNewVisit();
-                        return patient.PatientID;
+                        return CreateNewVisit();
                     }
                     else
                     {

@@ -2097,7 +2097,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 {
                     Task.Run(() =>
                     {
-                        dicomHelper.CreateDcmAndAddImagesToSpooler(patient, img, UploadStatusType.Pending, UploadStatusType.NeedToUpload);
+                        dicomHelper.CreateDcmAndAddImagesToSpooler(patient, retrivedData, UploadStatusType.Pending, UploadStatusType.NeedToUpload);
                     });
                 }
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
