@@ -9,7 +9,7 @@ namespace Dorvetec.Trinethra.DICM
     /// <summary>
     /// The identifiers of the C-FIND queries: matching keys with a value, return keys left empty.
     /// </summary>
-    public static class IOD
+    public static partial class IOD
     {
         #region -> Study Query
 

@@ -68,7 +68,18 @@ namespace Emgu.CV
             CvMat = mat;
         }
 
-        public OpenCvSharp.Mat CvMat { get; private set; }
+        /// <summary>
+        /// The pixels worked on: the region of interest when one is set, else the whole image.
+        /// </summary>
+        public OpenCvSharp.Mat CvMat
+        {
+            get { return roiMat ?? wholeMat; }
+            private set
+            {
+                wholeMat = value;
+                roiMat = null;
+            }
+        }
 
         public int Width
         {
@@ -125,11 +136,12 @@ namespace Emgu.CV
 
         public void Dispose()
         {
-            CvMat.Dispose();
+            roiMat?.Dispose();
+            wholeMat.Dispose();
         }
     }
 
-    public static class CvInvoke
+    public static partial class CvInvoke
     {
         public static void CLAHE(IInputArray src, double clipLimit, Size tileGridSize, IOutputArray dst)
         {
@@ -158,7 +170,7 @@ namespace Emgu.CV
 
 namespace Emgu.CV.Structure
 {
-    public struct Bgr : IColor
+    public partial struct Bgr : IColor
     {
         public int Dimension
         {
@@ -166,7 +178,7 @@ namespace Emgu.CV.Structure
         }
     }
 
-    public struct Gray : IColor
+    public partial struct Gray : IColor
     {
         public int Dimension
         {

@@ -14,7 +14,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools
         /// This method takes color image path as input, splits it into its channels, adds weights to the green
         /// and first channel and finally sums them to provide the blend view.
         /// </summary>
-        public static Bitmap GetBlendView(string ImagePath)
+        public static Bitmap GetBlendView(this string ImagePath)
         {
             var bgrImage1 = new Image<Bgr, Byte>(ImagePath);
             var BGRChannels = bgrImage1.Split();

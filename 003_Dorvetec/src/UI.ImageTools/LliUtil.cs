@@ -1,5 +1,3 @@
-using Dorvetec.Trinethra.Base.Download;
-using Dorvetec.Trinethra.Base.UIBase;
 using Dorvetec.Trinethra.Data;
 using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Resources;

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace Dorvetec.Trinethra.Repositories.Db
 {
-    public class ReviewRepository : IReviewRepository
+    public partial class ReviewRepository : IReviewRepository
     {
         TrinethraDbContext context;
         public ReviewRepository()

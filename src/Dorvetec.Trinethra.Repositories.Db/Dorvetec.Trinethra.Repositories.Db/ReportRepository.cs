@@ -91,9 +91,9 @@ namespace Dorvetec.Trinethra.Repositories.Db
             return new SettingsRepository().GetEmailSettings();
         }
 
-        public IEnumerable<ImageDetails> GetImagesForReport(int patientID, int visitID)
+        public List<ImageDetails> GetImagesForReport(int patientID, int visitID)
         {
-            return new ReviewRepository().GetAllImageDetails(visitID).Where(i => i.AddInReport && !i.IsDeleted);
+            return new ReviewRepository().GetAllImageDetails(visitID).Where(i => i.AddInReport && !i.IsDeleted).ToList();
         }
 
         public ReportData GetReportContentData(int patientID, int visitID)

@@ -15,7 +15,7 @@ namespace Dorvetec.Trinethra.Repositories
         void AddUpdatePrintSettings(PrintSettings printSettings);
         PrintSettings GetPrintSettings();
         EmailSettings GetEmailSettings();
-        IEnumerable<ImageDetails> GetImagesForReport(int patientID, int visitID);
+        List<ImageDetails> GetImagesForReport(int patientID, int visitID);
         ReportData GetReportContentData(int patientID, int visitID);
     }
 }

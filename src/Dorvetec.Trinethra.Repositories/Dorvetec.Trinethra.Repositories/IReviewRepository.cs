@@ -39,6 +39,7 @@ namespace Dorvetec.Trinethra.Repositories
         int? GetAge(int PatientID);
         List<ImageDetails> GetImageDetails(int visitID);
         List<ImageDetails> GetAllImageDetails(int visitID);
+        List<ImageDetails> GetAllImageDetails(string visitPath);
         void Remove(ImageDetails image);
         bool Update(ImageDetails image);
         void MarkImageForReport(ImageDetails image);

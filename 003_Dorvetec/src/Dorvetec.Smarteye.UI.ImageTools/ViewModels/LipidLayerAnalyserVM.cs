@@ -15,7 +15,6 @@ using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Resources;
 using Dorvetec.Trinethra.Resources.ImageToolBase;
 using Dorvetec.Trinethra.Resources.UiElements;
-using Dorvetec.Trinethra.UI.ImageTools.Util;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Web;
 

@@ -11,14 +11,11 @@ using Dorvetec.Trinethra.Resources;
 using Dorvetec.Trinethra.Resources.ImageToolBase;
 using Dorvetec.Trinethra.Resources.UiElements;
 using Dorvetec.Trinethra.UI.ImageTools.Views;
-using Dorvetec.Trinethra.Util.ExtensionMethods;
 using Dorvetec.Trinethra.Web;
 using System.Windows.Data;
 using System.Runtime;
 using Dorvetec.Trinethra.Util;
 
-using Dorvetec.Trinethra.Data.Messages;
-using Dorvetec.Trinethra.Web.Messages;
 using Task = System.Threading.Tasks.Task;
 using System.Windows.Controls.Primitives;
 using Emgu.CV;

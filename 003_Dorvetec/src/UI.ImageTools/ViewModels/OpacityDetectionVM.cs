@@ -325,7 +325,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
         private void DeleteOpacityValues()
         {
-            System.Windows.Forms.DialogResult selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No");
+            int selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No");
             if (selectedValue == 0)
             {
                 Image.IsEdited = false;
@@ -441,7 +441,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 || Math.Abs(Image.PupilROI.Width - oldImageToEdit.PupilROI.Width) > 1 || !Equals(Image.PupilROI.PointXY.X, oldImageToEdit.PupilROI.PointXY.X)
                 || !Equals(Image.PupilROI.PointXY.Y, oldImageToEdit.PupilROI.PointXY.Y))
                 {
-                    System.Windows.Forms.DialogResult selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No");
+                    int selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No");
                     if (selectedValue == 0)
                     {
                         OpacityDetectionAnnotator.SaveAnnotations(Image);

@@ -1,16 +1,12 @@
-using Dorvetec.Trinethra.AdditionalFeatures.Playback.BrightnessAndContrast;
 using Dorvetec.Trinethra.Base;
 using Dorvetec.Trinethra.Data;
 using Dorvetec.Trinethra.Repositories.Db;
 using Dorvetec.Trinethra.Resources;
-using Dorvetec.Trinethra.Resources.Gatekeeper;
 using Dorvetec.Trinethra.Resources.ImageToolBase;
 using Dorvetec.Trinethra.Resources.UiElements;
 using Dorvetec.Trinethra.UI.ImageTools.Views;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Util.Util;
-using Dorvetec.Trinethra.Web.API.Client;
-using Dorvetec.Trinethra.Web.Service.Communication;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

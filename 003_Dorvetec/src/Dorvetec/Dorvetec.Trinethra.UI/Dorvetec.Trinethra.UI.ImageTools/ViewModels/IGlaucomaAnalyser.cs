@@ -85,7 +85,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         /// Rotate 
         /// </summary>
         /// <param name="rotation">Type of Rotation</param>
-        void Rotate(GlaucomaAnalyser.RoatationType rotation);
+        void Rotate(Views.GlaucomaAnalyser.RoatationType rotation);
 
         /// <summary>
         /// Get canvas x value from image pixel value

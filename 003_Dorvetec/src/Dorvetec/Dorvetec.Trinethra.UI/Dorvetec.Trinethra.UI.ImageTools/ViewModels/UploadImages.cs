@@ -7,8 +7,6 @@ using Dorvetec.Trinethra.DICM.Data;
 using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Repositories.Db;
 using Dorvetec.Trinethra.Resources.UiElements;
-using Dorvetec.Trinethra.Resources.UiElements.Models;
-using Dorvetec.Trinethra.UI.ImageTools.Models;
 using Dorvetec.Trinethra.UI.ImageTools.ViewModels;
 using Dorvetec.Trinethra.Util;
 using System;
@@ -20,9 +18,6 @@ using Dorvetec.Trinethra.UI.ImageTools.Views;
 using Dorvetec.Trinethra.Resources.ImageToolBase;
 using System.Windows;
 using Dorvetec.Trinethra.UI.ImageTools.ImageToolsPopup;
-using static Dorvetec.Trinethra.Util.ApplicationSetting;
-using static Dorvetec.Trinethra.UI.ImageTools.ViewModels.ReportViewVM;
-using Dorvetec.Trinethra.Resources.PluginPatterns;
 using System.Windows.Data;
 
 namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
@@ -133,7 +128,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 filterSelection = value;
                 OnPropertyChanged("FilterSelectedItem");
                 CloseChildWindow();
-                Images = Util.UIImageToolsUtil.FilterItem(this.filterSelection, this.patient.LatestVisitId);
+                Images = UIImageToolsUtil.FilterItem(this.filterSelection, this.patient.LatestVisitId);
                 SelectMarkedImages();
             }
         }
@@ -319,7 +314,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                     bool isUpload = UploadImagesForDhp();
                     if (isUpload)
                     {
-                        if (activeTimer.CheckForActiveTimerStatusForVisit(patient.LatestVisitId) is Enums.ActiveTimerStatus.OPEN)
+                        if (activeTimer.CheckForActiveTimerStatusForVisit(patient.LatestVisitId) == (int)ActiveTimer.TimerState.RUNNING)
                         {
                             activeTimer.StopTimer(patient.PatientID, patient.LatestVisitId);
                         }

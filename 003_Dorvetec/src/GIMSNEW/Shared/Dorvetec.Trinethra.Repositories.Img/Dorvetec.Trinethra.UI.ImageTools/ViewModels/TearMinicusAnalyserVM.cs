@@ -15,7 +15,6 @@ using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Resources;
 using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Resources.UiElements;
-using Dorvetec.Trinethra.Repositories.Imaging;
 using Dorvetec.Trinethra.Web;
 using System.Collections;
 using Emgu.CV;
@@ -24,7 +23,6 @@ using Binding = System.Windows.Data.Binding;
 using Path = System.IO.Path;
 using Dorvetec.Trinethra.Resources.ImageToolBase;
 using Point = System.Windows.Point;
-using static Dorvetec.Trinethra.Resources.ImageToolBase.ToolTypes;
 using Color = System.Windows.Media.Color;
 
 namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
