@@ -590,7 +590,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                         tempJpegImagePaths = new string[SelectedImages.Count];
                         for (int i = 0; i < SelectedImages.Count; i++)
                         {
-                            if (System.IO.Path.GetExtension(SelectedImages[i].FilePath) != ".Jpeg")
+                            if (!string.Equals(System.IO.Path.GetExtension(SelectedImages[i].FilePath), ".Jpeg", StringComparison.OrdinalIgnoreCase))
                             {
                                 string tempJpegImagePath = ConvertToJpeg(SelectedImages[i].FilePath);
                                 if (!string.IsNullOrEmpty(tempJpegImagePath))
@@ -611,7 +611,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                         tempJpegImagePaths = new string[Images.Count];
                         for (int i = 0; i < Images.Count; i++)
                         {
-                            if (System.IO.Path.GetExtension(Images[i].FilePath) != ".Jpeg")
+                            if (!string.Equals(System.IO.Path.GetExtension(Images[i].FilePath), ".Jpeg", StringComparison.OrdinalIgnoreCase))
                             {
                                 string tempJpegImagePath = ConvertToJpeg(Images[i].FilePath);
                                 if (!string.IsNullOrEmpty(tempJpegImagePath))

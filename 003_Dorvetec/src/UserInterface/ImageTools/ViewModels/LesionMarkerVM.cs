@@ -515,7 +515,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
                                     //extract the boundary element
 
-                                    Rectangle lesionBoundary = CvInvoke.BoundingRectangle(redLesionMask);
+                                    Rectangle lesionBoundary = CvInvoke.BoundingRectangle(array);
 
                                     Rectangle updatedROI = redLesionMask.ROI;
 
@@ -599,7 +599,7 @@ DesktopAlertHelper.ShowDesktopAlert(Localizer.GetText("MESSAGE"), Localizer.GetT
                     foreach (LesionInfo lesionInfo in lesion)
                     {
                         overlayImg.ROI = Rectangle.Empty;
-                        var rect = new Rectangle(lesionInfo.boundary.X, lesionInfo.boundary.Y, lesionInfo.boundary.Width, lesionInfo.boundary.Height);
+                        var rect = new Rectangle(System.Convert.ToInt32(lesionInfo.mousePosition.X - boxSize / 2), System.Convert.ToInt32(lesionInfo.mousePosition.Y - boxSize / 2), boxSize, boxSize);
                         overlayImg.ROI = rect;
                         overlayImg.DrawPolyline(lesionInfo.listofPoints, true, new Bgr(190, 143, 0), 2, LineType.AntiAlias, 0);
 
