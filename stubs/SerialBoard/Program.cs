@@ -15,6 +15,11 @@ namespace SerialBoard
     {
         public static void Main(string[] args)
         {
+            if (args.Length > 1 && args[0] == "--host")
+            {
+                Host.Run(args[1], args.Skip(2).ToArray());
+                return;
+            }
             var known = new[] { typeof(Commands), typeof(HIDReports) }
                 .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static))
                 .Where(f => f.FieldType == typeof(string))
@@ -23,8 +28,6 @@ namespace SerialBoard
             using (var port = new SerialPort(args[0], args.Length > 1 ? int.Parse(args[1]) : 9600))
             {
                 port.ReadTimeout = SerialPort.InfiniteTimeout;
-                // A pseudo-terminal takes no modem-control ioctl: with RTS/CTS handshake Mono leaves the RTS line alone.
-                port.Handshake = Handshake.RequestToSend;
                 port.Open();
                 Console.WriteLine("READY " + args[0]);
                 var frame = new byte[8];
