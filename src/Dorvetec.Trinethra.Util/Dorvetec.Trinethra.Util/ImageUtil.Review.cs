@@ -13,58 +13,11 @@ using Microsoft.Win32;
 namespace Dorvetec.Trinethra.Util
 {
     /// <summary>
-    /// Review, report and export helpers: brightness/contrast by curve, masks, FA time stamp, EXIF, names and texts.
+    /// Review, report and export helpers: white masks, FA time stamp, EXIF, names and texts.
     /// </summary>
     public static partial class ImageUtil
     {
         private const int UserCommentTag = 37510;
-
-        /// <summary>
-        /// Raw 24-bit pixels (as <see cref="BitmapToByteArray"/>) of the bitmap through a tone curve through the points
-        /// (0..255 in, 0..255 out), then brightness (added) and contrast (percent, about mid grey).
-        /// </summary>
-        public static byte[] CalculateAndApplyLUT(Point[] curve, int brightness, int contrast, Bitmap bitmap)
-        {
-            var points = curve.OrderBy(p => p.X).ToArray();
-            var lut = new byte[256];
-            double factor = (100.0 + contrast) / 100.0;
-            for (int i = 0; i < 256; i++)
-            {
-                int k = 1;
-                while (k < points.Length - 1 && points[k].X < i)
-                {
-                    k++;
-                }
-                Point a = points[k - 1], b = points[k];
-                double y = b.X == a.X ? b.Y : a.Y + (double)(i - a.X) * (b.Y - a.Y) / (b.X - a.X);
-                y = (y + brightness - 128) * factor + 128;
-                lut[i] = (byte)Math.Max(0, Math.Min(255, Math.Round(y)));
-            }
-            byte[] pixels = BitmapToByteArray(bitmap, 0, 0);
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                pixels[i] = lut[pixels[i]];
-            }
-            return pixels;
-        }
-
-        /// <summary>
-        /// Capture mask of the image's resolution ("20" high resolution, "1" one megapixel, else standard) and mode,
-        /// as raw pixels; null where the product keeps no mask.
-        /// </summary>
-        public static byte[] InitMaskForBcs(string resolution, CaptureModes captureMode, ImageTypes imageType)
-        {
-            string mask;
-            if (captureMode == CaptureModes.CORNEA || imageType == ImageTypes.CORNEA)
-            {
-                mask = resolution == "1" ? ImageBuffers.CaptureMask_Cornea_OneMp : ImageBuffers.CaptureMask_Cornea;
-            }
-            else
-            {
-                mask = resolution == "20" ? ImageBuffers.CaptureMaskHighRes : ImageBuffers.CaptureMask;
-            }
-            return string.IsNullOrEmpty(mask) ? null : GetByteArrayFromPath(mask);
-        }
 
         /// <summary>
         /// White mask from a capture mask: white where the mask is dark (outside the field of view), black inside.
@@ -180,47 +133,6 @@ namespace Dorvetec.Trinethra.Util
         {
             string visit = Path.GetFileName((visitPath ?? string.Empty).TrimEnd('\\', '/'));
             return string.Format("{0}_{1}_{2}_{3}_{4}", visit, imageType, focus, laterality, number);
-        }
-
-        /// <summary>
-        /// Text of an image's capture mode shown in review and sent with uploads.
-        /// </summary>
-        public static string SetCaptureModeText(ImageTypes imageType, CaptureModes captureMode, ImageAllignmentModes focus)
-        {
-            switch (imageType)
-            {
-                case ImageTypes.External:
-                case ImageTypes.Cornea:
-                    return "Cornea";
-                case ImageTypes.Fundus:
-                case ImageTypes.OCUPOC:
-                case ImageTypes.LiveCrop:
-                case ImageTypes.QACrop:
-                    return captureMode == CaptureModes.Montage || captureMode == CaptureModes.MONTAGE ? "Montage" : "Retina";
-                case ImageTypes.TearFilm:
-                    return "Tear film";
-                case ImageTypes.Optomap:
-                case ImageTypes.Redfree:
-                case ImageTypes.LiveRedFree:
-                    return "Redfree";
-                case ImageTypes.MGD:
-                case ImageTypes.Meibomian:
-                    if (focus == ImageAllignmentModes.Lower_Meibomiun_gland)
-                    {
-                        return "Meibomian lower gland";
-                    }
-                    if (focus == ImageAllignmentModes.Upper_Meibomiun_gland)
-                    {
-                        return "Meibomian upper gland";
-                    }
-                    return "Meibomian gland";
-                case ImageTypes.Sclera:
-                    return "Sclera";
-                case ImageTypes.TearMeniscus:
-                    return "Tear Miniscus";
-                default:
-                    return string.Empty;
-            }
         }
 
         public static string SetResolutionText(string resolution)
