@@ -43,6 +43,7 @@ namespace Dorvetec.Trinethra.Base
             { Pages.ImagingPage, "ImagerVM" },
             { Pages.ImagingSettings, "Imaging" },
             { Pages.AdvancedSettings, "Advanced" },
+            { Pages.DepartmentSettings, "Service" },
             { Pages.EmailSettings, "Email" },
             { Pages.CompareImages, "CompareImagesVM" },
             { Pages.ExtractVideoFrames, "ExtractVideoFramesVM" },

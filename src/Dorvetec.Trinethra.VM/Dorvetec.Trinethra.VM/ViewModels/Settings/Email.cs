@@ -29,6 +29,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             reportRepo = Resolver.Resolve<IReportRepository>();
             RegisterEmailCommand = new RelayCommand(RegisterEmail);
             LoadSettings();
+            BeginEdit();
         }
 
         public RelayCommand RegisterEmailCommand { get; private set; }

@@ -22,6 +22,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
         {
             repo = Resolver.Resolve<ISettingsRepository>();
             LoadSettings();
+            BeginEdit();
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Dorvetec.Trinethra.UI.ViewModels.EMR;
+using Details = Dorvetec.Trinethra.VM.ViewModels.EMR.Details;
 using Dorvetec.Trinethra.Validation;
 
 namespace Dorvetec.Trinethra.UI.Views
