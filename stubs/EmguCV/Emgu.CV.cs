@@ -23,7 +23,7 @@ namespace Emgu.CV
         int Dimension { get; }
     }
 
-    public class Mat : IOutputArray, IDisposable
+    public partial class Mat : IOutputArray, IDisposable
     {
         public Mat()
         {

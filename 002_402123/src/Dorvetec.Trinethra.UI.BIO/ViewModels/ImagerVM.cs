@@ -13,6 +13,8 @@ using Dorvetec.Trinethra.Resources.ImageToolBase;
 using Dorvetec.Trinethra.Resources.UiElements;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.VM.ViewModels;
+using Dorvetec.Trinethra.VM.ViewModels.Imaging;
+using Dorvetec.Trinethra.UI.BIO.UserControls;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -555,7 +557,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
 
                 videoPath_BackUp = videoPath = $"{imagePath}{Path.DirectorySeparatorChar}{Guid.NewGuid().ToString()}.avi";
                 videoFrameCount = 0;
-                cam.Get("FrameRate", ref currentFrameRate);
+                cam.Get("FrameRate", out currentFrameRate);
                 if (Convert.ToInt32(currentFrameRate) <= 0) currentFrameRate = 15;
                 var videoframeRate = Convert.ToInt32(currentFrameRate);
                 int code = VideoWriter.Fourcc('M', 'J', 'P', 'G');
@@ -783,7 +785,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                     if (Autogain && frameCount % 5 == 0)
                     {
                         object analoggain = 0;
-                        cam.Get("analogGain", ref analoggain);
+                        cam.Get("analogGain", out analoggain);
                         AutoGainValue = Convert.ToInt32(analoggain).ToString();
                     }
                 }
@@ -1366,7 +1368,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                         Status = msg;
                         break;
                     case (int)PLAYER_STATE.PLAYER_IMAGESTREAM_CONNECTED:
-                        cam.Get("isPlaying", ref stream);
+                        cam.Get("isPlaying", out stream);
                         if (!(bool)stream)
                         {
                             ShowOverlay = false;

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Dorvetec.Trinethra.UI.BIO.ViewModels;
 using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.UI.BIO.UserControls;
+using Dorvetec.Trinethra.VM.ViewModels.Imaging;
 
 namespace Dorvetec.Trinethra.UI.BIO.Views
 {
