@@ -9,6 +9,7 @@ using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Resources;
 using Dorvetec.Trinethra.Resources.UiElements;
 using Dorvetec.Trinethra.UI.Views;
+using SplashScreen = Dorvetec.Trinethra.UI.Views.SplashScreen;
 using Dorvetec.Trinethra.VM.ViewModels;
 using log4net;
 using log4net.Config;
@@ -66,6 +67,8 @@ namespace Dorvetec.Trinethra.App
                 XmlConfigurator.Configure();
                 SetAppCulture();
                 CheckInstance();
+                if (myMutex == null)
+                    return;
                 Timeline.DesiredFrameRateProperty.OverrideMetadata(typeof(Timeline), new FrameworkPropertyMetadata
                 {
                     DefaultValue = 10

@@ -8,7 +8,6 @@ using Dorvetec.Trinethra.Repositories.Db;
 using Dorvetec.Trinethra.Resources.UiElements;
 using Dorvetec.Trinethra.UI.BIO.ViewModels;
 using Dorvetec.Trinethra.UI.ImageTools.ViewModels;
-using Dorvetec.Trinethra.UI.Views;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.VM.ViewModels;
 using Dorvetec.Trinethra.VM.ViewModels.EMR;
@@ -30,6 +29,7 @@ using System.Windows;
 using System.Windows.Threading;
 using UploadImages = Dorvetec.Trinethra.UI.ImageTools.ViewModels.UploadImages;
 using Settings = Dorvetec.Trinethra.VM.ViewModels.Settings.Settings;
+using NetworkConfigurations = Dorvetec.Trinethra.VM.ViewModels.Settings.NetworkConfigurations;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
 using Dorvetec.Trinethra.UI.ImageTools;
@@ -65,6 +65,7 @@ namespace Dorvetec.Trinethra.App
                 {
                     ShowMessage(Localizer.GetText("WRONG_APPLICATON_LAUNCH"));
                     System.Windows.Application.Current.Shutdown();
+                    return false;
                 }
             }
             else
@@ -359,6 +360,7 @@ namespace Dorvetec.Trinethra.App
         {
 
             ApplicationData.CurrentLicense = launchType;
+            ApplicationData.IsOem = launchType == LicenseType.Oemmode;
             try
             {
                 AddMigrations.ApplyDatabaseMigrations("");
@@ -382,6 +384,7 @@ namespace Dorvetec.Trinethra.App
             {
                 ShowMessage(Localizer.GetText("LICENSE_FILE_DOSENT_EXISTS"));
                 System.Windows.Application.Current.Shutdown();
+                return false;
             }
 
             Logger.LogInfo("Processing license start");
@@ -393,7 +396,7 @@ namespace Dorvetec.Trinethra.App
                     {
                         ShowMessage(Localizer.GetText("LICENSE_FILE_DOSENT_EXISTS"));
                         System.Windows.Application.Current.Shutdown();
-                        break;
+                        return false;
                     }
                 case LicenseStatus.NotActivated:
                     {
