@@ -13,7 +13,7 @@ using Microsoft.Win32;
 namespace Dorvetec.Trinethra.Util
 {
     /// <summary>
-    /// Review, report and export helpers: brightness/contrast by curve, masks, FA time stamp, EXIF, names and texts.
+    /// Review, report and export helpers: white masks, FA time stamp, EXIF, names and texts.
     /// </summary>
     public static partial class ImageUtil
     {
