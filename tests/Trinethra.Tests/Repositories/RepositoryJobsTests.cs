@@ -123,5 +123,24 @@ namespace Trinethra.Tests.Repositories
             });
             Assert.Equal("PersonalDetails,Nila,Neela", result);
         }
+
+        [SQLiteFact]
+        public void SpoolerRowsAreListedByTheirOpenStatus()
+        {
+            string result = TestDatabase.Run("spooler", () =>
+            {
+                Start();
+                var details = Newtonsoft.Json.JsonConvert.SerializeObject(new SpoolerImageDetails { MRN = "S1" });
+                Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 7, Details = details });
+                Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { DICOM_Status = 7, EHR_Status = 7, DorvetecCare_Status = 2, Details = details });
+                Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { DICOM_Status = 5, EHR_Status = 7, DorvetecCare_Status = 5 });
+                Repository.DataContext.SaveChanges();
+                var status = Resolver.Resolve<IStatusRepository>();
+                var dicom = status.GetDicomSpoolerDetails().Single();
+                var dhp = status.GetDhpSpoolerDetails().Single();
+                Result(string.Join(",", (int)dicom.DICOM_Status, dicom.Details.MRN, (int)dhp.DorvetecCare_Status, dhp.SpoolerID > dicom.SpoolerID));
+            });
+            Assert.Equal("1,S1,2,True", result);
+        }
     }
 }
