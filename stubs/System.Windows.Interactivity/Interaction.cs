@@ -61,6 +61,12 @@ namespace System.Windows.Interactivity
     {
         private readonly TriggerActionCollection actions = new TriggerActionCollection();
 
+        protected TriggerBase()
+        {
+            // The actions reach the element's DataContext through the trigger, as bindings on them need.
+            OnFreezablePropertyChanged(null, actions);
+        }
+
         public TriggerActionCollection Actions
         {
             get { return actions; }
