@@ -126,7 +126,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             set
             {
                 filterSelection = value;
-                OnPropertyChanged("FilterSelectedItem");
+                OnPropertyChanged("FilterSelection");
                 CloseChildWindow();
                 Images = UIImageToolsUtil.FilterItem(this.filterSelection, this.patient.LatestVisitId);
                 SelectMarkedImages();
