@@ -102,5 +102,10 @@ namespace Dorvetec.Trinethra.UI.BIO.Views
                     (this.DataContext as ImagerVM).SelectedImage = (Thumbnail)item;
                 }
         }
+
+        private void PopupLaterality_Click(object sender, RoutedEventArgs e)
+        {
+            (this.DataContext as ImagerVM).PopupLaterality = (sender as Button).Content.ToString();
+        }
     }
 }
