@@ -734,6 +734,18 @@ namespace Dorvetec.Trinethra.UI.Views
                 Logger.LogError("Error while selecting an image", ex);
             }
         }
+        private void AddInReport_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                reviewRepo.MarkImageForReport((ImageDetails)(sender as CheckBox).DataContext);
+                (this.DataContext as ReviewVM).MarkForReportUpdation();
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("Error while marking image for report", ex);
+            }
+        }
         public void GetSelectionTool(string tool)
         {
             if (tool == "ellipse" || tool == "arrow" || tool == "text")

@@ -1131,6 +1131,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
         private void ReviewLoaded()
         {
+            hasUIloaded = this.annotator == null ? false : true;
             try
             {
                 if (Images?.Count > 0)
@@ -1155,7 +1156,6 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
             {
                 Logger.LogError("Error while loading review", ex);
             }
-            hasUIloaded = this.annotator == null ? false : true;
         }
 
         private void InitImageData()
