@@ -44,7 +44,7 @@ namespace Trinethra.Tests.PingService
             }
         }
 
-        private static string ReadShared(string path)
+        internal static string ReadShared(string path)
         {
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))

@@ -14,25 +14,25 @@ namespace Trinethra.Tests.Repositories
     /// </summary>
     public class RepositoryJobsTests
     {
-        private static void Start()
+        internal static void Start()
         {
             AddMigrations.ApplyDatabaseMigrations("");
             Repository.SetContext();
             Repository.RegisterRepos();
         }
 
-        private static void Result(object value)
+        internal static void Result(object value)
         {
             AppDomain.CurrentDomain.SetData("result", Convert.ToString(value));
         }
 
-        private static PatientDetails Register(string mrn, string firstName)
+        internal static PatientDetails Register(string mrn, string firstName)
         {
             var patient = new PatientDetails { MRN = mrn, FirstName = firstName, LastName = "Rao", Gender = "F", Age = 40 };
             return Resolver.Resolve<IPatientRepository>().Add(patient);
         }
 
-        private static int NewVisit(PatientDetails patient)
+        internal static int NewVisit(PatientDetails patient)
         {
             patient.LatestVisit = DateTime.Now;
             patient.LatestVisitPath = ImageUtil.CreateVisitPath();

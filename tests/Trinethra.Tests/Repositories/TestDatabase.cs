@@ -42,7 +42,7 @@ namespace Trinethra.Tests.Repositories
             return Path.Combine(Path.GetTempPath(), "trinethra-db-" + name);
         }
 
-        public static string Run(string name, CrossAppDomainDelegate job, bool fresh = true)
+        public static string Run(string name, CrossAppDomainDelegate job, bool fresh = true, string data = null)
         {
             string folder = Folder(name);
             if (fresh && Directory.Exists(folder))
@@ -54,6 +54,7 @@ namespace Trinethra.Tests.Repositories
             File.WriteAllText(config, string.Format(Config, Path.Combine(folder, "trinethra.db"), Path.Combine(folder, "images")));
             // The domain stays loaded: unloading it with SQLite's native library in use brings Mono down.
             var domain = AppDomain.CreateDomain(name + Guid.NewGuid().ToString("N"), null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            domain.SetData("data", data);
             domain.DoCallBack(job);
             return (string)domain.GetData("result");
         }

@@ -1,11 +1,20 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Dorvetec.Trinethra.Dicm.Persistance.Data;
+using Dorvetec.Trinethra.Repositories;
+using Dorvetec.Trinethra.Repositories.Db;
 using Dorvetec.Trinethra.Spooler;
+using Dorvetec.Trinethra.Util;
 using Newtonsoft.Json;
+using Stubs.TeleServer;
+using Trinethra.Tests.PingService;
+using Trinethra.Tests.Repositories;
 using Xunit;
+using Data = Dorvetec.Trinethra.Data;
 
 namespace Trinethra.Tests.Spooler
 {
@@ -105,6 +114,82 @@ namespace Trinethra.Tests.Spooler
                 Assert.False(PacsConfig.IsPacsConfigured());
                 Assert.DoesNotContain("Echo Successfull..", log.Text);
             }
+        }
+
+        /// <summary>
+        /// What the program does before the spooler runs: migrates its database, saves the PACS and DHP settings,
+        /// registers a patient with a visit and queues the visit's DICOM file for both (data: PACS port|file).
+        /// </summary>
+        private static void QueueVisitImage()
+        {
+            string[] data = ((string)AppDomain.CurrentDomain.GetData("data")).Split('|');
+            RepositoryJobsTests.Start();
+            var settings = Resolver.Resolve<ISettingsRepository>();
+            settings.UpdateSettings(new Data.DicomStoreModel { LoaclAET = "TRINETHRA", ScpAET = "PACS", ScpAddress = "127.0.0.1", ScpPort = int.Parse(data[0]) }, "dicomstoresettings");
+            settings.UpdateSettings(new Data.DhpConfigurationModel { EnableDHP = true, UserName = "drrao", Password = "s3cret" }, "dhpsettings");
+            var patient = RepositoryJobsTests.Register("MRN42", "Jane");
+            int visit = RepositoryJobsTests.NewVisit(patient);
+            var details = new Data.SpoolerImageDetails { MRN = "MRN42", PatientID = patient.PatientID.ToString(), FullName = "Jane Rao", VisitLocation = patient.LatestVisitPath, FhTeleVisitDate = "1700000000", ImageType = "Retina", Laterality = "OD" };
+            Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { VisitID = visit, DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 1, DCMFile_Path = data[1], Details = JsonConvert.SerializeObject(details) });
+            Repository.DataContext.SaveChanges();
+            RepositoryJobsTests.Result(patient.LatestVisitPath);
+        }
+
+        private static void ReadQueue()
+        {
+            RepositoryJobsTests.Start();
+            var row = Repository.DataContext.Spooler.Single();
+            RepositoryJobsTests.Result(row.DICOM_Status + "," + row.DorvetecCare_Status + "," + Repository.DataContext.PatientVisits.Single(v => v.VisitID == row.VisitID).ReportName);
+        }
+
+        [SQLiteFact]
+        public void TheServiceSendsTheQueueToPacsAndTheVisitToTheDhpServerAndFetchesItsReport()
+        {
+            string file = CreateDicomFile("image3");
+            byte[] image = File.ReadAllBytes(file);
+            string received = Directory.CreateDirectory(Path.Combine(work, "received")).FullName;
+            string dhpCase = Directory.CreateDirectory(Path.Combine(work, "cases", "1700000000")).FullName;
+            // The DHP server's operator has put the case's diagnosis and report.
+            File.WriteAllText(Path.Combine(dhpCase, "diagnosis.json"), "{\"findingsRight\":\"Stage 1\",\"doctorName\":\"Dr Rao\"}");
+            File.WriteAllText(Path.Combine(dhpCase, "report.pdf"), "%PDF-1.4 report of case 1700000000");
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string log = Path.Combine(folder, "Logs", "SpoolerService.log");
+            string lockFile = Path.Combine(work, "spooler.lock");
+            string url = ConfigurationManager.OpenExeConfiguration(Path.Combine(folder, "SpoolerService_VantagePlusDigital.exe")).AppSettings.Settings["DhpServerURL"].Value;
+            File.Delete(log);
+            string text = "", visit;
+            using (var peer = new DcmtkPeer("storescp", "-aet PACS -od \"" + received + "\""))
+            using (new TeleServer(new Uri(url).Port, "drrao", "s3cret", Path.GetDirectoryName(dhpCase)))
+            {
+                visit = TestDatabase.Run("spooler-service", QueueVisitImage, data: peer.Port + "|" + file);
+                // Mono's file-backed registry (a folder of the test's own): HKLM\SOFTWARE\AlriVan\Trinethra ConnectionString names the database.
+                string key = Directory.CreateDirectory(Path.Combine(work, "registry", "LocalMachine", "software", "alrivan", "trinethra")).FullName;
+                File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"ConnectionString\" type=\"string\">Data Source="
+                    + Path.Combine(TestDatabase.Folder("spooler-service"), "trinethra.db") + ";Foreign Keys=True</value></values>");
+                var start = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + folder + " SpoolerService_VantagePlusDigital.exe") { UseShellExecute = false, WorkingDirectory = folder };
+                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(work, "registry");
+                using (Process.Start(start)) { }
+                try
+                {
+                    for (int i = 0; i < 300 && !text.Contains("Deleted dhp uploaded file"); i++)
+                    {
+                        Thread.Sleep(300);
+                        text = File.Exists(log) ? PingServiceTests.ReadShared(log) : "";
+                    }
+                }
+                finally
+                {
+                    Process.GetProcessById(int.Parse(File.ReadAllText(lockFile).Trim())).Kill();
+                }
+            }
+            Assert.Contains("spooler service started", text);
+            Assert.Contains("Deleted dhp uploaded file " + file, text);
+            Assert.Single(Directory.GetFiles(received));
+            Assert.Contains("\"manualMrn\":\"MRN42\"", File.ReadAllText(Path.Combine(dhpCase, "visit.json")));
+            Assert.Equal(image, File.ReadAllBytes(Path.Combine(dhpCase, "image3.dcm")));
+            Assert.True(File.Exists(Path.Combine(dhpCase, "complete")));
+            Assert.Equal("%PDF-1.4 report of case 1700000000", File.ReadAllText(Path.Combine(visit, "Report", "1700000000.pdf")));
+            Assert.Equal("2,9," + Path.Combine(visit, "Report"), TestDatabase.Run("spooler-service", ReadQueue, fresh: false));
         }
     }
 }
