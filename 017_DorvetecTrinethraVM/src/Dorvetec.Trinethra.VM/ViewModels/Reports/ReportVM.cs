@@ -991,6 +991,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                     TogglePreset();
                     break;
                 case "save":
+                    printPreset = printPreset ?? new PrintSettings();
                     printPreset.RedValue = defaultPresets[3].RedValue = red;
                     printPreset.GreenValue = defaultPresets[3].GreenValue = green;
                     printPreset.BlueValue = defaultPresets[3].BlueValue = blue;
@@ -2370,7 +2371,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                             tb = grid.Children[3] as TextBlock;
                             tb.Text = ReportContent.MarkedImages[index]?.OpacityText?.ToString();
                             tb = grid.Children[4] as TextBlock;
-                            if (ReportContent.MarkedImages[index]?.TextAnnotation.Count > 0)
+                            if (ReportContent.MarkedImages[index]?.TextAnnotation?.Count > 0)
                             {
                                 int asciiCode = 97;
                                 textAnnotations = Localizer.GetText("TEXT_ANNOTATIONS");
