@@ -108,8 +108,11 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }
                 return new ReportData
                 {
-                    HeaderText = template?.HeaderTextCenter,
-                    FooterText = template?.FooterCenterText,
+                    HeaderText = template?.HeaderTextLeft,
+                    HeaderLogo = template?.HeaderTextCenter,
+                    FooterText = template?.FooterLeftText,
+                    CustomReportName = template?.CustomReportName,
+                    isPasswordProtected = template?.IsPasswordProtection == true,
                     GenerationDate = DateTime.Now.ToString("dd-MM-yyyy HH:mm"),
                     Mrn = patient.MRN,
                     Gender = patient.Gender,

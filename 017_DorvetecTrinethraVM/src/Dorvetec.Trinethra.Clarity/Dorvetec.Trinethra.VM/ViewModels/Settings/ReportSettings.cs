@@ -285,6 +285,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             BrowseCommand = new RelayCommand(this.BrowseLocation);
             PreviewCommand = new RelayCommand(PreviewHeaderandFooter);
             HeaderImage = new RelayCommand<string>(HeaderImageSelection);
+            FooterImage = new RelayCommand<string>(HeaderImageSelection);
             PDFGenerateCommand = new RelayCommand(GeneratePdf);
             ReportTemplate = settingsRepository.GetSavedReportTemplates();
             if (ReportTemplate != null)
@@ -344,7 +345,11 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             openFileDialog.Filter = "Image file (*.png,*.jpg) |*.png;*.jpg";
             openFileDialog.ShowDialog();
 
-            if (!string.IsNullOrEmpty(openFileDialog.FileName))
+            if (!string.IsNullOrEmpty(openFileDialog.FileName) && obj == "footer")
+            {
+                FooterLeftImageSource = openFileDialog.FileName;
+            }
+            else if (!string.IsNullOrEmpty(openFileDialog.FileName))
             {
                 HeaderCenterImageSource = openFileDialog.FileName;
             }
