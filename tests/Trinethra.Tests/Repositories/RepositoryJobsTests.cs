@@ -98,14 +98,30 @@ namespace Trinethra.Tests.Repositories
                 settings.UpdateSettings(new AdvancedSettingsModel { Glare = 0.4, ProductCode = "NEOHD" }, "advanced");
                 settings.UpdateSettings(new DhpConfigurationModel { EnableDHP = true, Address = "http://127.0.0.1:8080" }, "dhpsettings");
                 settings.UpdateSettings(new DicomStoreModel { }, "dicomstoresettings");
-                settings.UpdateSettings(new EmailSettings { PatientMailSubject = "Report" }, "email");
+                settings.UpdateSettings(new EmailSettings { PatientMailSubject = "Report", Provider = "Gmail" }, "email");
                 settings.UpdateSettings(new PrintSettings { RedValue = 40, Brightness = 55 }, "PrintSettings");
                 settings.UpdateSettings(new ImagerSettings { }, "ImageSettings");
                 Result(string.Join(",", settings.GetAdvancedSettings().Glare, settings.GetDhpSettings().Address, settings.GetDicomStoreSettings() != null,
-                    settings.GetEmailSettings().PatientMailSubject, settings.GetPrintSettings().Brightness, settings.GetImagingSettings() != null,
+                    settings.GetEmailSettings().PatientMailSubject + settings.GetEmailSettings().Provider, settings.GetPrintSettings().Brightness, settings.GetImagingSettings() != null,
                     Resolver.Resolve<IReportRepository>().GetPrintSettings().RedValue));
             });
-            Assert.Equal("0.4,http://127.0.0.1:8080,True,Report,55,True,40", result);
+            Assert.Equal("0.4,http://127.0.0.1:8080,True,ReportGmail,55,True,40", result);
+        }
+
+        [SQLiteFact]
+        public void ReportContentCarriesTheSavedHeaderFooterAndName()
+        {
+            string result = TestDatabase.Run("report", () =>
+            {
+                Start();
+                var patient = Register("R1", "Uma");
+                int visit = NewVisit(patient);
+                var template = new ReportTemplate { HeaderTextLeft = "Clinic", HeaderTextCenter = "logo.png", FooterLeftText = "foot.png", CustomReportName = "MRN" };
+                Resolver.Resolve<ISettingsRepository>().UpdateSettings(template, "reportsetting");
+                var content = Resolver.Resolve<IReportRepository>().GetReportContentData(patient.PatientID, visit);
+                Result(string.Join(",", content.HeaderText, content.HeaderLogo, content.FooterText, content.CustomReportName, content.Mrn));
+            });
+            Assert.Equal("Clinic,logo.png,foot.png,MRN,R1", result);
         }
 
         [SQLiteFact]

@@ -368,6 +368,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 var dbSettings = context.EmailSettings.Where(c => c.EmailSettingsID == Config.EmailSettingsId).FirstOrDefault();
                 dbSettings = dbSettings != null ? dbSettings : new EmailSetting();
                 dbSettings.EmailSettingsID = Config.EmailSettingsId;
+                dbSettings.Provider = Config.Provider;
                 dbSettings.PatientMailSubject = Config.PatientMailSubject;
                 dbSettings.PatientMailBody = Config.PatientMailBody;
                 dbSettings.GmailSecretID = Config.GmailSecretID;
