@@ -40,7 +40,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             this.repo = Resolver.Resolve<ISettingsRepository>();
             this.ExportLogCommand = new RelayCommand(this.ExportLogs);
             this.BackupCommand = new RelayCommand(this.BackupData);
-            this.ToolsSettings = this.repo.GetSavedToolsConfigurtion();
+            this.ToolsSettings = this.repo.GetSavedToolsConfigurtion() ?? new ToolsSettingsModel();
+            this.BackupFeatureEnabled = true;
             if (this.ToolsSettings != null)
             {
                 this.BackupLocation = this.ToolsSettings.BackupLocation;
