@@ -79,7 +79,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.TeleMode
             isr = Resolver.Resolve<ISettingsRepository>();
             Imagersettings = isr.GetImagingSettings();
             AdvancedSetting = isr.GetAdvancedSettings();
-            PrintSettings = isr.GetPrintSettings();
+            PrintSettings = isr.GetPrintSettings() ?? new PrintSettings();
             AddProdCodeToAdvFilter();
             UpdatePrintValues();
             UpdateImagerValues();
