@@ -43,7 +43,9 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 row.CurrentWeight = visit.CurrentWeight;
                 row.Classification = visit.Classification;
                 row.Operator = visit.Operator;
+                row.Complaint = visit.Symptoms?.Complaint ?? row.Complaint;
                 row.DateUpdated = DateTime.Now;
+                SaveMedicalHistory(patientID, visit);
                 context.SaveChanges();
                 return row.VisitID;
             }
@@ -145,7 +147,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
         {
             try
             {
-                return visits.Select(v => new PatientVisitDetails
+                return ReadMedicalHistory(visits.Select(v => new PatientVisitDetails
                 {
                     VisitID = v.VisitID,
                     PatientID = v.PatientID,
@@ -173,8 +175,9 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     Operator = v.Operator,
                     ReadingDoctor = v.ReadingDoctor,
                     TimerStatus = v.TimerStatus,
+                    Symptoms = new SymptomsModel { Complaint = v.Complaint },
                     NoOfImages = context.Images.Where(i => i.VisitID == v.VisitID && i.IsDeleted == false).Count()
-                }).FirstOrDefault();
+                }).FirstOrDefault());
             }
             catch (Exception ex)
             {

@@ -89,6 +89,26 @@ namespace Trinethra.Tests.Repositories
         }
 
         [SQLiteFact]
+        public void AVisitIsSavedWithRefractionSymptomsAndSystemicIllnessAndReadBackWithThem()
+        {
+            string result = TestDatabase.Run("visithistory", () =>
+            {
+                Start();
+                var patient = Register("H1", "Kavya");
+                var history = new PatientVisitDetails { VisitID = NewVisit(patient), Symptoms = new SymptomsModel { Complaint = "Blurred vision", PainLeftYears = "2" }, SystemicIllness = new SystemicIllnessModel { BpSys = 130, BpDya = 85, DiabetesDuration = "5" }, OcularHistory = new OcularHistoryModel() };
+                history.OcularHistory.RefractionReadings.OD.S = -1.25;
+                history.OcularHistory.RefractionReadings.OS.A = 90;
+                history.OcularHistory.RefractionReadingsJson = Conversions.Jsonify(history.OcularHistory.RefractionReadings);
+                var visits = Resolver.Resolve<IVisitRepository>();
+                bool saved = visits.AddPatientHistory(patient.PatientID, history) > 0;
+                var read = visits.GetVisitInfo(history.VisitID, patient.PatientID);
+                Result(string.Join(",", saved, read.OcularHistory.RefractionReadings.OD.S, read.OcularHistory.RefractionReadings.OS.A, read.Symptoms.Complaint,
+                    read.Symptoms.PainLeftStatus, read.SystemicIllness.BpSys, read.SystemicIllness.BpDya, read.SystemicIllness.DiabetesStatus));
+            });
+            Assert.Equal("True,-1.25,90,Blurred vision,True,130,85,True", result);
+        }
+
+        [SQLiteFact]
         public void SettingsAreSavedAndReadBackForEachKey()
         {
             string result = TestDatabase.Run("settings", () =>
