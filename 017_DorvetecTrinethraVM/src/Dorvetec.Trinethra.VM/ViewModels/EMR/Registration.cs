@@ -223,6 +223,19 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
             }
         }
 
+        public override object Data
+        {
+            get { return Patient; }
+            set
+            {
+                if (value is PatientDetails)
+                {
+                    Patient = (PatientDetails)value;
+                    OnPropertyChanged("MRN");
+                }
+            }
+        }
+
         public override bool InTransaction { get; set; }
 
         private string selectedAgeType;
