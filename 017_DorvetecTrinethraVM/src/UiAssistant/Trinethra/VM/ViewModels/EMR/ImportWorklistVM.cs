@@ -232,7 +232,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     
                 }).ContinueWith(t =>
                 {
-                    OnPropertyChanged("Patients");
+                    Patients = new List<PatientDetails>(patients);
                 });
                 #endregion Fetch list from server
             }
