@@ -12,11 +12,11 @@ namespace Dorvetec.Trinethra.UI.Views
     /// </summary>
     public partial class FindingsView : UserControl
     {
-        Details SPVM;
+        VM.ViewModels.EMR.Details SPVM;
         public FindingsView()
         {
             InitializeComponent();
-            SPVM = this.DataContext as Details;
+            SPVM = this.DataContext as VM.ViewModels.EMR.Details;
         }
         private void EventSetter_OnHandler(object sender, RoutedEventArgs e)
         {

@@ -10,11 +10,11 @@ namespace Dorvetec.Trinethra.UI.Views
     /// </summary>
     public partial class Symptoms
     {
-        Details SPVM;
+        DetailsBaseVM SPVM;
         public Symptoms()
         {
             InitializeComponent();
-            SPVM = this.DataContext as Details;
+            SPVM = this.DataContext as DetailsBaseVM;
 
         }
 

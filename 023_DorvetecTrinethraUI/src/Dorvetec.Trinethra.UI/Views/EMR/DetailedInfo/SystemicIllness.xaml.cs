@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Details = Dorvetec.Trinethra.VM.ViewModels.EMR.Details;
+using Dorvetec.Trinethra.VM.ViewModels.EMR;
 using Dorvetec.Trinethra.Validation;
 
 namespace Dorvetec.Trinethra.UI.Views
@@ -12,11 +12,11 @@ namespace Dorvetec.Trinethra.UI.Views
     /// </summary>
     public partial class SystemicIllness : UserControl
     {
-        Details SPVM;
+        DetailsBaseVM SPVM;
         public SystemicIllness()
         {
             InitializeComponent();
-            SPVM = this.DataContext as Details;
+            SPVM = this.DataContext as DetailsBaseVM;
 
         }
 
