@@ -22,7 +22,8 @@ namespace Dorvetec.Trinethra.Base
         public static Action ClearActivePatient;
 
         /// <summary>
-        /// View model names registered with the resolver, where they differ from the page's name.
+        /// View model names registered with the resolver, where they differ from the page's name
+        /// or the page has other names (an enum value with several names has no one name of its own).
         /// </summary>
         public static readonly Dictionary<Pages, string> PageViewModels = new Dictionary<Pages, string>
         {
@@ -54,6 +55,12 @@ namespace Dorvetec.Trinethra.Base
             { Pages.AGA, "GlaucomaAnalyserVM" },
             { Pages.LMA, "LesionMarkerVM" },
             { Pages.TeleModeReviewPage, "OemImageHistoryViewModel" },
+            { Pages.Mosaic, "MosaicVM" },
+            { Pages.NetworkStatus, "NetworkStatus" },
+            { Pages.UploadImages, "UploadImages" },
+            { Pages.PatInfoScreen, "Symptoms" },
+            { Pages.PastHistoryScreen, "SystemicIllness" },
+            { Pages.RefractionScreen, "OcularInfo" },
         };
 
         public static BaseViewModel GetPage(Pages page)
