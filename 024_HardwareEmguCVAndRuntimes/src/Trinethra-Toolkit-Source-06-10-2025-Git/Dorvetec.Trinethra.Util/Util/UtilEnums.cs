@@ -207,13 +207,13 @@ namespace Dorvetec.Trinethra.Util
         Standard,
         TRINETHRA_SINGLE_CAM,
         TROPICL,
-        Trinethra,
         Trinethra3,
         Trinethra8,
         TrinethraHD,
         NEOHD = NeoHd,
         NEO_HD = NeoHd,
         NeoHD = NeoHd,
+        Trinethra = VPD,
     }
     public enum ImageTypeFilter
     {
