@@ -1085,7 +1085,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
 
                         case CustomPreSet.STANDARD:
                             FlashMode = FLASH_MODE.FLASH_NORMAL;
-                            cam.Set("preset", _preSet);
+                            cam.Set("preset", CustomPreSet.STANDARD_FUNDUS);
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 RenderedImage = new WriteableBitmap(ImageBuffers.LiveWidth, ImageBuffers.LiveHeight,
@@ -1239,7 +1239,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                         SelectedPreset = tool;
-                        cam.Set("userset", tool);
+                        cam.Set("preset", tool);
                         ShowPreSetPopUp = false;
                         if (tool == CustomPreSet.FA.ToString())
                         {

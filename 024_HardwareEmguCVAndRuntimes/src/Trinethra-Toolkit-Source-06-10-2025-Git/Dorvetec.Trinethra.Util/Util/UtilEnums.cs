@@ -559,7 +559,7 @@ namespace Dorvetec.Trinethra.Util
         PRESET3 = PRESET_3,
         PRESET4 = PRESET_4,
         PRESET5 = PRESET_5,
-        Preset_Three = PRESET_3,
+        Preset_Three = STANDARD,
     }
     public enum TimerState
     {
