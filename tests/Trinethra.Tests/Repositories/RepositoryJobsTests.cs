@@ -48,8 +48,8 @@ namespace Trinethra.Tests.Repositories
                 var history = Repository.DataContext.Database.SqlQuery<string>("SELECT MigrationId FROM __MigrationHistory").ToList();
                 Result(history.Count + " " + history.Last() + " " + Repository.DataContext.StatusType.Count());
             };
-            Assert.Equal("16 202601140625448_RGBSettings 11", TestDatabase.Run("migrate", job));
-            Assert.Equal("16 202601140625448_RGBSettings 11", TestDatabase.Run("migrate", job, fresh: false));
+            Assert.Equal("16 202601140625448_RGBSettings 10", TestDatabase.Run("migrate", job));
+            Assert.Equal("16 202601140625448_RGBSettings 10", TestDatabase.Run("migrate", job, fresh: false));
         }
 
         [SQLiteFact]

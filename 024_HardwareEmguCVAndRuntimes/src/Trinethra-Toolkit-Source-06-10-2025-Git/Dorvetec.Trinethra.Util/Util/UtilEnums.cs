@@ -124,7 +124,7 @@ namespace Dorvetec.Trinethra.Util
         [Description("REPORT_GENERATED")]
         REPORT_GENERATED = 9,
         Captured,
-        UploadPaused,
+        UploadPaused = RETRY,
         DHPDataPurged = PURGE,
         DHPDataUploadFail = ERROR,
         DHPDataUploaded = IN_PROGRESS,
