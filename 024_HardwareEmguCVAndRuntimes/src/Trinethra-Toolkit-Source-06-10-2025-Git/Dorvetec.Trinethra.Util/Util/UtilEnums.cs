@@ -284,7 +284,6 @@ namespace Dorvetec.Trinethra.Util
         ExternalFundus,
         FAF2,
         FLUORESCEIN,
-        FUNDUS,
         FUNDUS_MOSAIC,
         Fundus,
         Fundus_NoMydriatic,
@@ -297,7 +296,6 @@ namespace Dorvetec.Trinethra.Util
         Internal,
         InternalFundus,
         Iris,
-        Jpeg,
         Keratometry,
         Keratoscopy,
         LIPIDLAYER,
@@ -310,7 +308,6 @@ namespace Dorvetec.Trinethra.Util
         MI_SCALE,
         Macula,
         Montage,
-        Normal,
         Null,
         OCUPOC,
         OVERLAY,
@@ -323,7 +320,6 @@ namespace Dorvetec.Trinethra.Util
         RedCorona,
         TEAR,
         TOMOGRAPHY,
-        TOPCON,
         TearFilm,
         Torsion,
         TrinethraStudy,
@@ -343,6 +339,10 @@ namespace Dorvetec.Trinethra.Util
         TearM = TEAR_MINISCUS,
         TearMeniscus = TEAR_MINISCUS,
         TearMiniscus = TEAR_MINISCUS,
+        Normal = Internal,
+        FUNDUS = Internal,
+        TOPCON = Internal,
+        Jpeg = RETRO_ILLUMINATION,
 
     }
 
