@@ -31,7 +31,7 @@ namespace Dorvetec.Trinethra.Com
         Oemmode = 5,
         Hybrid = 6,
         EvalMode = 7,
-        Df = Standard
+        Df = StandAlone
     }
 
     public enum ErrorCode
