@@ -124,7 +124,7 @@ namespace Dorvetec.Trinethra.Util
         [Description("REPORT_GENERATED")]
         REPORT_GENERATED = 9,
         Captured,
-        UploadPaused,
+        UploadPaused = RETRY,
         DHPDataPurged = PURGE,
         DHPDataUploadFail = ERROR,
         DHPDataUploaded = IN_PROGRESS,
@@ -207,13 +207,13 @@ namespace Dorvetec.Trinethra.Util
         Standard,
         TRINETHRA_SINGLE_CAM,
         TROPICL,
-        Trinethra,
         Trinethra3,
         Trinethra8,
         TrinethraHD,
         NEOHD = NeoHd,
         NEO_HD = NeoHd,
         NeoHD = NeoHd,
+        Trinethra = VPD,
     }
     public enum ImageTypeFilter
     {
@@ -284,7 +284,6 @@ namespace Dorvetec.Trinethra.Util
         ExternalFundus,
         FAF2,
         FLUORESCEIN,
-        FUNDUS,
         FUNDUS_MOSAIC,
         Fundus,
         Fundus_NoMydriatic,
@@ -297,7 +296,6 @@ namespace Dorvetec.Trinethra.Util
         Internal,
         InternalFundus,
         Iris,
-        Jpeg,
         Keratometry,
         Keratoscopy,
         LIPIDLAYER,
@@ -310,7 +308,6 @@ namespace Dorvetec.Trinethra.Util
         MI_SCALE,
         Macula,
         Montage,
-        Normal,
         Null,
         OCUPOC,
         OVERLAY,
@@ -323,7 +320,6 @@ namespace Dorvetec.Trinethra.Util
         RedCorona,
         TEAR,
         TOMOGRAPHY,
-        TOPCON,
         TearFilm,
         Torsion,
         TrinethraStudy,
@@ -343,6 +339,10 @@ namespace Dorvetec.Trinethra.Util
         TearM = TEAR_MINISCUS,
         TearMeniscus = TEAR_MINISCUS,
         TearMiniscus = TEAR_MINISCUS,
+        Normal = Internal,
+        FUNDUS = Internal,
+        TOPCON = Internal,
+        Jpeg = RETRO_ILLUMINATION,
 
     }
 
@@ -559,7 +559,7 @@ namespace Dorvetec.Trinethra.Util
         PRESET3 = PRESET_3,
         PRESET4 = PRESET_4,
         PRESET5 = PRESET_5,
-        Preset_Three = PRESET_3,
+        Preset_Three = STANDARD,
     }
     public enum TimerState
     {
