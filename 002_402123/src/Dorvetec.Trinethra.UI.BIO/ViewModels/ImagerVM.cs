@@ -1239,7 +1239,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                         SelectedPreset = tool;
-                        cam.Set("preset", tool);
+                        cam.Set("preset", tool == CustomPreSet.STANDARD.ToString() ? CustomPreSet.STANDARD_FUNDUS.ToString() : tool);
                         ShowPreSetPopUp = false;
                         if (tool == CustomPreSet.FA.ToString())
                         {
