@@ -73,6 +73,14 @@ namespace Dorvetec.Trinethra.App
                 Licenser.MockFeatures();
                 launchType = GetLaunchType();
             }
+            try
+            {
+                CheckUpgrade(launchType, product);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("Error while checking for upgrades", ex);
+            }
 
             ApplicationData.ProductCode = "VPD";
             LoadDataForLaunch(launchType);
