@@ -226,7 +226,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         //if app launched kill that application
                         expressProcess[0].Kill();
                         Process process = new Process();
-                        if (File.Exists(folder[0] + @"\bin\DicomExport\Dorvetec.trinethra.DicomExport.exe"))
+                        if (File.Exists(folder[0] + @"\bin\DicomExport\DicomExport.exe"))
                         {
                             process.StartInfo.Arguments = $"\"{StartDate.ToString("yyyyMMddHHmmss")}\" \"{EndDate.ToString("yyyyMMddHHmmss")}\" {QuoteArgument(SelectedPath)}";
                             process.StartInfo.FileName = folder[0] + @"\bin\DicomExport\DicomExport.exe";
