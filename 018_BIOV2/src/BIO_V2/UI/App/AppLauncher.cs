@@ -285,6 +285,7 @@ namespace Dorvetec.Trinethra.App
             Resolver.Register<BaseViewModel, Advanced>("Advanced");
             Resolver.Register<BaseViewModel, UI.BIO.ViewModels.ImagerVM>("ImagerVM");
             Resolver.Register<BaseViewModel, Service>("Service");
+            Resolver.Register<BaseViewModel, MosaicVM>("MosaicVM");
             if (license != LicenseType.Oemmode)
             {
                 Resolver.Register<BaseViewModel, Support>("Support");

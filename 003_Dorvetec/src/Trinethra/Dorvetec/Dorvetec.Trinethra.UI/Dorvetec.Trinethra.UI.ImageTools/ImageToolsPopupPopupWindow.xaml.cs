@@ -1,4 +1,5 @@
 using Dorvetec.Trinethra.Base;
+using Dorvetec.Trinethra.UI.ImageTools.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -42,7 +43,9 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ImageToolsPopup
         {
             if (content == "stitchedFrame")
             {
-                data.Content = new StitchedImagePopup();
+                var stitchedImagePopup = new StitchedImagePopup();
+                stitchedImagePopup.DataContext = DataContext as MosaicVM;
+                data.Content = stitchedImagePopup;
             }
         }
     }
