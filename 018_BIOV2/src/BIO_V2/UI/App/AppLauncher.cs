@@ -85,6 +85,7 @@ namespace Dorvetec.Trinethra.App
             ApplicationData.ProductCode = "VPD";
             LoadDataForLaunch(launchType);
             ConfigureProduct();
+            Dorvetec.Trinethra.Web.DorvetecSmartInteractions.Init();
             RegisterPlayer();
 
 
