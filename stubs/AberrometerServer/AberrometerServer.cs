@@ -64,8 +64,8 @@ namespace Stubs.AberrometerServer
             var readings = args.Skip(1).Select(a => a.Split(new[] { '=' }, 2)).Where(a => a.Length == 2).ToDictionary(a => a[0], a => a[1]);
             using (new AberrometerServer(port, readings))
             {
-                Console.WriteLine("Aberrometer service stand-in on http://127.0.0.1:" + port + "/ (Enter stops it)");
-                Console.ReadLine();
+                Console.WriteLine("Aberrometer service stand-in on http://127.0.0.1:" + port + "/ (Ctrl+C stops it)");
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }

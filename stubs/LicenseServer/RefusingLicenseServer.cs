@@ -49,8 +49,8 @@ namespace Stubs.LicenseServer
             int port = args.Length > 0 ? int.Parse(args[0]) : 18471;
             using (new RefusingLicenseServer(port))
             {
-                Console.WriteLine("Licence server stand-in refusing every request on http://127.0.0.1:" + port + "/ (Enter stops it)");
-                Console.ReadLine();
+                Console.WriteLine("Licence server stand-in refusing every request on http://127.0.0.1:" + port + "/ (Ctrl+C stops it)");
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }

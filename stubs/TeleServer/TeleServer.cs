@@ -179,8 +179,8 @@ namespace Stubs.TeleServer
             string folder = args.Length > 3 ? args[3] : "cases";
             using (new TeleServer(port, user, password, folder))
             {
-                Console.WriteLine("Tele-ophthalmology server stand-in on http://127.0.0.1:" + port + "/ for user " + user + ", cases in " + Path.GetFullPath(folder) + " (Enter stops it)");
-                Console.ReadLine();
+                Console.WriteLine("Tele-ophthalmology server stand-in on http://127.0.0.1:" + port + "/ for user " + user + ", cases in " + Path.GetFullPath(folder) + " (Ctrl+C stops it)");
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }

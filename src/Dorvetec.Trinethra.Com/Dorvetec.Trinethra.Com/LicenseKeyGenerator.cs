@@ -8,12 +8,16 @@ namespace Dorvetec.Trinethra.Com
 {
     /// <summary>
     /// Encrypts and decrypts the protected settings (connection string, flags) and decrypts licence files.
-    /// AES-256-CBC; the key is derived from a pass phrase, the IV leads the base64 text.
+    /// AES-256-CBC; the key is derived from a pass phrase, the IV leads the base64 text. Licence texts have a
+    /// key derivation of their own (salt and rounds), which nothing here encrypts with: licences are made by the issuer.
     /// </summary>
     public static class LicenseKeyGenerator
     {
         private const string SettingsPassPhrase = "Dorvetec.Trinethra.Settings";
         private static readonly byte[] Salt = Encoding.UTF8.GetBytes("Trinethra.Salt.v1");
+        private static readonly byte[] LicenseSalt = Encoding.UTF8.GetBytes("Trinethra.License.v1");
+        private const int Rounds = 10000;
+        private const int LicenseRounds = 20000;
 
         public static string Encrypt(string plainText)
         {
@@ -30,12 +34,12 @@ namespace Dorvetec.Trinethra.Com
         /// </summary>
         public static string DecryptLicenseText(string licenseText, string activationCode)
         {
-            return Decrypt(licenseText.Trim(), activationCode);
+            return Decrypt(licenseText.Trim(), activationCode, LicenseSalt, LicenseRounds);
         }
 
         private static string Encrypt(string plainText, string passPhrase)
         {
-            using (var aes = CreateAes(passPhrase))
+            using (var aes = CreateAes(passPhrase, Salt, Rounds))
             {
                 aes.GenerateIV();
                 using (var ms = new MemoryStream())
@@ -53,8 +57,13 @@ namespace Dorvetec.Trinethra.Com
 
         private static string Decrypt(string cipherText, string passPhrase)
         {
+            return Decrypt(cipherText, passPhrase, Salt, Rounds);
+        }
+
+        private static string Decrypt(string cipherText, string passPhrase, byte[] salt, int rounds)
+        {
             var data = Convert.FromBase64String(cipherText);
-            using (var aes = CreateAes(passPhrase))
+            using (var aes = CreateAes(passPhrase, salt, rounds))
             {
                 var iv = new byte[16];
                 Array.Copy(data, iv, iv.Length);
@@ -68,12 +77,12 @@ namespace Dorvetec.Trinethra.Com
             }
         }
 
-        private static Aes CreateAes(string passPhrase)
+        private static Aes CreateAes(string passPhrase, byte[] salt, int rounds)
         {
             var aes = Aes.Create();
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
-            using (var kdf = new Rfc2898DeriveBytes(passPhrase ?? "", Salt, 10000))
+            using (var kdf = new Rfc2898DeriveBytes(passPhrase ?? "", salt, rounds))
             {
                 aes.Key = kdf.GetBytes(32);
             }

@@ -18,6 +18,8 @@ namespace Dorvetec.Trinethra.Com
     /// The product licence: license.json under the common application data folder of the product, its key
     /// (decrypted with the activation code) and the licensed features with their expiry dates.
     /// Licence text: "~ActivationCode~Product|DeviceCount|WorkstationCount|VolumeType|DeviceId|MontageKey~CODE=yyyy-MM-dd,CODE=yyyy-MM-dd".
+    /// DeviceId is the machine's motherboard serial number (HardwareInfo, as the deactivation sends it); a licence is
+    /// refused where it differs or can't be read.
     /// </summary>
     public static class Licenser
     {
@@ -103,7 +105,8 @@ namespace Dorvetec.Trinethra.Com
                     return LicenseStatus.TamperingExists;
                 }
                 var inner = parts[2].Split('|');
-                if (inner.Length < 6 || inner[0] != content.ProductName || inner[4] != content.DeviceId)
+                var machineId = Dorvetec.License.Montage.License.HardwareInfo.GetMotherboardID();
+                if (inner.Length < 6 || inner[0] != content.ProductName || string.IsNullOrEmpty(machineId) || inner[4] != machineId)
                 {
                     return LicenseStatus.InvalidEntries;
                 }

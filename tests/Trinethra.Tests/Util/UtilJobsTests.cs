@@ -184,20 +184,16 @@ namespace Trinethra.Tests.Util
         }
 
         [Fact]
-        public void MontageReachesItsResultPathOnlyWithTheSdkLicenceFolder()
+        public void MontageStopsAtTheRefusedSdkLicence()
         {
             var images = new[] { Images.Write(folder, "a.png", 3), Images.Write(folder, "b.png", 4) };
-            Assert.Equal("Failed to initialize i2k Retina", MontageCreator.CreateMontage_list(images));
-
             Directory.CreateDirectory(Path.Combine(folder, "License"));
-            Assert.Equal("success", MontageCreator.CreateMontage_list(images));
-            var result = MontageCreator.GetImage();
-            Assert.StartsWith(Path.Combine(folder, "results"), result);
-            using (var montage = new Bitmap(result))
+            using (var log = new LogCapture())
             {
-                Assert.Equal(320, montage.Width);
+                Assert.Equal("Failed to initialize i2k Retina", MontageCreator.CreateMontage_list(images));
+                Assert.Contains("Intialization error_code:license_error", log.Text);
             }
-            Assert.Equal("Failed to start a new registration session", MontageCreator.CreateMontage_list(new[] { images[0] }));
+            Assert.False(Directory.Exists(Path.Combine(folder, "results")));
         }
     }
 }

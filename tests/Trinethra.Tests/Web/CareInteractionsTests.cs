@@ -1,4 +1,3 @@
-using System.Net.NetworkInformation;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Web;
 using Stubs.LicenseServer;
@@ -9,19 +8,13 @@ namespace Trinethra.Tests.Web
 {
     public class CareInteractionsTests
     {
-        // With no network interface up the code answers NO_NETWORK before it tries the server.
-        private static WebResponseCode Reached(WebResponseCode code)
-        {
-            return NetworkInterface.GetIsNetworkAvailable() ? code : WebResponseCode.NO_NETWORK;
-        }
-
         [Fact]
         public void PingReachesTheTeleServer()
         {
             int port = DcmtkPeer.FreePort();
             using (new TeleServer(port, "drrao", "s3cret"))
             {
-                Assert.Equal(Reached(WebResponseCode.SUCCESS), DorvetecCareInteractions.Ping("http://127.0.0.1:" + port).Result);
+                Assert.Equal(WebResponseCode.SUCCESS, DorvetecCareInteractions.Ping("http://127.0.0.1:" + port).Result);
             }
         }
 
@@ -32,8 +25,8 @@ namespace Trinethra.Tests.Web
             using (new TeleServer(port, "drrao", "s3cret"))
             {
                 string url = "http://127.0.0.1:" + port;
-                Assert.Equal(Reached(WebResponseCode.SUCCESS), DorvetecCareInteractions.Authenticate(url, "drrao", "s3cret").Result);
-                Assert.Equal(Reached(WebResponseCode.PING_ERROR), DorvetecCareInteractions.Authenticate(url, "drrao", "wrong").Result);
+                Assert.Equal(WebResponseCode.SUCCESS, DorvetecCareInteractions.Authenticate(url, "drrao", "s3cret").Result);
+                Assert.Equal(WebResponseCode.PING_ERROR, DorvetecCareInteractions.Authenticate(url, "drrao", "wrong").Result);
             }
         }
 
@@ -64,7 +57,7 @@ namespace Trinethra.Tests.Web
         public void PingToAServerThatIsDownIsAPingError()
         {
             string url = "http://127.0.0.1:" + DcmtkPeer.FreePort();
-            Assert.Equal(Reached(WebResponseCode.PING_ERROR), DorvetecCareInteractions.Ping(url).Result);
+            Assert.Equal(WebResponseCode.PING_ERROR, DorvetecCareInteractions.Ping(url).Result);
         }
     }
 }
