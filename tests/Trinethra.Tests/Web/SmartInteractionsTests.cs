@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows;
+using Emgu.CV;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Web;
 using Stubs.AberrometerServer;
 using Stubs.AiServer;
 using Xunit;
+using Point = System.Windows.Point;
 
 namespace Trinethra.Tests.Web
 {
@@ -20,109 +23,174 @@ namespace Trinethra.Tests.Web
     {
         private const int AiPort = 18482;
         private const int AberroPort = 18483;
-        private readonly string image = Path.Combine(Path.GetTempPath(), "trinethra-web-" + Guid.NewGuid().ToString("N") + ".jpg");
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "trinethra-web-" + Guid.NewGuid().ToString("N"));
+        private readonly string image;
 
         public SmartInteractionsTests()
         {
+            Directory.CreateDirectory(folder);
+            image = Path.Combine(folder, "broken.jpg");
             File.WriteAllBytes(image, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
         }
 
         public void Dispose()
         {
-            File.Delete(image);
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>A PNG image of the given grey, drawn on.</summary>
+        private string Draw(int width, int height, int background, Action<Graphics> draw)
+        {
+            string file = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.FromArgb(background, background, background));
+                    draw?.Invoke(graphics);
+                }
+                bitmap.Save(file, ImageFormat.Png);
+            }
+            return file;
+        }
+
+        private static Brush Grey(int level)
+        {
+            return new SolidBrush(Color.FromArgb(level, level, level));
         }
 
         [Fact]
-        public void GlaucomaAnalysisSendsTheDeviceAndContoursAndParsesTheAnswer()
+        public void GlaucomaAutoDetectionOutlinesTheBrightDiscAndItsBrighterCup()
         {
-            var cup = new List<Point> { new Point(410, 300), new Point(430, 320), new Point(410, 340) };
-            var disc = new List<Point> { new Point(380, 280), new Point(460, 320), new Point(380, 360) };
+            string fundus = Draw(400, 300, 40, g =>
+            {
+                g.FillEllipse(Grey(220), 260, 110, 80, 80);
+                g.FillEllipse(Grey(255), 285, 135, 30, 30);
+            });
+            var centre = new Point(300, 150);
             using (var server = new AiServer(AiPort))
             {
-                GatResponse response = DorvetecSmartInteractions.CallGatAnalysis(new GatRequest
-                {
-                    file = image,
-                    laterality = "OS",
-                    device = "CLSW",
-                    PointsCup = cup,
-                    PointsDisc = disc,
-                }).Result;
+                // As the glaucoma analyser's auto-detection calls it: no contours.
+                GatResponse response = DorvetecSmartInteractions.CallGatAnalysis(new GatRequest { file = fundus, laterality = "OD", device = "CLSW" }).Result;
 
                 Assert.Equal("SUCCESS", response.status);
-                Assert.Equal(cup, response.PointsCup);
-                Assert.Equal(disc, response.PointsDisc);
-                string sent = server.Requests.Single();
-                Assert.StartsWith("POST /glaucoma/predict ", sent);
-                Assert.Contains("\"device\":\"Classic_45\"", sent);
-                Assert.Contains("\"cup\":[[410,300],[430,320],[410,340]]", sent);
-                Assert.Contains("\"refractive_power\":\"\"", sent);
+                Assert.Contains("\"device\":\"Classic_45\",\"cup\":\"\",\"disc\":\"\"", server.Requests.Single());
+                // The analyser reorders the eight disc points into a ring: their angles around the disc go up.
+                double[] angles = new[] { 0, 5, 2, 6, 1, 7, 3, 4 }.Select(i => response.PointsDisc[i] - centre)
+                    .Select(v => (Math.Atan2(v.Y, v.X) + 2 * Math.PI) % (2 * Math.PI)).ToArray();
+                Assert.Equal(angles.OrderBy(a => a), angles);
+                Assert.All(response.PointsDisc, p => Assert.InRange((p - centre).Length, 37, 41));
+                Assert.All(response.PointsCup, p => Assert.InRange((p - centre).Length, 13, 16));
+                Assert.InRange(response.Vcdr, 0.35, 0.4);
+                Assert.InRange(response.cdrArea, 0.12, 0.16);
+                Assert.InRange(response.superior, 24, 27);
+
+                // As its compute button calls it: with the outlines drawn by hand (squares of half-width 50 and 20).
+                Func<int, List<Point>> square = r => new List<Point> { new Point(300 - r, 150 - r), new Point(300 + r, 150 - r), new Point(300 + r, 150 + r), new Point(300 - r, 150 + r) };
+                GatResponse drawn = DorvetecSmartInteractions.CallGatAnalysis(new GatRequest { file = fundus, laterality = "OS", PointsDisc = square(50), PointsCup = square(20) }).Result;
+
+                Assert.Contains("\"cup\":[[280,130],[320,130],[320,170],[280,170]],\"disc\":[[250,100],", server.Requests[1]);
+                Assert.Contains("\"refractive_power\":\"\"", server.Requests[1]);
+                Assert.Equal(8, drawn.PointsDisc.Count);
+                Assert.All(drawn.PointsDisc, p => Assert.InRange(Math.Max(Math.Abs(p.X - 300), Math.Abs(p.Y - 150)), 48, 50));
+                Assert.InRange(drawn.Hcdr, 0.38, 0.42);
             }
         }
 
         [Fact]
-        public void MeibomianGlandAnalysisParsesTheContours()
+        public void MeibomianGlandAnalysisOfTheFileAloneFindsTheEyelidAndItsBrightGlands()
         {
-            var eyelid = new List<Point> { new Point(10, 50), new Point(200, 20), new Point(390, 50) };
-            var glands = new List<Point> { new Point(60, 40), new Point(70, 90) };
-            using (var server = new AiServer(AiPort))
+            // An eyelid (x 40-359, y 60-139) with four glands 20 pixels wide, 20 apart, from x 80.
+            string meibography = Draw(400, 200, 20, g =>
             {
-                MgdResponse response = DorvetecSmartInteractions.CallMgdAnalysis(new MgdRequest
-                {
-                    file = image,
-                    PointsEyelid = eyelid,
-                    PointsContour = glands,
-                }).Result;
-
-                Assert.Equal("SUCCESS", response.status);
-                Assert.Equal(eyelid, response.PointsEyelid);
-                Assert.Equal(glands, response.PointsContour);
-                Assert.Contains("\"eyelid_contour\":[[[10,50],[200,20],[390,50]]]", server.Requests.Single());
-            }
-        }
-
-        [Fact]
-        public void LipidLayerAnalysisParsesGradesAndFrames()
-        {
-            string extract = Path.Combine(Path.GetTempPath(), "LLI");
+                g.FillRectangle(Grey(110), 40, 60, 320, 80);
+                for (int x = 80; x < 240; x += 40) g.FillRectangle(Grey(200), x, 60, 20, 80);
+            });
             using (new AiServer(AiPort))
             {
-                LliResponse response = DorvetecSmartInteractions.CallLliAnalysis(new LliRequset { file = image, extract_path = extract }).Result;
+                MgdResponse response = DorvetecSmartInteractions.CallMgdAnalysis(new MgdRequest { file = meibography }).Result;
 
                 Assert.Equal("SUCCESS", response.status);
-                Assert.Equal(image, response.grades.Single().frame);
-                Assert.Equal(extract, response.frames.Single().path);
+                Assert.All(response.PointsEyelid, p => Assert.True(p.X >= 40 && p.X <= 359 && (p.Y == 60 || p.Y == 139), p.ToString()));
+                Assert.Equal(new[] { new Point(80, 60), new Point(99, 60), new Point(99, 139), new Point(80, 139) }, response.PointsContour);
+                Assert.Equal(75, response.atropy_percentage, 1);
+                Assert.Equal(3, response.meiboscore);
+                Assert.Equal(1, response.ratio, 2);
             }
         }
 
-        [Fact]
-        public void TearMeniscusAnalysisSendsBothPoints()
+        [Util.X64Fact]
+        public void LipidLayerAnalysisGroupsTheVideosFramesByGrade()
         {
-            using (var server = new AiServer(AiPort))
+            string video = Path.Combine(folder, "lli.avi"), extract = Path.Combine(folder, "LLI");
+            using (var writer = new Emgu.CV.VideoWriter(video, Emgu.CV.VideoWriter.Fourcc('M', 'J', 'P', 'G'), 10, new System.Drawing.Size(160, 120), true))
             {
-                TmaResponse response = DorvetecSmartInteractions.CallTmaAnalysis(new TmaRequest
+                foreach (Color colour in new[] { Color.Gray, Color.Gray, Color.Gray, Color.Red, Color.Red, Color.Red })
                 {
-                    file = image,
-                    PointOne = new Point(120.7, 300),
-                    PointTwo = new Point(121, 318.2),
-                }).Result;
+                    using (var frame = new Bitmap(160, 120))
+                    {
+                        using (var graphics = Graphics.FromImage(frame)) graphics.Clear(colour);
+                        writer.Write(frame.ToMat());
+                    }
+                }
+            }
+            using (new AiServer(AiPort))
+            {
+                LliResponse response = DorvetecSmartInteractions.CallLliAnalysis(new LliRequset { file = video, extract_path = extract }).Result;
 
                 Assert.Equal("SUCCESS", response.status);
-                Assert.Contains("\"point1\":[120,300],\"point2\":[121,318]", server.Requests.Single());
+                Assert.Equal(2, response.grades.Count);
+                Assert.True(response.grades[0].grade < response.grades[1].grade);
+                Assert.Equal(600, response.frames[0].end_ms - response.frames[0].start_ms);
+                Assert.Equal(new[] { 3, 3 }, response.grades.Select(g => Directory.GetFiles(response.frames.Single(f => f.path == Path.GetDirectoryName(g.frame)).path).Length));
+
+                // Re-analysis of a group's frame, as the frame's own request: the same grade and time.
+                Grades again = DorvetecSmartInteractions.CallLliAnalysis(new LliRequset { file = response.grades[1].frame }).Result.grades.Single();
+                Assert.Equal(response.grades[1].grade, again.grade);
+                Assert.Equal(response.grades[1].timestamp, again.timestamp);
             }
         }
 
         [Fact]
-        public void ImageQualityAnalysisParsesTheScoresOrTheError()
+        public void TearMeniscusHeightIsTheBrightBandAcrossTheDrawnLine()
         {
+            // The bright band is 20 pixels high left of x 100 and 40 pixels right of it.
+            string eye = Draw(200, 300, 40, g =>
+            {
+                g.FillRectangle(Grey(200), 0, 140, 100, 20);
+                g.FillRectangle(Grey(200), 100, 130, 100, 40);
+            });
             using (var server = new AiServer(AiPort))
             {
-                IqaResponse response = DorvetecSmartInteractions.CallIqAnalysis(new IqaRequest { file = image }).Result;
-                Assert.Equal("SUCCESS", response.status);
-                Assert.Equal(0d, response.glare);
+                TmaResponse left = DorvetecSmartInteractions.CallTmaAnalysis(new TmaRequest { file = eye, PointOne = new Point(50.7, 100), PointTwo = new Point(50, 200.2) }).Result;
+                TmaResponse right = DorvetecSmartInteractions.CallTmaAnalysis(new TmaRequest { file = eye, PointOne = new Point(150, 100), PointTwo = new Point(150, 200) }).Result;
+
+                Assert.Equal("SUCCESS", left.status);
+                Assert.Contains("\"point1\":[50,100],\"point2\":[50,200]", server.Requests[0]);
+                Assert.True(left.tmh_mm > 0);
+                Assert.Equal(2, right.tmh_mm / left.tmh_mm, 1);
+            }
+        }
+
+        [Fact]
+        public void ImageQualityScoresFollowTheImageOrTheErrorForAMissingOrUnreadableFile()
+        {
+            string dark = Draw(200, 200, 40, null);
+            string halfLit = Draw(200, 200, 60, g => g.FillRectangle(Grey(220), 0, 0, 100, 200));
+            using (new AiServer(AiPort))
+            {
+                IqaResponse darkScores = DorvetecSmartInteractions.CallIqAnalysis(new IqaRequest { file = dark }).Result;
+                IqaResponse halfLitScores = DorvetecSmartInteractions.CallIqAnalysis(new IqaRequest { file = halfLit }).Result;
+
+                Assert.Equal("SUCCESS", darkScores.status);
+                Assert.True(darkScores.tooDark > halfLitScores.tooDark);
+                Assert.True(halfLitScores.unevenIllumination > darkScores.unevenIllumination);
 
                 IqaResponse missing = DorvetecSmartInteractions.CallIqAnalysis(new IqaRequest { file = image + ".none" }).Result;
                 Assert.Equal("error", missing.status);
                 Assert.StartsWith("File not found", missing.message);
+                Assert.StartsWith("Unreadable image", DorvetecSmartInteractions.CallIqAnalysis(new IqaRequest { file = image }).Result.message);
+                Assert.Null(DorvetecSmartInteractions.CallGatAnalysis(new GatRequest { file = image }).Result);
             }
         }
 
