@@ -353,7 +353,7 @@ namespace Pellucid.Query_Retrieve
             {
                 DateTime parsedResult;
 
-                if (DateTime.TryParse(inpDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedResult))
+                if (DateTime.TryParse(inpDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedResult) || DateTime.TryParseExact(inpDateTime, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedResult))
                 {
                     if (parsedResult > DateTimeHelper.MinSqlCeDataTime && parsedResult < DateTimeHelper.MaxSqlCeDataTime)
                         return parsedResult;

@@ -225,7 +225,7 @@ namespace Dorvetec.Trinethra.AdditionalFeatures
             String timerString = new DateTime(TimerDurationElapsed.Ticks).ToString("mm:ss");
             String detailedTimerStr = new DateTime(TimerDurationElapsed.Ticks).ToString("mm:ss.fff");
 
-            if ((TimerDurationElapsed.Minutes >= TIME_OUT_DURATION_MIN) || (ActiveTimerState == TimerState.STOPPED))
+            if ((TimerDurationElapsed.TotalMinutes >= TIME_OUT_DURATION_MIN) || (ActiveTimerState == TimerState.STOPPED))
             {
                 StopTimer(currentPatientID, currentVisitID);
                 timerString = "XX:XX";

@@ -173,7 +173,8 @@ namespace PellucidDorvetecDicomApi
 
         public bool ModuleRWEnhancedContrastBolusModule(ref EnhancedContrastBolusModuleInfo info, DicomModuleReadWrite mode)
         {
-            return Write(mode, "Enhanced contrast/bolus module", () => { });
+            EnhancedContrastBolusModuleInfo module = info;
+            return Write(mode, "Enhanced contrast/bolus module", () => PutItem(DicomTags.ContrastBolusAgentSequence, module.EnhancedContrastBolusSequence));
         }
 
         public bool ModuleRWCineModuleInformation(ref CineModuleInfo info, DicomModuleReadWrite mode)

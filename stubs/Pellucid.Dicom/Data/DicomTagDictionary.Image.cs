@@ -47,6 +47,7 @@ namespace Pellucid.Dicom
 00101020 DS PatientsSize
 00101050 LO InsurancePlanIdentification
 00102180 SH Occupation
+00180012 SQ ContrastBolusAgentSequence
 00180040 IS CineRate
 00180072 DS EffectiveDuration
 00181000 LO DeviceSerialNumber

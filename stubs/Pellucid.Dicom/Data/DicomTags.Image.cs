@@ -46,6 +46,7 @@ namespace Pellucid.Dicom
         public const uint PatientsSize = 0x00101020;
         public const uint InsurancePlanIdentification = 0x00101050;
         public const uint Occupation = 0x00102180;
+        public const uint ContrastBolusAgentSequence = 0x00180012;
         public const uint CineRate = 0x00180040;
         public const uint EffectiveDuration = 0x00180072;
         public const uint DeviceSerialNumber = 0x00181000;

@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Pellucid.Dicom;
+using Pellucid.Dicom.Iod.Sequences;
 using Pellucid.Dicom.Network;
 using Pellucid.Dicom.Network.Scu;
 using Pellucid.Query_Retrieve;
@@ -39,7 +41,11 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
         [Fact]
         public void FileMadeFromAnImagePassesDcmdumpWithTheAttributesGiven()
         {
-            string file = CreateImageFile(work, "PID7", "DOE JOHN", "1.2.3.4", "1.2.3.4.1", 0);
+            var agent = new EnhancedContrastBolusSequenceIod();
+            agent.DicomSequenceItem[DicomTags.CodeValue].SetStringValue("FL");
+            agent.DicomSequenceItem[DicomTags.CodingSchemeDesignator].SetStringValue("99TRINETHRA");
+            agent.DicomSequenceItem[DicomTags.CodeMeaning].SetStringValue("Fluorescein");
+            string file = CreateImageFile(work, "PID7", "DOE JOHN", "1.2.3.4", "1.2.3.4.1", 0, agent);
             string dump = Run("dcmdump", "+L \"" + file + "\"");
             Assert.Contains("(0010,0020) LO [PID7]", dump);
             Assert.Contains("(0010,0010) PN [^DOE JOHN]", dump);
@@ -54,6 +60,10 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
             Assert.Contains("(0028,0004) CS [RGB]", dump);
             Assert.Contains("(0028,0100) US 8", dump);
             Assert.Contains("(7fe0,0010) OB ff\\00\\00\\", dump);
+            Assert.Contains("(0018,0012) SQ", dump);
+            Assert.Contains("    (0008,0100) SH [FL]", dump);
+            Assert.Contains("    (0008,0102) SH [99TRINETHRA]", dump);
+            Assert.Contains("    (0008,0104) LO [Fluorescein]", dump);
         }
 
         [Fact]
@@ -145,8 +155,9 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
                 try
                 {
                     Assert.True(DicomServerBase._started);
-                    string found = Run("findscu", "-v -S -aet FINDSCU -aec QRSCP -k QueryRetrieveLevel=STUDY -k PatientID=PID4 -k StudyInstanceUID -k PatientName 127.0.0.1 " + port);
+                    string found = Run("findscu", "-v -S -aet FINDSCU -aec QRSCP -k QueryRetrieveLevel=STUDY -k PatientID=PID4 -k StudyInstanceUID -k PatientName -k StudyDate 127.0.0.1 " + port);
                     Assert.Contains("(0020,000d) UI [" + studyUid + "]", found);
+                    Assert.Contains("(0008,0020) DA [" + DateTime.Today.ToString("yyyyMMdd") + "]", found);
                     Assert.Contains("(0010,0010) PN [QR PATIENT]", found);
                     Assert.Empty(Run("findscu", "-v -S -aet FINDSCU -aec QRSCP -k QueryRetrieveLevel=STUDY -k PatientID=NOBODY -k StudyInstanceUID 127.0.0.1 " + port).Split('\n').Where(l => l.Contains("(0020,000d) UI [1")));
 
@@ -165,7 +176,7 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
         }
 
         /// <summary>Writes one image file as DicomCreation does: the modules it fills, then the pixel data of the image.</summary>
-        private static string CreateImageFile(string folder, string patientId, string name, string studyUid, string seriesUid, int index)
+        private static string CreateImageFile(string folder, string patientId, string name, string studyUid, string seriesUid, int index, EnhancedContrastBolusSequenceIod contrastBolusAgent = null)
         {
             Directory.CreateDirectory(folder);
             string image = Path.Combine(folder, "image" + index + ".png");
@@ -197,6 +208,8 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
             Assert.True(writer.ModuleRWPatientStudyModule(ref patientStudy, DicomModuleReadWrite.Write));
             Assert.True(writer.ModuleRWriteGeneralSeriesModule(ref series, DicomModuleReadWrite.Write));
             Assert.True(writer.ModuleRWGeneralImageModule(ref general, DicomModuleReadWrite.Write));
+            var contrastBolus = new EnhancedContrastBolusModuleInfo { EnhancedContrastBolusSequence = contrastBolusAgent };
+            Assert.True(writer.ModuleRWEnhancedContrastBolusModule(ref contrastBolus, DicomModuleReadWrite.Write));
             using (var bitmap = new Bitmap(image, true))
             {
                 Assert.True(writer.SetPixelData(bitmap), writer.GetErrorType());

@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Dorvetec.Trinethra.AdditionalFeatures;
 using Dorvetec.Trinethra.Data;
 using AddMigrations = Dorvetec.Trinethra.Persistance.Migrations.AddMigrations;
 using Dorvetec.Trinethra.Repositories;
@@ -86,6 +89,27 @@ namespace Trinethra.Tests.Repositories
                 Result(string.Join(",", visits.Count, visits.Select(v => v.VisitID).Contains(first), latest.MRN, latest.LatestVisitId == second));
             });
             Assert.Equal("2,True,V1,True", result);
+        }
+
+        [SQLiteFact]
+        public void ActiveTimerStartedLongerAgoThanItsLimitStopsOnItsNextTick()
+        {
+            string result = TestDatabase.Run("activetimer", () =>
+            {
+                Start();
+                var patient = Register("T1", "Lata");
+                int visit = NewVisit(patient);
+                var timer = ActiveTimer.GetInstance;
+                timer.StartTimer(patient.PatientID, visit, "Lata Rao", "T1");
+                typeof(ActiveTimer).GetField("timerStartTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(timer, DateTime.Now.AddMinutes(-65));
+                for (int i = 0; i < 50 && timer.TimerLabelVal != "XX:XX"; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Thread.Sleep(300);
+                Result(string.Join(",", timer.ActiveTimerState, timer.TimerLabelVal, timer.TimerVisibility, timer.CheckForActiveTimerStatusForVisit(visit)));
+            });
+            Assert.Equal("STOPPED,XX:XX,False,2", result);
         }
 
         [SQLiteFact]

@@ -160,6 +160,23 @@ namespace Trinethra.Tests.Util
         }
 
         [Fact]
+        public void FfaTimerStartedLongerAgoThanItsLimitStopsOnItsNextTick()
+        {
+            string ended = null;
+            FFAActivePatientTimer.TimeElapsedDisplayActivePatient = (mrn, visit, time) => { };
+            FFAActivePatientTimer.TimerMaxDurationElapsed = (mrn, visit) => ended = mrn + " " + visit;
+            var timer = new FFAActivePatientTimer("MRN8", "13") { TimeElapsed = (a, b) => { } };
+            timer.StartClickEve(DateTime.Now.AddMinutes(-65));
+            for (int i = 0; i < 50 && ended == null; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("MRN8 13", ended);
+            Assert.Equal(TimerState.STOPPED, timer.CurrentTimerstate);
+            Assert.False(File.Exists(Path.Combine(folder, "FFATimerValues_MRN8_13.ini")));
+        }
+
+        [Fact]
         public void FfaTimerKeepsItsStateInItsFileAndResumesFromIt()
         {
             FFAActivePatientTimer.TimeElapsedDisplayActivePatient = (mrn, visit, time) => { };

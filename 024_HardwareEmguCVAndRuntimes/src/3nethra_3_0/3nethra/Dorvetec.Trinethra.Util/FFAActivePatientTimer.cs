@@ -94,7 +94,7 @@ namespace Dorvetec.Trinethra.Util
 
             TimeElapsedDisplayActivePatient(MRN, VisitID, timeToDisp);
 
-            if (CurrentTimerstate == TimerState.STOPPED || TimerDurationElapsed.Minutes >= TIME_OUT_DURATION_MIN)
+            if (CurrentTimerstate == TimerState.STOPPED || TimerDurationElapsed.TotalMinutes >= TIME_OUT_DURATION_MIN)
             {
                 timer.Stop();
                 timer.Close();
