@@ -185,7 +185,7 @@ namespace Stubs.AiServer
             answer["cdrArea"] = cupArea / discArea;
             answer["Vcdr"] = (double)cupBox[3] / discBox[3];
             answer["Hcdr"] = (double)cupBox[2] / discBox[2];
-            answer["score"] = (double)cupBox[3] / discBox[3]; // the vertical cup-to-disc ratio
+            answer["score"] = answer["Vcdr"];
             answer["minRimWidth"] = rims.Min();
             answer["maxRimWidth"] = rims.Max();
             answer["nasal"] = right ? rims[0] : rims[4];
@@ -432,7 +432,8 @@ namespace Stubs.AiServer
         {
             double x1 = (double)point1[0] / picture.Scale, y1 = (double)point1[1] / picture.Scale;
             double x2 = (double)point2[0] / picture.Scale, y2 = (double)point2[1] / picture.Scale;
-            int steps = Math.Max(1, (int)Math.Ceiling(Math.Sqrt((x2 - x1) * (x2 - x1) + (y2 - y1) * (y2 - y1))));
+            double length = Math.Sqrt((x2 - x1) * (x2 - x1) + (y2 - y1) * (y2 - y1));
+            int steps = Math.Max(1, (int)Math.Ceiling(length));
             double[] line = Enumerable.Range(0, steps + 1).Select(i => picture.At(x1 + (x2 - x1) * i / steps, y1 + (y2 - y1) * i / steps)).ToArray();
             double threshold = (line.Min() + line.Max()) / 2;
             int longest = 0;
@@ -441,8 +442,7 @@ namespace Stubs.AiServer
                 run = line[i] > threshold ? run + 1 : 0;
                 longest = Math.Max(longest, run);
             }
-            double length = Math.Sqrt((x2 - x1) * (x2 - x1) + (y2 - y1) * (y2 - y1)) * picture.Scale;
-            return longest * length / steps * MillimetresPerPixel;
+            return longest * length * picture.Scale / steps * MillimetresPerPixel;
         }
 
         private static void Quality(JObject answer, Picture picture)

@@ -26,7 +26,7 @@ namespace Dorvetec.Trinethra.Com
 
         public static string Decrypt(string cipherText)
         {
-            return Decrypt(cipherText, SettingsPassPhrase);
+            return Decrypt(cipherText, SettingsPassPhrase, Salt, Rounds);
         }
 
         /// <summary>
@@ -53,11 +53,6 @@ namespace Dorvetec.Trinethra.Com
                     return Convert.ToBase64String(ms.ToArray());
                 }
             }
-        }
-
-        private static string Decrypt(string cipherText, string passPhrase)
-        {
-            return Decrypt(cipherText, passPhrase, Salt, Rounds);
         }
 
         private static string Decrypt(string cipherText, string passPhrase, byte[] salt, int rounds)
