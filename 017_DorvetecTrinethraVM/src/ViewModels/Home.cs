@@ -31,6 +31,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
             if (ApplicationData.IsOem)
             {
                 worker = new BackgroundWorker();
+                worker.DoWork += new DoWorkEventHandler(DoWork);
                 worker.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted);
                 worker.WorkerReportsProgress = true;

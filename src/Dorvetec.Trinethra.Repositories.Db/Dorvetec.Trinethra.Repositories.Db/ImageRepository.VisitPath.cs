@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Dorvetec.Trinethra.Data;
+using Dorvetec.Trinethra.Util;
 
 namespace Dorvetec.Trinethra.Repositories.Db
 {
@@ -9,10 +11,42 @@ namespace Dorvetec.Trinethra.Repositories.Db
     /// </summary>
     public partial class ImageRepository
     {
+        private static readonly string[] ImageExtensions = { ".jpeg", ".jpg", ".png", ".bmp" };
+
+        /// <summary>
+        /// A folder that is no visit's (the OEM launch's) holds its captures as files: newest first, each with its name and
+        /// the laterality <see cref="Add"/> stored for it, else the letter the OEM history's rename puts at the name's sixth place.
+        /// They are not the database's images, so each has ImageId 0, the OEM patient's latest image.
+        /// </summary>
         public IEnumerable<ImageDetails> GetAll(string visitPath)
         {
             var visit = context.PatientVisits.Where(v => v.VisitLocation == visitPath).FirstOrDefault();
-            return visit == null ? new List<ImageDetails>() : GetAll(visit.VisitID);
+            if (visit != null)
+            {
+                return GetAll(visit.VisitID);
+            }
+            if (!Directory.Exists(visitPath))
+            {
+                return new List<ImageDetails>();
+            }
+            var files = new DirectoryInfo(visitPath).GetFiles();
+            var thumbnails = new HashSet<string>(files.Select(f => ImageUtil.GetThumbnailPath(f.FullName)));
+            return files.Where(f => ImageExtensions.Contains(f.Extension.ToLowerInvariant()) && !thumbnails.Contains(f.FullName))
+                .OrderByDescending(f => f.LastWriteTime)
+                .Select(f =>
+                {
+                    var record = context.Images.Where(i => i.ImagePath == f.FullName).FirstOrDefault();
+                    var letter = f.Name.Length > 5 ? f.Name.Substring(5, 1) : null;
+                    return new ImageDetails
+                    {
+                        FilePath = f.FullName,
+                        ImageName = f.Name,
+                        Laterality = record != null ? record.Laterality : (letter == "L" || letter == "R" ? letter : null),
+                        OperatingMode = record != null ? record.ImageType : default(ImageTypes),
+                        ImageCaptureMode = record != null ? record.ImageCaptureMode : default(CaptureModes),
+                        Thumbnail = ImageUtil.GetThumbnail(f.FullName)
+                    };
+                }).ToList();
         }
     }
 }

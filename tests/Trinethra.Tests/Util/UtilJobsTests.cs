@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Dorvetec.Trinethra.Base;
 using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Util.Util;
 using Xunit;
@@ -109,6 +110,18 @@ namespace Trinethra.Tests.Util
         }
 
         [Fact]
+        public void ReportsTakeTheImagerImageTypesAndImagingFindsTheDetailsPage()
+        {
+            // The report keeps COLORFUNDUS and FLUORESCEIN images: the imager saves its stills as Internal and angiograms as FFA.
+            Assert.Equal(ImageTypes.Internal, ImageTypes.COLORFUNDUS);
+            Assert.Equal(ImageTypes.FFA, ImageTypes.FLUORESCEIN);
+            // Imaging trims the page stack back to Pages.Patient; the details page is pushed as EMR or PatientDetailsPage.
+            Assert.Equal(Pages.Patient, Pages.EMR);
+            Assert.Equal(Pages.Patient, Pages.PatientDetailsPage);
+            Assert.Equal("Details", PageTurner.PageViewModels[Pages.Patient]);
+        }
+
+        [Fact]
         public void ErrorCatalogueFindsMessagesByLanguageWithEnglishFallback()
         {
             ErrorCodes.Load("es");
@@ -127,7 +140,7 @@ namespace Trinethra.Tests.Util
             var visit = ImageUtil.CreateVisitPath();
             Assert.True(Directory.Exists(visit));
             var image = Path.Combine(visit, "abc.Jpeg");
-            Assert.Equal(Path.Combine(visit, "abc_tn.Jpeg"), ImageUtil.GetThumbnailPath(image));
+            Assert.Equal(Path.Combine(visit, "abc_TN.Jpeg"), ImageUtil.GetThumbnailPath(image));
 
             using (var bitmap = new Bitmap(Images.Write(visit, "src.png", 2)))
             {

@@ -1328,7 +1328,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
         {
             if (!ApplicationData.IsOem && patient != null && patient.Active)
             {
-                if (PageTurner.PageStack.Count > 1 && PageTurner.PageStack[0] != Pages.Patient)
+                if (PageTurner.PageStack.Count > 1 && PageTurner.PageStack.IndexOf(Pages.Patient) > 0)
                     PageTurner.PageStack.RemoveRange(0, PageTurner.PageStack.IndexOf(Pages.Patient));
             }
         }

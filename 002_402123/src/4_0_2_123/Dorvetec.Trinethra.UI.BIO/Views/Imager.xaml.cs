@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Dorvetec.Trinethra.UI.BIO.ViewModels;
 using Dorvetec.Trinethra.Loging;
+using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.UI.BIO.UserControls;
 using Dorvetec.Trinethra.VM.ViewModels.Imaging;
 
@@ -106,6 +107,11 @@ namespace Dorvetec.Trinethra.UI.BIO.Views
         private void PopupLaterality_Click(object sender, RoutedEventArgs e)
         {
             (this.DataContext as ImagerVM).PopupLaterality = (sender as Button).Content.ToString();
+        }
+
+        private void ImagingMode_Click(object sender, RoutedEventArgs e)
+        {
+            (this.DataContext as ImagerVM).PreSet = sender == ffa ? CustomPreSet.FA : CustomPreSet.STANDARD;
         }
     }
 }

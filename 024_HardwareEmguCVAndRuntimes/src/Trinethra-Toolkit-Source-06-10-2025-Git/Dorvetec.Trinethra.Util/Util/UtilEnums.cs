@@ -271,7 +271,6 @@ namespace Dorvetec.Trinethra.Util
         Angio,
         Angiography,
         Autofluoroscence,
-        COLORFUNDUS,
         DICMWindowStopped,
         DefaultBitPlane,
         DefaultBitPlaneStopped,
@@ -283,7 +282,6 @@ namespace Dorvetec.Trinethra.Util
         External,
         ExternalFundus,
         FAF2,
-        FLUORESCEIN,
         FUNDUS_MOSAIC,
         Fundus,
         Fundus_NoMydriatic,
@@ -343,6 +341,8 @@ namespace Dorvetec.Trinethra.Util
         FUNDUS = Internal,
         TOPCON = Internal,
         Jpeg = RETRO_ILLUMINATION,
+        COLORFUNDUS = Internal,
+        FLUORESCEIN = FFA,
 
     }
 
