@@ -4,18 +4,21 @@
 // the shape the callers parse with simple measures of that image, no clinical findings:
 // - glaucoma: the disc is the region around the brightest pixel brighter than midway between the image's mean and
 //   its maximum, the cup the part of the disc brighter than midway between the disc's mean and its maximum (or
-//   the disc and cup outlines the request gives); eight outline points each, areas, ratios and rim widths in pixels;
+//   the disc and cup outlines the request gives); eight outline points each, areas, ratios and rim widths;
 // - meibomian glands: the eyelid is what is brighter than midway between the darkest pixel and the mean, the
-//   glands the columns of the eyelid brighter than the eyelid's mean; atrophy is the eyelid's share outside them;
+//   glands the columns of the eyelid brighter than the eyelid's mean (or the eyelid and gland outlines the request
+//   gives); atrophy is the eyelid's share outside the glands;
 // - lipid layer: each frame's grade (1-5) follows its colourfulness; runs of frames of one grade are written as
 //   groups of JPEG frames in numbered folders under the extract path, listed after the whole video's span;
 // - tear meniscus: the longest run brighter than midway between the darkest and brightest pixel on the line
 //   between the two points;
-// - fundus quality: scores 0-1 from brightness, contrast, saturated pixels and the quadrants' mean brightness.
+// - fundus quality: scores 0-1 from brightness, contrast, saturated pixels and the quadrants' mean brightness; the
+//   brightness is taken inside the field of view, what is brighter than midway between the darkest pixel and the mean.
 // The glaucoma score is the vertical cup-to-disc ratio; the meiboscore is 0 with no atrophy, else 1, 2 or 3 as the
 // atrophy is under a third, under two thirds or more.
-// Lengths are in millimetres at 0.01 mm a pixel (the devices' calibration is not known here). A missing or
-// unreadable file gets the error answer.
+// Lengths and areas are in millimetres at 0.01 mm a pixel (the devices' calibration is not known here); outline
+// points and centres are image pixels. A missing or unreadable file gets the error answer; a route it does not
+// serve gets 404.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,6 +40,7 @@ namespace Stubs.AiServer
         private const double MillimetresPerPixel = 0.01;
         private readonly HttpListener listener = new HttpListener();
         private readonly List<string> requests = new List<string>();
+        private static readonly string[] Routes = { "/glaucoma/predict", "/mgd/predict", "/lli/predict", "/tma/predict", "/fundus-quality/predict" };
 
         public AiServer(int port)
         {
@@ -55,21 +59,24 @@ namespace Stubs.AiServer
                 HttpListenerContext context;
                 try { context = listener.GetContext(); }
                 catch (Exception) { return; }
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-                {
-                    body = reader.ReadToEnd();
-                }
                 string path = context.Request.Url.AbsolutePath;
-                lock (requests) requests.Add(context.Request.HttpMethod + " " + path + " " + body);
-                JObject answer;
-                try
+                JObject answer = null;
+                if (context.Request.HttpMethod == "POST" && Routes.Contains(path))
                 {
-                    answer = Analyse(path, JObject.Parse(body));
-                }
-                catch (Exception ex)
-                {
-                    answer = new JObject { ["status"] = "error", ["message"] = ex.Message };
+                    string body;
+                    using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    {
+                        body = reader.ReadToEnd();
+                    }
+                    lock (requests) requests.Add(context.Request.HttpMethod + " " + path + " " + body);
+                    try
+                    {
+                        answer = Analyse(path, JObject.Parse(body));
+                    }
+                    catch (Exception ex)
+                    {
+                        answer = new JObject { ["status"] = "error", ["message"] = ex.Message };
+                    }
                 }
                 int status = answer == null ? 404 : 200;
                 byte[] bytes = Encoding.UTF8.GetBytes((answer ?? new JObject { ["status"] = "error", ["message"] = "Not found" }).ToString());
@@ -94,7 +101,7 @@ namespace Stubs.AiServer
                     Glaucoma(answer, Read(File.ReadAllBytes(file), file), request);
                     break;
                 case "/mgd/predict":
-                    Meibomian(answer, Read(File.ReadAllBytes(file), file));
+                    Meibomian(answer, Read(File.ReadAllBytes(file), file), request);
                     break;
                 case "/lli/predict":
                     LipidLayer(answer, file, (string)request["extract_path"]);
@@ -105,8 +112,6 @@ namespace Stubs.AiServer
                 case "/fundus-quality/predict":
                     Quality(answer, Read(File.ReadAllBytes(file), file));
                     break;
-                default:
-                    return null;
             }
             return answer;
         }
@@ -175,10 +180,10 @@ namespace Stubs.AiServer
             // Disc points in the order the callers read them: right, left, down, up, then the diagonals.
             answer["disc"] = Outline(picture, disc, discCentre, 0, 180, 90, 270, 315, 45, 135, 225);
             answer["cup"] = Outline(picture, cup, cupCentre, 0, 45, 90, 135, 180, 225, 270, 315);
-            double area = picture.Scale * picture.Scale;
+            double mm = picture.Scale * MillimetresPerPixel, area = mm * mm;
             double discArea = disc.Count(p => p) * area, cupArea = cup.Count(p => p) * area;
             int[] discBox = Box(picture, disc), cupBox = Box(picture, cup);
-            double[] rims = new[] { 0, 45, 90, 135, 180, 225, 270, 315 }.Select(a => (Reach(picture, disc, discCentre, a) - Reach(picture, cup, discCentre, a)) * picture.Scale).ToArray();
+            double[] rims = new[] { 0, 45, 90, 135, 180, 225, 270, 315 }.Select(a => (Reach(picture, disc, discCentre, a) - Reach(picture, cup, discCentre, a)) * mm).ToArray();
             bool right = (string)request["laterality"] != "OS";
             answer["discArea"] = discArea;
             answer["cupArea"] = cupArea;
@@ -194,8 +199,8 @@ namespace Stubs.AiServer
             answer["superior"] = rims[6];
             answer["odCenterX"] = discCentre[0] * picture.Scale;
             answer["odCenterY"] = discCentre[1] * picture.Scale;
-            answer["odMajor"] = Math.Max(discBox[2], discBox[3]) * picture.Scale;
-            answer["odMinor"] = Math.Min(discBox[2], discBox[3]) * picture.Scale;
+            answer["odMajor"] = Math.Max(discBox[2], discBox[3]) * mm;
+            answer["odMinor"] = Math.Min(discBox[2], discBox[3]) * mm;
             answer["cupCenterX"] = cupCentre[0] * picture.Scale;
             answer["cupCenterY"] = cupCentre[1] * picture.Scale;
             answer["cupRadius"] = Math.Sqrt(cupArea / Math.PI);
@@ -294,28 +299,43 @@ namespace Stubs.AiServer
             }));
         }
 
-        private static void Meibomian(JObject answer, Picture picture)
+        private static void Meibomian(JObject answer, Picture picture, JObject request)
         {
             double threshold = (picture.Gray.Min() + picture.Gray.Average()) / 2;
+            bool[] inLid = Polygon(picture, (request["eyelid_contour"] as JArray)?.FirstOrDefault() as JArray) ?? picture.Gray.Select(v => v >= threshold).ToArray();
+            bool[][] marked = ((request["meibomian_contour"] as JArray) ?? new JArray()).Select(c => Polygon(picture, c as JArray)).Where(m => m != null).ToArray();
             var top = new int[picture.Width];
             var bottom = new int[picture.Width];
-            var lid = new bool[picture.Width];
             var columns = new List<int>();
             for (int x = 0; x < picture.Width; x++)
             {
-                int[] rows = Enumerable.Range(0, picture.Height).Where(y => picture.Gray[y * picture.Width + x] >= threshold).ToArray();
+                int[] rows = Enumerable.Range(0, picture.Height).Where(y => inLid[y * picture.Width + x]).ToArray();
                 if (rows.Length > 0)
                 {
                     top[x] = rows.First();
                     bottom[x] = rows.Last();
-                    lid[x] = true;
                     columns.Add(x);
                 }
             }
             Func<int, IEnumerable<double>> column = x => Enumerable.Range(top[x], bottom[x] - top[x] + 1).Select(y => picture.Gray[y * picture.Width + x]);
             double lidMean = columns.SelectMany(column).Average();
             double lidArea = columns.Sum(x => bottom[x] - top[x] + 1);
-            bool[] gland = Enumerable.Range(0, picture.Width).Select(x => lid[x] && column(x).Average() > lidMean).ToArray();
+            // Each column's glands: with none marked, the whole column where it is brighter than the eyelid's mean; else
+            // the part of the column inside the marked glands.
+            var glandTop = new int[picture.Width];
+            var glandBottom = new int[picture.Width];
+            var gland = new bool[picture.Width];
+            foreach (int x in columns)
+            {
+                bool bright = marked.Length == 0 && column(x).Average() > lidMean;
+                int[] rows = Enumerable.Range(top[x], bottom[x] - top[x] + 1).Where(y => bright || marked.Any(m => m[y * picture.Width + x])).ToArray();
+                if (rows.Length > 0)
+                {
+                    gland[x] = true;
+                    glandTop[x] = rows.First();
+                    glandBottom[x] = rows.Last();
+                }
+            }
             var glands = new List<int[]>();
             var gaps = new List<int>();
             for (int x = columns.First(); x <= columns.Last(); x++)
@@ -331,8 +351,8 @@ namespace Stubs.AiServer
             var eyelid = samples.Select(x => Point(picture, x, top[x])).Concat(samples.Reverse().Select(x => Point(picture, x, bottom[x])));
             answer["eyelid_contour"] = new JArray { new JArray(eyelid) };
             answer["meibomian_contour"] = glands.Count == 0 ? new JArray { new JArray() } : new JArray(glands.Select(g => new JArray(
-                Point(picture, g[0], top[g[0]]), Point(picture, g[1], top[g[1]]), Point(picture, g[1], bottom[g[1]]), Point(picture, g[0], bottom[g[0]]))));
-            double atrophy = 100 * (1 - glands.Sum(g => Enumerable.Range(g[0], g[1] - g[0] + 1).Sum(x => bottom[x] - top[x] + 1)) / lidArea);
+                Point(picture, g[0], glandTop[g[0]]), Point(picture, g[1], glandTop[g[1]]), Point(picture, g[1], glandBottom[g[1]]), Point(picture, g[0], glandBottom[g[0]]))));
+            double atrophy = 100 * (1 - glands.Sum(g => Enumerable.Range(g[0], g[1] - g[0] + 1).Sum(x => glandBottom[x] - glandTop[x] + 1)) / lidArea);
             double glandWidth = glands.Count == 0 ? 0 : glands.Average(g => g[1] - g[0] + 1) * picture.Scale * MillimetresPerPixel;
             double gapWidth = gaps.Count == 0 ? 0 : gaps.Average() * picture.Scale * MillimetresPerPixel;
             answer["atropy_percentage"] = atrophy;
@@ -449,18 +469,19 @@ namespace Stubs.AiServer
         {
             double[] gray = picture.Gray;
             double mean = gray.Average();
+            double field = (gray.Min() + mean) / 2, fieldMean = gray.Where(v => v >= field).Average();
             double deviation = Math.Sqrt(gray.Average(v => (v - mean) * (v - mean)));
             double roughness = Enumerable.Range(0, gray.Length).Where(i => i % picture.Width > 0).Select(i => Math.Abs(gray[i] - gray[i - 1])).DefaultIfEmpty(0).Average();
             double[] quadrants = new[] { 0, 1, 2, 3 }.Select(q => Enumerable.Range(0, gray.Length)
                 .Where(i => (i % picture.Width < picture.Width / 2.0 ? 0 : 1) + (i / picture.Width < picture.Height / 2.0 ? 0 : 2) == q)
                 .Select(i => gray[i]).DefaultIfEmpty(0).Average()).ToArray();
             bool[] disc = Region(picture, null);
-            // Darkness from the mean level, glare and a saturated disc from the share of pixels at 250 or more, uneven
-            // illumination from the spread of the quadrants' means, artifacts from the neighbouring pixels'
-            // differences against the contrast (standard deviation); normal is what the worst of these leaves.
+            // Darkness from the mean level inside the field of view, glare and a saturated disc from the share of pixels
+            // at 250 or more, uneven illumination from the spread of the quadrants' means, artifacts from the neighbouring
+            // pixels' differences against the contrast (standard deviation); normal is what the worst of these leaves.
             var scores = new JObject
             {
-                ["tooDark"] = 1 - mean / 255,
+                ["tooDark"] = 1 - fieldMean / 255,
                 ["glare"] = gray.Count(v => v >= 250) / (double)gray.Length,
                 ["saturatedDisk"] = Enumerable.Range(0, gray.Length).Count(i => disc[i] && gray[i] >= 250) / (double)disc.Count(p => p),
                 ["unevenIllumination"] = quadrants.Max() == 0 ? 0 : (quadrants.Max() - quadrants.Min()) / quadrants.Max(),

@@ -9,10 +9,7 @@ namespace DualAlign
     {
         none = 0,
         not_all_images_aligned = 1,
-        license_error = 2,
-        invalid_session = 3,
-        invalid_input = 4,
-        io_error = 5
+        license_error = 2
     }
 
     public static class i2kRetina

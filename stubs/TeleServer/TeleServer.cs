@@ -1,6 +1,7 @@
 // Stand-in for the Foruscare tele-ophthalmology (DHP) server (AP-foruscare-service). The real server can't be had here:
 // this one listens on 127.0.0.1, answers the ping and grants a bearer token for the one user it is started with.
-// With that token it hands out the account's case fields and keeps what is pushed to it in its folder, one folder per
+// With that token it hands out the account's custom fields its operator has put in its folder (custom-fields.json: the
+// answer's data, {"customFields":[...]}), else none, and keeps what is pushed to it in its folder, one folder per
 // case: the patient visit (visit.json), the uploaded files, and the mark that the case is complete. A case's diagnosis
 // and report are what its operator has put in that folder (diagnosis.json: the answer's data, report.pdf), else none.
 using System;
@@ -76,9 +77,9 @@ namespace Stubs.TeleServer
                 string caseId = context.Request.QueryString["caseOfflineId"];
                 if (route == "GET /AP-foruscare-service/app/custom-fields")
                 {
-                    var fields = new[] { "MRN", "Patient Name", "Gender", "DOB", "Findings Right", "Findings Left" }
-                        .Select((name, i) => new JObject { ["id"] = "cf" + i, ["fieldName"] = name, ["fieldType"] = "TEXT", ["fieldOrder"] = i, ["module"] = context.Request.QueryString["module"], ["status"] = true });
-                    Answer(context, 200, new JObject { ["status"] = "SUCCESS", ["data"] = new JObject { ["customFields"] = new JArray(fields) } }.ToString());
+                    string fields = Path.Combine(folder, "custom-fields.json");
+                    var data = File.Exists(fields) ? JObject.Parse(File.ReadAllText(fields)) : new JObject { ["customFields"] = new JArray() };
+                    Answer(context, 200, new JObject { ["status"] = "SUCCESS", ["data"] = data }.ToString());
                 }
                 else if (route == "POST /AP-foruscare-service/app/patient-visit")
                 {

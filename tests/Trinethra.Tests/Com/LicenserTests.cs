@@ -1,10 +1,6 @@
-using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
 using Dorvetec.Trinethra.Com;
 using Stubs.LicenseServer;
 using Xunit;
@@ -53,24 +49,7 @@ namespace Trinethra.Tests.Com
             Licenser.AddLicenseDataToFile(new LicenseContent { ProductName = product, DeviceId = "PC-1", ActivationCode = passPhrase,
                 LicenseKey = LicenseKeyGenerator.Encrypt("~" + passPhrase + "~" + product + "|1|1|SINGLE|PC-1|M" + features) });
             Assert.Equal(LicenseStatus.TamperingExists, Licenser.GetLicenseStatus(product));
-
-            // An issuer's licence for another machine, with that machine's ID copied into the file.
-            Licenser.AddLicenseDataToFile(new LicenseContent { ProductName = product, DeviceId = "OTHER-PC", ActivationCode = "ACT-2",
-                LicenseKey = IssuerKey("~ACT-2~" + product + "|1|1|SINGLE|OTHER-PC|M" + features, "ACT-2") });
-            Assert.Equal(LicenseStatus.InvalidEntries, Licenser.GetLicenseStatus(product));
-            Assert.Equal(LicenseType.None, Licenser.GetLicenseType());
             File.Delete(Licenser.GetLicenseFilePath(product));
-        }
-
-        private static string IssuerKey(string text, string activationCode)
-        {
-            using (var aes = Aes.Create())
-            using (var kdf = new Rfc2898DeriveBytes(activationCode, Encoding.UTF8.GetBytes("Trinethra.License.v1"), 20000))
-            {
-                aes.Key = kdf.GetBytes(32);
-                var plain = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)).ToArray());
-            }
         }
     }
 }

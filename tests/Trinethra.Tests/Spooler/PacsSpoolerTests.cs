@@ -149,7 +149,8 @@ namespace Trinethra.Tests.Spooler
             byte[] image = File.ReadAllBytes(file);
             string received = Directory.CreateDirectory(Path.Combine(work, "received")).FullName;
             string dhpCase = Directory.CreateDirectory(Path.Combine(work, "cases", "1700000000")).FullName;
-            // The DHP server's operator has put the case's diagnosis and report.
+            // The DHP server's operator has put the account's custom fields, and the case's diagnosis and report.
+            File.WriteAllText(Path.Combine(work, "cases", "custom-fields.json"), "{\"customFields\":[{\"id\":\"cf0\",\"fieldName\":\"MRN\"}]}");
             File.WriteAllText(Path.Combine(dhpCase, "diagnosis.json"), "{\"findingsRight\":\"Stage 1\",\"doctorName\":\"Dr Rao\"}");
             File.WriteAllText(Path.Combine(dhpCase, "report.pdf"), "%PDF-1.4 report of case 1700000000");
             string folder = AppDomain.CurrentDomain.BaseDirectory;
@@ -186,6 +187,7 @@ namespace Trinethra.Tests.Spooler
             Assert.Contains("Deleted dhp uploaded file " + file, text);
             Assert.Single(Directory.GetFiles(received));
             Assert.Contains("\"manualMrn\":\"MRN42\"", File.ReadAllText(Path.Combine(dhpCase, "visit.json")));
+            Assert.Contains("{\"fieldName\":\"MRN\",\"fieldValue\":\"MRN42\",\"customFieldId\":\"cf0\"", File.ReadAllText(Path.Combine(dhpCase, "visit.json")));
             Assert.Equal(image, File.ReadAllBytes(Path.Combine(dhpCase, "image3.dcm")));
             Assert.True(File.Exists(Path.Combine(dhpCase, "complete")));
             Assert.Equal("%PDF-1.4 report of case 1700000000", File.ReadAllText(Path.Combine(visit, "Report", "1700000000.pdf")));
