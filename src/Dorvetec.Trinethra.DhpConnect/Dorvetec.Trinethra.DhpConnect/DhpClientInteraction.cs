@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Specialized;
-using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using Dorvetec.Trinethra.Dicm.Persistance;
 using Dorvetec.Trinethra.Dicm.Persistance.Data;
 using Dorvetec.Trinethra.Loging;
 using Newtonsoft.Json;
@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace Dorvetec.Trinethra.DhpConnect
 {
     /// <summary>
-    /// Client of the FH Telecare (DHP) tele-ophthalmology server: the server's address is the DhpServerURL setting,
+    /// Client of the FH Telecare (DHP) tele-ophthalmology server: the server's address is the one saved in the DHP settings,
     /// its routes sit under the same service prefix as the desktop program's tele client.
     /// </summary>
     public static class DhpClientInteraction
@@ -32,7 +32,7 @@ namespace Dorvetec.Trinethra.DhpConnect
         /// </summary>
         public static bool unAuthorized = false;
 
-        private static string ServerUrl => ConfigurationManager.AppSettings["DhpServerURL"];
+        private static string ServerUrl => JsonConvert.DeserializeObject<DhpConfigurationModel>(DbManager.GetDhpSettings()).Address;
 
         public static bool ping()
         {

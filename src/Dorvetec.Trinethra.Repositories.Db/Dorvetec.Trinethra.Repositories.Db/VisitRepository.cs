@@ -27,7 +27,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 var row = context.PatientVisits.Where(v => v.VisitID == visit.VisitID && v.PatientID == patientID).FirstOrDefault();
                 if (row == null)
                 {
-                    return 0;
+                    return -1;
                 }
                 row.Medication = visit.Medication;
                 row.OSFindings = visit.OSFindings;
@@ -47,12 +47,12 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 row.DateUpdated = DateTime.Now;
                 SaveMedicalHistory(patientID, visit);
                 context.SaveChanges();
-                return row.VisitID;
+                return 0;
             }
             catch (Exception ex)
             {
                 Logger.LogError("Error while saving the visit history", ex);
-                return 0;
+                return -1;
             }
         }
 

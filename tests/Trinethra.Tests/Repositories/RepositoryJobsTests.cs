@@ -124,7 +124,7 @@ namespace Trinethra.Tests.Repositories
                 history.OcularHistory.RefractionReadings.OS.A = 90;
                 history.OcularHistory.RefractionReadingsJson = Conversions.Jsonify(history.OcularHistory.RefractionReadings);
                 var visits = Resolver.Resolve<IVisitRepository>();
-                bool saved = visits.AddPatientHistory(patient.PatientID, history) > 0;
+                bool saved = visits.AddPatientHistory(patient.PatientID, history) == 0;
                 var read = visits.GetVisitInfo(history.VisitID, patient.PatientID);
                 Result(string.Join(",", saved, read.OcularHistory.RefractionReadings.OD.S, read.OcularHistory.RefractionReadings.OS.A, read.Symptoms.Complaint,
                     read.Symptoms.PainLeftStatus, read.SystemicIllness.BpSys, read.SystemicIllness.BpDya, read.SystemicIllness.DiabetesStatus));

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -118,7 +117,10 @@ namespace Trinethra.Tests.Spooler
 
         /// <summary>
         /// What the program does before the spooler runs: migrates its database, saves the PACS and DHP settings,
-        /// registers a patient with a visit and queues the visit's DICOM file for both (data: PACS port|file).
+        /// registers a patient with a visit and queues the visit's DICOM file for both, then a second visit whose file is
+        /// queued as DicomHelper queues an auto-upload (data: PACS port|file|DHP address|second file). DicomHelper itself
+        /// takes the program's ImageDetails, whose thumbnail is a WPF type Mono cannot load, so its row is written here
+        /// as it writes it; the result is the first visit's folder and the second visit's case.
         /// </summary>
         private static void QueueVisitImage()
         {
@@ -126,27 +128,34 @@ namespace Trinethra.Tests.Spooler
             RepositoryJobsTests.Start();
             var settings = Resolver.Resolve<ISettingsRepository>();
             settings.UpdateSettings(new Data.DicomStoreModel { LoaclAET = "TRINETHRA", ScpAET = "PACS", ScpAddress = "127.0.0.1", ScpPort = int.Parse(data[0]) }, "dicomstoresettings");
-            settings.UpdateSettings(new Data.DhpConfigurationModel { EnableDHP = true, UserName = "drrao", Password = "s3cret" }, "dhpsettings");
+            settings.UpdateSettings(new Data.DhpConfigurationModel { EnableDHP = true, Address = data[2], UserName = "drrao", Password = "s3cret" }, "dhpsettings");
             var patient = RepositoryJobsTests.Register("MRN42", "Jane");
             int visit = RepositoryJobsTests.NewVisit(patient);
             var details = new Data.SpoolerImageDetails { MRN = "MRN42", PatientID = patient.PatientID.ToString(), FullName = "Jane Rao", VisitLocation = patient.LatestVisitPath, FhTeleVisitDate = "1700000000", ImageType = "Retina", Laterality = "OD" };
             Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { VisitID = visit, DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 1, DCMFile_Path = data[1], Details = JsonConvert.SerializeObject(details) });
+            string visitPath = patient.LatestVisitPath;
+            int second = RepositoryJobsTests.NewVisit(patient);
+            var auto = new Data.SpoolerImageDetails { MRN = patient.MRN, PatientID = patient.PatientID.ToString(), FullName = patient.FullName, VisitDateTime = patient.LatestVisit.ToString("yyyyMMddHHmmss"), DCMFilePath = data[3],
+                VisitLocation = patient.LatestVisitPath, ImageType = "Retina", Laterality = "OS", FhTeleVisitDate = ((DateTimeOffset)patient.LatestVisit).ToUnixTimeSeconds().ToString() };
+            Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { VisitID = second, DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 1, DCMFile_Path = data[3], Details = JsonConvert.SerializeObject(auto) });
             Repository.DataContext.SaveChanges();
-            RepositoryJobsTests.Result(patient.LatestVisitPath);
+            RepositoryJobsTests.Result(visitPath + "|" + auto.FhTeleVisitDate);
         }
 
         private static void ReadQueue()
         {
             RepositoryJobsTests.Start();
-            var row = Repository.DataContext.Spooler.Single();
-            RepositoryJobsTests.Result(row.DICOM_Status + "," + row.DorvetecCare_Status + "," + Repository.DataContext.PatientVisits.Single(v => v.VisitID == row.VisitID).ReportName);
+            var rows = Repository.DataContext.Spooler.OrderBy(s => s.SpoolerID).ToList();
+            RepositoryJobsTests.Result(string.Join(";", rows.Select(row => row.DICOM_Status + "," + row.DorvetecCare_Status + "," + Repository.DataContext.PatientVisits.Single(v => v.VisitID == row.VisitID).ReportName)));
         }
 
         [SQLiteFact]
         public void TheServiceSendsTheQueueToPacsAndTheVisitToTheDhpServerAndFetchesItsReport()
         {
             string file = CreateDicomFile("image3");
+            string autoFile = CreateDicomFile("image4");
             byte[] image = File.ReadAllBytes(file);
+            byte[] autoImage = File.ReadAllBytes(autoFile);
             string received = Directory.CreateDirectory(Path.Combine(work, "received")).FullName;
             string dhpCase = Directory.CreateDirectory(Path.Combine(work, "cases", "1700000000")).FullName;
             // The DHP server's operator has put the case's diagnosis and report.
@@ -155,13 +164,14 @@ namespace Trinethra.Tests.Spooler
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             string log = Path.Combine(folder, "Logs", "SpoolerService.log");
             string lockFile = Path.Combine(work, "spooler.lock");
-            string url = ConfigurationManager.OpenExeConfiguration(Path.Combine(folder, "SpoolerService_VantagePlusDigital.exe")).AppSettings.Settings["DhpServerURL"].Value;
+            int dhpPort = DcmtkPeer.FreePort();
             File.Delete(log);
-            string text = "", visit;
+            string text = "";
+            string[] queued;
             using (var peer = new DcmtkPeer("storescp", "-aet PACS -od \"" + received + "\""))
-            using (new TeleServer(new Uri(url).Port, "drrao", "s3cret", Path.GetDirectoryName(dhpCase)))
+            using (new TeleServer(dhpPort, "drrao", "s3cret", Path.GetDirectoryName(dhpCase)))
             {
-                visit = TestDatabase.Run("spooler-service", QueueVisitImage, data: peer.Port + "|" + file);
+                queued = TestDatabase.Run("spooler-service", QueueVisitImage, data: peer.Port + "|" + file + "|http://127.0.0.1:" + dhpPort + "|" + autoFile).Split('|');
                 // Mono's file-backed registry (a folder of the test's own): HKLM\SOFTWARE\AlriVan\Trinethra ConnectionString names the database.
                 string key = Directory.CreateDirectory(Path.Combine(work, "registry", "LocalMachine", "software", "alrivan", "trinethra")).FullName;
                 File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"ConnectionString\" type=\"string\">Data Source="
@@ -171,7 +181,7 @@ namespace Trinethra.Tests.Spooler
                 using (Process.Start(start)) { }
                 try
                 {
-                    for (int i = 0; i < 300 && !text.Contains("Deleted dhp uploaded file"); i++)
+                    for (int i = 0; i < 300 && !text.Contains("Deleted dhp uploaded file " + autoFile); i++)
                     {
                         Thread.Sleep(300);
                         text = File.Exists(log) ? PingServiceTests.ReadShared(log) : "";
@@ -184,12 +194,17 @@ namespace Trinethra.Tests.Spooler
             }
             Assert.Contains("spooler service started", text);
             Assert.Contains("Deleted dhp uploaded file " + file, text);
-            Assert.Single(Directory.GetFiles(received));
+            Assert.Equal(2, Directory.GetFiles(received).Length);
             Assert.Contains("\"manualMrn\":\"MRN42\"", File.ReadAllText(Path.Combine(dhpCase, "visit.json")));
             Assert.Equal(image, File.ReadAllBytes(Path.Combine(dhpCase, "image3.dcm")));
             Assert.True(File.Exists(Path.Combine(dhpCase, "complete")));
-            Assert.Equal("%PDF-1.4 report of case 1700000000", File.ReadAllText(Path.Combine(visit, "Report", "1700000000.pdf")));
-            Assert.Equal("2,9," + Path.Combine(visit, "Report"), TestDatabase.Run("spooler-service", ReadQueue, fresh: false));
+            Assert.Equal("%PDF-1.4 report of case 1700000000", File.ReadAllText(Path.Combine(queued[0], "Report", "1700000000.pdf")));
+            // The auto-uploaded visit is a case of its own, named by its visit's time.
+            string autoCase = Path.Combine(work, "cases", queued[1]);
+            Assert.Contains("\"caseOfflineId\":\"" + queued[1] + "\"", File.ReadAllText(Path.Combine(autoCase, "visit.json")));
+            Assert.Equal(autoImage, File.ReadAllBytes(Path.Combine(autoCase, "image4.dcm")));
+            Assert.True(File.Exists(Path.Combine(autoCase, "complete")));
+            Assert.Equal("2,9," + Path.Combine(queued[0], "Report") + ";2,2,", TestDatabase.Run("spooler-service", ReadQueue, fresh: false));
         }
     }
 }

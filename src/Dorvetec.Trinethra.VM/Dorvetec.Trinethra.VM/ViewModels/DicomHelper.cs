@@ -108,6 +108,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
                     VisitLocation = patient.LatestVisitPath,
                     ImageType = ImageUtil.SetCaptureModeText(img.OperatingMode, img.ImageCaptureMode, img.Imagefocus),
                     Laterality = img.Laterality,
+                    FhTeleVisitDate = ((DateTimeOffset)patient.LatestVisit).ToUnixTimeSeconds().ToString(),
                 };
                 int result = reviewRepo.AddImagesToSpooler(img, spoolerImageDetails, dorvetecCareStatus, dicomStatus);
                 Logger.LogInfo($"AddImagesToSpooler: DCMFilePath: {dcmPath}  ||||  Image {img.FilePath} Save status: {result}");

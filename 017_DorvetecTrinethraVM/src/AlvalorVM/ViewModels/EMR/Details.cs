@@ -2187,7 +2187,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                 this.PatientHistory.OcularHistory.PowerJson = Conversions.Jsonify(this.PatientHistory.OcularHistory.Power);
                 this.PatientHistory.OcularHistory.RefractionReadingsJson = Conversions.Jsonify(this.PatientHistory.OcularHistory.RefractionReadings);
-                if (this.visitRepo.AddPatientHistory(this.patient.PatientID, this.PatientHistory) > 0)
+                if (this.visitRepo.AddPatientHistory(this.patient.PatientID, this.PatientHistory) == 0)
                 {
                     return true;
                 }

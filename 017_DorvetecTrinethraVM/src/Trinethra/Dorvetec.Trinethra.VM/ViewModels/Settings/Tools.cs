@@ -41,7 +41,6 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             this.ExportLogCommand = new RelayCommand(this.ExportLogs);
             this.BackupCommand = new RelayCommand(this.BackupData);
             this.ToolsSettings = this.repo.GetSavedToolsConfigurtion() ?? new ToolsSettingsModel();
-            this.BackupFeatureEnabled = true;
             if (this.ToolsSettings != null)
             {
                 this.BackupLocation = this.ToolsSettings.BackupLocation;
