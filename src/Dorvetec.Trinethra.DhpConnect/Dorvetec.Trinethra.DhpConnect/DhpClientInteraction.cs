@@ -32,12 +32,16 @@ namespace Dorvetec.Trinethra.DhpConnect
         /// </summary>
         public static bool unAuthorized = false;
 
-        private static string ServerUrl => JsonConvert.DeserializeObject<DhpConfigurationModel>(DbManager.GetDhpSettings()).Address;
+        /// <summary>
+        /// The address saved in the DHP settings, read by <see cref="ping"/>, with which each sync run starts.
+        /// </summary>
+        private static string serverUrl;
 
         public static bool ping()
         {
             try
             {
+                serverUrl = JsonConvert.DeserializeObject<DhpConfigurationModel>(DbManager.GetDhpSettings()).Address;
                 return Send("GET", Ping_Endpoint, null, null, null) != null;
             }
             catch (Exception ex)
@@ -163,7 +167,7 @@ namespace Dorvetec.Trinethra.DhpConnect
                 using (var client = new WebClient())
                 {
                     client.Headers.Add(HttpRequestHeader.Authorization, "Bearer " + accessToken);
-                    byte[] blob = client.DownloadData(new Uri(new Uri(ServerUrl), blobUrl));
+                    byte[] blob = client.DownloadData(new Uri(new Uri(serverUrl), blobUrl));
                     unAuthorized = false;
                     return Convert.ToBase64String(blob);
                 }
@@ -192,7 +196,7 @@ namespace Dorvetec.Trinethra.DhpConnect
         /// </summary>
         private static string Send(string method, string endpoint, string accessToken, string contentType, byte[] body)
         {
-            var request = (HttpWebRequest)WebRequest.Create(ServerUrl + Foruscare_Prefix + endpoint);
+            var request = (HttpWebRequest)WebRequest.Create(serverUrl + Foruscare_Prefix + endpoint);
             request.Method = method;
             if (accessToken != null)
             {

@@ -31,11 +31,13 @@ namespace Dorvetec.Trinethra.Repositories.Db
             }
             var files = new DirectoryInfo(visitPath).GetFiles();
             var thumbnails = new HashSet<string>(files.Select(f => ImageUtil.GetThumbnailPath(f.FullName)));
+            var paths = files.Select(f => f.FullName).ToList();
+            var records = context.Images.Where(i => paths.Contains(i.ImagePath)).ToList();
             return files.Where(f => ImageExtensions.Contains(f.Extension.ToLowerInvariant()) && !thumbnails.Contains(f.FullName))
                 .OrderByDescending(f => f.LastWriteTime)
                 .Select(f =>
                 {
-                    var record = context.Images.Where(i => i.ImagePath == f.FullName).FirstOrDefault();
+                    var record = records.FirstOrDefault(i => i.ImagePath == f.FullName);
                     var letter = f.Name.Length > 5 ? f.Name.Substring(5, 1) : null;
                     return new ImageDetails
                     {
