@@ -16,7 +16,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
         /// <summary>
         /// A folder that is no visit's (the OEM launch's) holds its captures as files: newest first, each with its name and
         /// the laterality <see cref="Add"/> stored for it, else the letter the OEM history's rename puts at the name's sixth place.
-        /// They are not the database's images, so each has ImageId 0, the OEM patient's latest image.
+        /// Thumbnails (names holding "_TN") and files whose row is deleted are left out; a file with a row has its ImageId and
+        /// VisitId, one with none has ImageId 0, the OEM patient's latest image.
         /// </summary>
         public IEnumerable<ImageDetails> GetAll(string visitPath)
         {
@@ -30,10 +31,10 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 return new List<ImageDetails>();
             }
             var files = new DirectoryInfo(visitPath).GetFiles();
-            var thumbnails = new HashSet<string>(files.Select(f => ImageUtil.GetThumbnailPath(f.FullName)));
             var paths = files.Select(f => f.FullName).ToList();
             var records = context.Images.Where(i => paths.Contains(i.ImagePath)).ToList();
-            return files.Where(f => ImageExtensions.Contains(f.Extension.ToLowerInvariant()) && !thumbnails.Contains(f.FullName))
+            return files.Where(f => ImageExtensions.Contains(f.Extension.ToLowerInvariant()) && !f.Name.Contains("_TN")
+                    && !records.Any(i => i.ImagePath == f.FullName && i.IsDeleted))
                 .OrderByDescending(f => f.LastWriteTime)
                 .Select(f =>
                 {
@@ -41,6 +42,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     var letter = f.Name.Length > 5 ? f.Name.Substring(5, 1) : null;
                     return new ImageDetails
                     {
+                        ImageId = record != null ? record.ImageID : 0,
+                        VisitId = record != null ? record.VisitID : 0,
                         FilePath = f.FullName,
                         ImageName = f.Name,
                         Laterality = record != null ? record.Laterality : (letter == "L" || letter == "R" ? letter : null),
