@@ -143,10 +143,10 @@ namespace Dorvetec.Trinethra.Persistance
                             || item.ToString() == "FooterLeftText" || item.ToString() == "PatientMailBody")
                             continue;
 
-                        if (entry.OriginalValues[item] != null && entry.CurrentValues[item] != null)
+                        if (entry.OriginalValues[item] != null || entry.CurrentValues[item] != null)
                         {
-                            string oldValue = entry.OriginalValues[item].ToString();
-                            string newValue = entry.CurrentValues[item].ToString();
+                            string oldValue = entry.OriginalValues[item] != null ? entry.OriginalValues[item].ToString() : string.Empty;
+                            string newValue = entry.CurrentValues[item] != null ? entry.CurrentValues[item].ToString() : string.Empty;
 
                             if (oldValue != newValue || (tableName == "PatientVisit" && item == "ProductName"))  //workaround for audit trail
                             {

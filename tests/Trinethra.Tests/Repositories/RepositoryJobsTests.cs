@@ -177,11 +177,14 @@ namespace Trinethra.Tests.Repositories
                 var patient = Register("E1", "Nila");
                 NewVisit(patient);
                 patient.FirstName = "Neela";
+                patient.City = "Pune";
                 Resolver.Resolve<IPatientRepository>().Update(patient);
-                var trail = Resolver.Resolve<ISettingsRepository>().GetSavedAuditTrail().Single(t => t.ColumnName == "FirstName");
-                Result(trail.TableName + "," + trail.OldValue + "," + trail.NewValue);
+                var trails = Resolver.Resolve<ISettingsRepository>().GetSavedAuditTrail();
+                var trail = trails.Single(t => t.ColumnName == "FirstName");
+                var city = trails.Single(t => t.ColumnName == "City");
+                Result(trail.TableName + "," + trail.OldValue + "," + trail.NewValue + "," + city.TableName + "," + city.OldValue + "," + city.NewValue);
             });
-            Assert.Equal("PersonalDetails,Nila,Neela", result);
+            Assert.Equal("PersonalDetails,Nila,Neela,ContactDetails,,Pune", result);
         }
 
         [SQLiteFact]
