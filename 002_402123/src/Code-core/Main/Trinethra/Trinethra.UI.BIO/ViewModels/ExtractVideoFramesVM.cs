@@ -569,8 +569,8 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
             {
                 try
                 {
-                    Image<Bgr, byte> imgFrame = capture.QueryFrame().ToImage<Bgr, byte>();
-                    if (imgFrame.Width > 0)
+                    Image<Bgr, byte> imgFrame = capture.QueryFrame()?.ToImage<Bgr, byte>();
+                    if (imgFrame != null && imgFrame.Width > 0)
                     {
                         if (!string.IsNullOrEmpty(timespan))
                         {
@@ -828,6 +828,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
             catch (Exception ex)
             {
                 Logger.LogError("Error while saving image to repo. Method: SaveToRepo", ex);
+                throw;
             }
         }
         /// <summary>
