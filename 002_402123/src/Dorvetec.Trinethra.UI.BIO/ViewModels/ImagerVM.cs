@@ -624,6 +624,8 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                 }
                 else
                 {
+                    videoBuffer.CompleteAdding();
+                    await _videoSavingTask;
                     EndVideoSave();
                 }
             }
@@ -1341,6 +1343,11 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
                 CapturedImages_OS.Clear();
                 CapturedImages = null;
                 CapturedImages_OS = null;
+                if (activeTimer != null)
+                {
+                    activeTimer.PropertyChangedTimerLabel -= ActiveTimer_PropertyChangedTimerLabel;
+                    activeTimer.PropertyChangedTimerImageLabel -= ActiveTimer_PropertyChangedTimerImageLabel;
+                }
             }
             catch (Exception e)
             {
