@@ -755,7 +755,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         //To Save Tn of Extracted LLI Image
         void SaveTn(string filePath)
         {
-            Image image = ImageUtil.GetThumbnail(ImageUtil.GetBitmapFromByteArray(videoMask, ImageBuffers.CaptureWidth, ImageBuffers.CaptureHeight), 120, 181);
+            Image image = ImageUtil.GetThumbnail(ImageUtil.GetBitmapFromByteArray(ImageUtil.GetByteArrayFromPath(filePath), ImageBuffers.CaptureWidth, ImageBuffers.CaptureHeight), 120, 181);
 
             string path = ImageUtil.GetThumbnailPath(filePath);
 
@@ -836,7 +836,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 {
                     Image.BitMapImage = null;
 
-                    RenderedImage = new WriteableBitmap(ImageBuffers.CaptureWidth, ImageBuffers.CaptureHeight, ImageBuffers.Xdpi, ImageBuffers.Ydpi, ImageBuffers.MediaFormat, null);
+                    RenderedImage = ApplicationData.ProductCode == "ULT" ? new WriteableBitmap(ImageBuffers.CaptureWidthHighRes, ImageBuffers.CaptureHeightHighRes, ImageBuffers.Xdpi, ImageBuffers.Ydpi, ImageBuffers.MediaFormat, null) : new WriteableBitmap(ImageBuffers.CaptureWidth, ImageBuffers.CaptureHeight, ImageBuffers.Xdpi, ImageBuffers.Ydpi, ImageBuffers.MediaFormat, null);
 
                     Image.IsVideo = false;
 
