@@ -606,8 +606,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 {
                     this.Image.MieboScoreInfo = new MieboScore()
                     {
-                    PointsEyelid = mgResp.PointsEyelid,
-                        PointsContour = mgResp.PointsContour,
+                    PointsEyelid = Image.MieboScoreInfo.PointsEyelid,
+                        PointsContour = Image.MieboScoreInfo.PointsContour,
                         atropy_percentage = mgResp.atropy_percentage,
                         meiboscore = mgResp.meiboscore,
                         gap_thickness = mgResp.gap_thickness,
