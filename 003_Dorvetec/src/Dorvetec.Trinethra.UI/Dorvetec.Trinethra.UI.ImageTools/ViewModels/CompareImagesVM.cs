@@ -878,13 +878,13 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         private byte[] processImageBCforClassic(ImageDetails img)
         {
             //Classic Brightness, Contrast Functions
-            if (RightImage == null && RightPanelImagesToCompare.Count == 1)
+            if (img == null && RightPanelImagesToCompare.Count == 1)
             {
                 originalImageBMP = ImageUtil.GetBitmapFromLocation(RightPanelImagesToCompare[0].FilePath);
             }
             else
             {
-                originalImageBMP = ImageUtil.GetBitmapFromLocation(RightImage.FilePath);
+                originalImageBMP = ImageUtil.GetBitmapFromLocation(img.FilePath);
             }
             Cursor.Current = Cursors.WaitCursor;
             Point[] gp = new Point[gmapLength + 2];
@@ -937,13 +937,13 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                return Util.Util.Enhance.Enhance_NEO_HD(filePath, imgEnhanceLevel);
+                return Util.Util.Enhance.Enhance_NEO_HD(filePath, imgEnhanceLevel) ?? ImageUtil.GetByteArrayFromPath(filePath);
             }
             catch (Exception ex)
             {
                 Cursor.Current = Cursors.Default;
                 Logger.LogInfo("Error in compare screen ProcessEnhance ", ex);
-                return null;
+                return ImageUtil.GetByteArrayFromPath(filePath);
             }
         }
         #endregion
