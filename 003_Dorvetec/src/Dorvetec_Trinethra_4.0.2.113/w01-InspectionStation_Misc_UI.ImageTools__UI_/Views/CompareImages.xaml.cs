@@ -18,7 +18,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
         private void CompareImages_Loaded(object sender, RoutedEventArgs e)
         {
             var vm = DataContext as CompareImagesVM;
-            vm.Icompareimages = this;
+            if (vm != null)
+                vm.Icompareimages = this;
         }
         private void CompareImages_Unloaded(object sender, RoutedEventArgs e)
         {
