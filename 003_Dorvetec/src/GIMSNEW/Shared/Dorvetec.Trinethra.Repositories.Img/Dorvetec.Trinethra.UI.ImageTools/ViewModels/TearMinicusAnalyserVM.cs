@@ -439,8 +439,12 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 {
                     Image.TearInfo = new TearMiniscus();
                 }
-                Image.TearInfo.TearPoints = annotator?.GetTearMeniscusPoints();
-                Image.TearInfo.TearminiscusHeight = string.Empty;
+                var currentPoints = annotator?.GetTearMeniscusPoints();
+                if (CheckPointsXandYValues(currentPoints, Image.TearInfo.TearPoints))
+                {
+                    Image.TearInfo.TearminiscusHeight = string.Empty;
+                }
+                Image.TearInfo.TearPoints = currentPoints;
                 if (datajson.points != null)
                 {
                     Image.TearInfo = new TearMiniscus();
