@@ -662,7 +662,15 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
                     Task.Run(funcToRun).ContinueWith(t1 =>
                     {
-                        if (status == "success")
+                        if (t1.IsFaulted)
+                        {
+                            DeleteTempJpegImages();
+                            ShowOverlay = false;
+                            DesktopAlertHelper.ShowDesktopAlert(Localizer.GetText("MONTAGE"), Localizer.GetText("STITCH_FAIL"), "");
+                            ClearMark4Stitch();
+                            Logger.LogError("Exception during stitching image", t1.Exception);
+                        }
+                        else if (status == "success")
                         {
                             DeleteTempJpegImages();
                             ShowOverlay = false;
@@ -716,11 +724,13 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         {
             try
             {
-                Bitmap bmp = new Bitmap(path);
-                AddExifDataForImage(bmp);
-                string filePath = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(path) + "." + ImageFormat.Jpeg.ToString();
-                bmp.Save(filePath, ImageFormat.Jpeg);
-                return filePath;
+                using (Bitmap bmp = new Bitmap(path))
+                {
+                    AddExifDataForImage(bmp);
+                    string filePath = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(path) + "." + ImageFormat.Jpeg.ToString();
+                    bmp.Save(filePath, ImageFormat.Jpeg);
+                    return filePath;
+                }
             }
             catch(Exception ex)
             {
