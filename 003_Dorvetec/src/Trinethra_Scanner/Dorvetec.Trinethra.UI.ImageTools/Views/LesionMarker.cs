@@ -25,6 +25,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
     public partial class LesionMarker : UserControl, ILesionMarker
     {
         private Point DeleteLesion;
+        private LesionMarkerVM _unloadedVm;
         public LesionMarker()
         {
             Loaded += LesionMarker_Loaded;
@@ -34,11 +35,17 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
         private void LesionMarker_Loaded(object sender, EventArgs e)
         {
             var vmObject = (DataContext as LesionMarkerVM);
+            if (vmObject == null && _unloadedVm != null)
+            {
+                DataContext = _unloadedVm;
+                vmObject = _unloadedVm;
+            }
             vmObject.LesionMarkerAnnotator = this;
         }
 
         private void LesionMarker_Unloaded(object sender, EventArgs e)
         {
+            _unloadedVm = DataContext as LesionMarkerVM ?? _unloadedVm;
             DataContext = null;
             GC.Collect();
         }
