@@ -38,7 +38,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools
                         grp.Duration = Convert2Seconds(bestF.end_ms - bestF.start_ms);
                         grp.Frames = GetLliImages(bestF.path);
                         // we need to get selected frames details
-                        grp.SelectedFrame = grp.Frames.Find(x => x.Path.Contains(grd.frame));
+                        grp.SelectedFrame = grp.Frames?.Find(x => x.Path.Contains(grd.frame));
                         grp.Index = resp.frames.IndexOf(bestF);
                         grp.GroupName = $"Group {grp.Index}";
                         Grps.Add(grp);
