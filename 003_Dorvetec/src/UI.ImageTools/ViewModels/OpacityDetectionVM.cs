@@ -308,10 +308,14 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         {
             try
             {
-                CheckImageValueChanged();
+                if (Image != null && oldImageToEdit != null)
+                    CheckImageValueChanged();
 
-                patient.LatestVisitId = Image.VisitId;
-                patient.LatestImageId = Image.ImageId;
+                if (Image != null)
+                {
+                    patient.LatestVisitId = Image.VisitId;
+                    patient.LatestImageId = Image.ImageId;
+                }
 
                 PageTurner.PageStack.RemoveAt(0);
                 PageTurner.PageStack.RemoveAt(0);
@@ -590,7 +594,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 double opacityPercentage = 0;
 
                 byte[] pInput = ImageBuffers.OriginalImage;
-                pInput = Image.BitMapImage;
+                pInput = ImageUtil.GetByteArrayFromPath(Image.FilePath);
 
                 byte[] pOutput = ImageBuffers.OutputImage;
                 ShowandHideVisible = false;
@@ -794,10 +798,14 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
         private void ReportTemplateSelection(string template)
         {
-            CheckImageValueChanged();
+            if (Image != null && oldImageToEdit != null)
+                CheckImageValueChanged();
 
-            patient.LatestVisitId = Image.VisitId;
-            patient.LatestImageId = Image.ImageId;
+            if (Image != null)
+            {
+                patient.LatestVisitId = Image.VisitId;
+                patient.LatestImageId = Image.ImageId;
+            }
 
             var markedImagesCount = reviewRepo.GetMarkedImages(patient.LatestVisitId, (template == "MONTAGE"));
             bool proceed = true;
