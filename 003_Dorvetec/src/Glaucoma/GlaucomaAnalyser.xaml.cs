@@ -104,7 +104,9 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
 
 		private void GlaucomaAnalyser_Loaded(object sender, RoutedEventArgs e)
 		{
-			(this.DataContext as GlaucomaAnalyserVM).GlaucomaAnalyserAnnotator = this;
+			var vm = this.DataContext as GlaucomaAnalyserVM;
+			if (vm != null)
+				vm.GlaucomaAnalyserAnnotator = this;
 		}
 		private void GlaucomaAnalyser_Unloaded(object sender, RoutedEventArgs e)
 		{

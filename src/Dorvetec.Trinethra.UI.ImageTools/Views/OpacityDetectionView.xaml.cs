@@ -31,7 +31,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
         private void OpacityDetectionView_Loaded(object sender, RoutedEventArgs e)
         {
             var vmObject = DataContext as OpacityDetectionVM;
-            vmObject.OpacityDetectionAnnotator = this;
+            if (vmObject != null)
+                vmObject.OpacityDetectionAnnotator = this;
         }
 
         private void OpacityDetectionView_Unloaded(object sender, RoutedEventArgs e)

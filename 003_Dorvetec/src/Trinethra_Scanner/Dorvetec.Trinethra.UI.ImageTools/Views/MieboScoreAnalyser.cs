@@ -50,7 +50,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
         void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var vmObject = (DataContext as MieboScoreAnalyserVM);
-            vmObject.annotator = this;
+            if (vmObject != null)
+                vmObject.annotator = this;
         }
 
         private void MieboScoreAnalyser_Unloaded(object sender, EventArgs e)

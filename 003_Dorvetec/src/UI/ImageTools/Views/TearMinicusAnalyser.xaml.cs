@@ -43,7 +43,11 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            (DataContext as TearMinicusAnalyserVM).annotator = this;
+            var vm = DataContext as TearMinicusAnalyserVM;
+            if (vm != null)
+            {
+                vm.annotator = this;
+            }
         }
         #region "--------------------------------------- Control Functions ----------------------------------------"
         public void Reset()
