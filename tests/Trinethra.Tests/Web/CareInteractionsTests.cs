@@ -42,6 +42,19 @@ namespace Trinethra.Tests.Web
         }
 
         [Fact]
+        public void InternetCheckStaysTrueWhenRepeated()
+        {
+            int port = DcmtkPeer.FreePort();
+            using (new TeleServer(port, "drrao", "s3cret"))
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(DorvetecCareInteractions.IsInternetAvailable("http://127.0.0.1:" + port + "/AP-foruscare-service/app/ping"));
+                }
+            }
+        }
+
+        [Fact]
         public void LicenceDataIsRefused()
         {
             int port = DcmtkPeer.FreePort();

@@ -136,13 +136,16 @@ namespace Dorvetec.Trinethra.Web
         {
             try
             {
-                if (((HttpWebResponse)((HttpWebRequest)
-                  WebRequest.Create(url)).GetResponse()).StatusCode == HttpStatusCode.OK)
+                using (var response = (HttpWebResponse)((HttpWebRequest)
+                  WebRequest.Create(url)).GetResponse())
                 {
-                    return true;
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        return true;
+                    }
+                    else
+                        return false;
                 }
-                else
-                    return false;
             }
             catch
             {
