@@ -308,7 +308,7 @@ namespace Dorvetec.Trinethra.BIO
                 }
                 isCameraConnected = true;
                 ApplicationData.IsPlayerOpen = true;
-                if (cameraResult == 0)
+                if (cameraResult == 0 || cameraResult == -1)
                 {
                     InitializeCameraSettingsDetails();
                     isPlaying = false;
