@@ -58,6 +58,7 @@ namespace Trinethra.Tests.Validation
             Assert.True(InputValidator.StringValidator("-", "MRNTxt", 0, "", 0));
             Assert.False(InputValidator.StringValidator("0", "BirthWeightTxt", 0, "", 0));
             Assert.True(InputValidator.StringValidator("0", "BirthWeightTxt", 1, "1", 1));
+            Assert.False(InputValidator.StringValidator("a", "Systolic_Pressure", 1, "1", 1));
             Assert.True(InputValidator.StringValidator("5", "pog_tbx", 0, "", 0));
             Assert.False(InputValidator.StringValidator("8", "pog_tbx", 0, "32+", 3));
             Assert.False(InputValidator.StringValidator("x", "UnknownBox", 0, "", 0));

@@ -126,7 +126,7 @@ namespace Dorvetec.Trinethra.Validation
                     }
                     else
                     {
-                        PatternMatcher = new Regex("[^0-9]+.");
+                        PatternMatcher = new Regex("[^0-9.]");
                     }
                     break;
                 case "BirthweightTxt":
