@@ -89,7 +89,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     model.Tn.Save(tnpath, model.Format);
                 }
 
-                if (IsFDA&&model.ImageType!="IR")
+                if (IsFDA&&model.ImageType!="IR"&&model.Image != null)
                 {
                     var iflocation = model.FilePath;
                     rawFolderPathforFDA = $"{iflocation}" + "\\RAW";
@@ -439,7 +439,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
         {
             try
             {
-                var device = context.Device.Where(v => v.DeviceNumber == DeviceInfo.DeviceNumber).FirstOrDefault();
+                var deviceNumber = DeviceInfo.DeviceNumber?.Replace("\0", "");
+                var device = context.Device.Where(v => v.DeviceNumber == deviceNumber).FirstOrDefault();
                 if (device != null)
                 {
                    

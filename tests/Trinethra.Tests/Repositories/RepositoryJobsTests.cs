@@ -169,6 +169,20 @@ namespace Trinethra.Tests.Repositories
         }
 
         [SQLiteFact]
+        public void ADeviceIsRecordedOnceWhateverItsNumberCarries()
+        {
+            string result = TestDatabase.Run("device", () =>
+            {
+                Start();
+                var images = Resolver.Resolve<IImageRepository>();
+                int first = images.AddOrUpdateDeviceDetails(new DeviceModel { DeviceNumber = "SN100\0\0", DmrVersion = "1" });
+                int again = images.AddOrUpdateDeviceDetails(new DeviceModel { DeviceNumber = "SN100\0\0", DmrVersion = "2" });
+                Result(string.Join(",", first > 0, first == again, Repository.DataContext.Device.Count()));
+            });
+            Assert.Equal("True,True,1", result);
+        }
+
+        [SQLiteFact]
         public void AnEditLeavesItsAuditTrail()
         {
             string result = TestDatabase.Run("audit", () =>
