@@ -68,11 +68,13 @@ namespace Trinethra.Tests.Repositories
                 Register("OTHER", "Ravi");
                 var repo = Resolver.Resolve<IPatientRepository>();
                 var duplicate = Register("MRN3", "Again");
+                var liveDuplicate = repo.Add(new PatientDetails { MRN = "MRN4", FirstName = "Live", Active = true });
                 Result(string.Join(",", repo.GetSearchPatientListCount("Asha"), repo.GetPatientsByKey("Asha", 2, 10).Count,
                     repo.GetPatientsByKey("MRN3", 1, 10).Single().FirstName, repo.GetPatientListCount(), repo.CountAllPatients(),
-                    duplicate == null, repo.GetPatientDetailsForVisitID(999) == null));
+                    duplicate == null, repo.GetPatientDetailsForVisitID(999) == null, liveDuplicate == null,
+                    repo.GetPatientExistId(new PatientDetails { MRN = "MRN5", Active = true }) > 0));
             });
-            Assert.Equal("2,1,Asha3,2,12,True,True", result);
+            Assert.Equal("2,1,Asha3,2,12,True,True,True,True", result);
         }
 
         [SQLiteFact]

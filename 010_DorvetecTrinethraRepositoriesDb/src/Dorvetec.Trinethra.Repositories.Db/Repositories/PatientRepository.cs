@@ -36,7 +36,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
         /// <returns></returns>
         public int GetPatientExistId(PatientDetails patient)
         {
-            var patientExists = this.context.Patients.Where(p => p.MRN == patient.MRN && patient.Active == false).FirstOrDefault();
+            var patientExists = this.context.Patients.Where(p => p.MRN == patient.MRN).FirstOrDefault();
             if (patientExists != null)
             {
                 return patientExists.PatientID;
@@ -55,7 +55,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
 
         public bool CheckAccessionNumberStudyIdExist(PatientDetails patient)
         {
-            var patientExists = this.context.Patients.Where(p => p.MRN == patient.MRN && patient.Active == false).FirstOrDefault();
+            var patientExists = this.context.Patients.Where(p => p.MRN == patient.MRN).FirstOrDefault();
             if (patientExists != null)
             {
                 var WorklistDetails = this.context.WorklistDetails.Where(p => p.PatientID == patientExists.PatientID).ToList();
@@ -88,7 +88,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
         {
             if (model.PatientID == 0)
             {
-                var PatientTableMRN = this.context.Patients.Where(p => p.MRN == model.MRN && model.Active == false).FirstOrDefault();
+                var PatientTableMRN = this.context.Patients.Where(p => p.MRN == model.MRN).FirstOrDefault();
                 if (PatientTableMRN != null)
                 {
                     return null;
@@ -136,6 +136,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     catch (Exception e)
                     {
                         Logger.LogError("patient data not saved", e);
+                        DetachAddedEntries();
+                        return null;
                     }
                     transaction.Complete();
                     model.PatientID = patient.PatientID;
@@ -318,7 +320,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
 
             try
             {
-                var deviceExists = context.Device.Where(v => v.DeviceNumber == DeviceInfo.DeviceNumber).FirstOrDefault();
+                var deviceNumber = DeviceInfo.DeviceNumber.Replace("\0", "");
+                var deviceExists = context.Device.Where(v => v.DeviceNumber == deviceNumber).FirstOrDefault();
                 if (deviceExists != null)
                 {
                     deviceExists.DmrVersion = DeviceInfo.DmrVersion;
@@ -525,6 +528,14 @@ namespace Dorvetec.Trinethra.Repositories.Db
 
         }
 
+        private void DetachAddedEntries()
+        {
+            foreach (var entry in context.ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Added).ToList())
+            {
+                entry.State = System.Data.Entity.EntityState.Detached;
+            }
+        }
+
         /// <summary>
         /// This method is used to import multiple patient details from dcm from patient repository 
         /// </summary>
@@ -542,61 +553,69 @@ namespace Dorvetec.Trinethra.Repositories.Db
                         var PatientTableMRN = this.context.Patients.Where(p => p.MRN == patient.MRN).FirstOrDefault();
                         if (PatientTableMRN == null)
                         {
-                            using (var transaction = new TransactionScope())
+                            try
                             {
-                                PersonalDetails personalDetails = new PersonalDetails();
-                                personalDetails.FirstName = patient.FirstName;
-                                personalDetails.LastName = patient.LastName;
-                                personalDetails.Gender = patient.Gender;
-                                personalDetails.DateOfBirth = patient.DateOfBirth;
-                                personalDetails.Age = patient.Age;
-                                personalDetails.DateCreated = DateTime.Now;
-                                personalDetails.DateUpdated = DateTime.Now;
-                                context.PersonalDetails.Add(personalDetails);
-                                ContactDetails contactDetails = new ContactDetails();
-                                contactDetails.Email = patient.Email;
-                                contactDetails.Phone = patient.Phone;
-                                contactDetails.AddressLine1 = patient.AddressLine1;
-                                contactDetails.AddressLine2 = patient.AddressLine2;
-                                contactDetails.City = patient.City;
-                                contactDetails.State = patient.State;
-                                contactDetails.Country = patient.Country;
-                                contactDetails.Zip = patient.Zip;
-                                contactDetails.DateCreated = DateTime.Now;
-                                contactDetails.DateUpdated = DateTime.Now;
-                                context.ContactDetails.Add(contactDetails);
-                                Patient p = new Patient();
-                                p.DateCreated = DateTime.Now;
-                                p.DateUpdated = DateTime.Now;
-                                p.MRN = patient.MRN;
-                                p.Active = true;
-                                p.IsImported = true;
-                                context.Patients.Add(p);
-                                personalDetails.PatientIDPF = p;
-                                contactDetails.PatientIDFK = p;
-                                context.SaveChanges();
-                                PatientVisit patientVisit = new PatientVisit();
-                                patientVisit.VisitDate = DateTime.Now;
-                                patientVisit.PatientID = p.PatientID;
-                                patientVisit.VisitLocation = ImageUtil.CreateVisitPath();
-                                patientVisit.DateCreated = DateTime.Now;
-                                patientVisit.DateUpdated = DateTime.Now;
-                                patientVisit.Active = true;
-                                patientVisit.IsImported = true;
-                                patientVisit.CurrentWeight = patient.CurrentWeight;
-                                patientVisit.POG = patient.POG;
-                                patientVisit.PMA = patient.PMA;
-                                patientVisit.Complaint = patient.Notes;
-                                patientVisit.ReferredDoctor = patient.ReferredDoctor;
-                                patientVisit.ReadingDoctor = patient.ReadingDoctor;
-                                patientVisit.Pathology = patient.Pathology;
-                                patientVisit.Classification = patient.Classification;
-                                patientVisit.Operator = patient.Operator;
-                                patientVisit.Location = patient.Location;
-                                context.PatientVisits.Add(patientVisit);
-                                context.SaveChanges();
-                                transaction.Complete();
-                                patient.PatientID = p.PatientID;
+                                using (var transaction = new TransactionScope())
+                                {
+                                    PersonalDetails personalDetails = new PersonalDetails();
+                                    personalDetails.FirstName = patient.FirstName;
+                                    personalDetails.LastName = patient.LastName;
+                                    personalDetails.Gender = patient.Gender;
+                                    personalDetails.DateOfBirth = patient.DateOfBirth;
+                                    personalDetails.Age = patient.Age;
+                                    personalDetails.DateCreated = DateTime.Now;
+                                    personalDetails.DateUpdated = DateTime.Now;
+                                    context.PersonalDetails.Add(personalDetails);
+                                    ContactDetails contactDetails = new ContactDetails();
+                                    contactDetails.Email = patient.Email;
+                                    contactDetails.Phone = patient.Phone;
+                                    contactDetails.AddressLine1 = patient.AddressLine1;
+                                    contactDetails.AddressLine2 = patient.AddressLine2;
+                                    contactDetails.City = patient.City;
+                                    contactDetails.State = patient.State;
+                                    contactDetails.Country = patient.Country;
+                                    contactDetails.Zip = patient.Zip;
+                                    contactDetails.DateCreated = DateTime.Now;
+                                    contactDetails.DateUpdated = DateTime.Now;
+                                    context.ContactDetails.Add(contactDetails);
+                                    Patient p = new Patient();
+                                    p.DateCreated = DateTime.Now;
+                                    p.DateUpdated = DateTime.Now;
+                                    p.MRN = patient.MRN;
+                                    p.Active = true;
+                                    p.IsImported = true;
+                                    context.Patients.Add(p);
+                                    personalDetails.PatientIDPF = p;
+                                    contactDetails.PatientIDFK = p;
+                                    context.SaveChanges();
+                                    PatientVisit patientVisit = new PatientVisit();
+                                    patientVisit.VisitDate = DateTime.Now;
+                                    patientVisit.PatientID = p.PatientID;
+                                    patientVisit.VisitLocation = ImageUtil.CreateVisitPath();
+                                    patientVisit.DateCreated = DateTime.Now;
+                                    patientVisit.DateUpdated = DateTime.Now;
+                                    patientVisit.Active = true;
+                                    patientVisit.IsImported = true;
+                                    patientVisit.CurrentWeight = patient.CurrentWeight;
+                                    patientVisit.POG = patient.POG;
+                                    patientVisit.PMA = patient.PMA;
+                                    patientVisit.Complaint = patient.Notes;
+                                    patientVisit.ReferredDoctor = patient.ReferredDoctor;
+                                    patientVisit.ReadingDoctor = patient.ReadingDoctor;
+                                    patientVisit.Pathology = patient.Pathology;
+                                    patientVisit.Classification = patient.Classification;
+                                    patientVisit.Operator = patient.Operator;
+                                    patientVisit.Location = patient.Location;
+                                    context.PatientVisits.Add(patientVisit);
+                                    context.SaveChanges();
+                                    transaction.Complete();
+                                    patient.PatientID = p.PatientID;
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogError("Error while importing patient " + patient.MRN, ex);
+                                DetachAddedEntries();
                             }
                         }
                     }

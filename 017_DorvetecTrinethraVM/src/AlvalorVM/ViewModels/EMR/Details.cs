@@ -2169,7 +2169,12 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         if (this.patient.PatientID == 0)
                         {
                             this.patient.MrnLocalId = string.IsNullOrEmpty(this.patient.MrnLocalId) ? System.Guid.NewGuid().ToString() : this.patient.MrnLocalId;
-                            this.patient = this.patientRepo.Add(this.patient);
+                            PatientDetails added = this.patientRepo.Add(this.patient);
+                            if (added == null)
+                            {
+                                return false;
+                            }
+                            this.patient = added;
                         }
                     }
 
