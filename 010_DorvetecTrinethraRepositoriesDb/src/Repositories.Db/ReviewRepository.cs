@@ -414,6 +414,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
             {
                 foreach (LesionInfo lesion in image.LesionInfo)
                 {
+                    Lesions = new LesionInformationEntity();
                     Lesions.ImageID = lesion.ImageID;
                     Lesions.MousePosition = Conversions.SinglePointtoStringConversion(lesion.mousePosition);
                     Lesions.Boundary = Conversions.RectangleToStringConversion(lesion.boundary);
@@ -442,6 +443,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     }
                     else
                     {
+                        Lesions = new LesionInformationEntity();
                         Lesions.ImageID = lesion.ImageID;
                         Lesions.MousePosition = Conversions.SinglePointtoStringConversion(lesion.mousePosition);
                         Lesions.Boundary = Conversions.RectangleToStringConversion(lesion.boundary);
