@@ -162,12 +162,13 @@ namespace Trinethra.Tests.Repositories
                 Start();
                 var patient = Register("R1", "Uma");
                 int visit = NewVisit(patient);
-                var template = new ReportTemplate { HeaderTextLeft = "Clinic", HeaderTextCenter = "logo.png", FooterLeftText = "foot.png", CustomReportName = "MRN" };
+                var template = new ReportTemplate { HeaderTextLeft = "Clinic", HeaderTextCenter = "logo.png", FooterLeftText = "foot.png", CustomReportName = "MRN", PageType = "Landscape", IsHeaderLeft = true };
                 Resolver.Resolve<ISettingsRepository>().UpdateSettings(template, "reportsetting");
                 var content = Resolver.Resolve<IReportRepository>().GetReportContentData(patient.PatientID, visit);
-                Result(string.Join(",", content.HeaderText, content.HeaderLogo, content.FooterText, content.CustomReportName, content.Mrn));
+                var saved = Resolver.Resolve<ISettingsRepository>().GetSavedReportTemplates();
+                Result(string.Join(",", content.HeaderText, content.HeaderLogo, content.FooterText, content.CustomReportName, content.Mrn, saved.PageType, saved.IsHeaderLeft));
             });
-            Assert.Equal("Clinic,logo.png,foot.png,MRN,R1", result);
+            Assert.Equal("Clinic,logo.png,foot.png,MRN,R1,Landscape,True", result);
         }
 
         [SQLiteFact]

@@ -118,12 +118,20 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     AiGradingEnabled = c.AiGradingEnabled,
                     LLIVideoDuration = c.LLIVideoDuration
                 }).Single();
+                var general = context.ImagingSettings.Select(c => c.General).Single();
+                if (general != null)
+                    imagerSettings.GeneralImagerSetting = FromJson(imagerSettings.GeneralImagerSetting, general);
             }
             catch (Exception ex)
             {
                 Loging.Logger.LogError("Error while fetching image settings", ex);
             }
             return imagerSettings;
+        }
+
+        private static T FromJson<T>(T current, string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
         private void UpdateReportTemplate(ReportTemplate Template)
@@ -187,6 +195,15 @@ namespace Dorvetec.Trinethra.Repositories.Db
                     ImagesinMultipage = c.ImagesinMultipage,
                     ImageBackground = c.ImageBackground,
                     CustomReportName = c.CustomReportName,
+                    HeaderSpace = c.HeaderSpace,
+                    FileLocation = c.FileStoredLocation,
+                    PageType = c.PageType,
+                    IsHeaderLeft = c.IsHeaderLeft,
+                    IsHeaderCenter = c.IsHeaderCenter,
+                    IsHeaderRight = c.IsHeaderRight,
+                    IsFooterLeft = c.IsFooterLeft,
+                    IsFooterCenter = c.IsFooterCenter,
+                    IsFooterRight = c.IsFooterRight,
 
                 }).FirstOrDefault();
             }
@@ -256,6 +273,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
             try
             {
                 var dicomSetting = context.DICOMConfigurations.Where(c => c.ID == Dicom.DicomConfigurationID).FirstOrDefault();
+                dicomSetting = dicomSetting != null ? dicomSetting : new DICOMConfiguration();
                 if (dicomSetting != null)
                 {
                     dicomSetting.ID = Dicom.DicomConfigurationID;
@@ -270,7 +288,8 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }
                 if (Dicom.DicomConfigurationID == 0)
                 {
-                    var dbconfig = new DICOMConfiguration();
+                    var dbconfig = dicomSetting;
+                    dbconfig.DateCreated = DateTime.Now;
                     dbconfig.DateUpdated = DateTime.Now;
                     context.DICOMConfigurations.Add(dbconfig);
                 }
