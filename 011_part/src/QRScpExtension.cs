@@ -108,9 +108,9 @@ namespace Pellucid.Query_Retrieve
                 }
                 else
                 {
-                    expression = "PatientID like '%" + EscapeFilterValue(requestDataSet[DicomTags.PatientId]) + "%'" + "And PatientsName like '%" + EscapeFilterValue(requestDataSet[DicomTags.PatientsName]) + "%' ";
-                    expression += "And StudyDescription like '%" + EscapeFilterValue(requestDataSet[DicomTags.StudyDescription]) + "%' ";
-                    expression += "And Modality like '%" + EscapeFilterValue(requestDataSet[DicomTags.Modality]) + "%'";
+                    expression = "PatientID like '%" + EscapeLikeValue(requestDataSet[DicomTags.PatientId]) + "%'" + "And PatientsName like '%" + EscapeLikeValue(requestDataSet[DicomTags.PatientsName]) + "%' ";
+                    expression += "And StudyDescription like '%" + EscapeLikeValue(requestDataSet[DicomTags.StudyDescription]) + "%' ";
+                    expression += "And Modality like '%" + EscapeLikeValue(requestDataSet[DicomTags.Modality]) + "%'";
                     dataRow = studies.Tables["Studies"].Select(expression);
                 }
                 foreach (DataRow _studyDataRow in dataRow)
@@ -128,9 +128,9 @@ namespace Pellucid.Query_Retrieve
                 List<Pellucid_PatientQueryIod> patientQueryList = new List<Pellucid_PatientQueryIod>();
 
                 Pellucid_PatientQueryIod patientQueryIod = new Pellucid_PatientQueryIod();
-                string expression = "PatientID like '%" + EscapeFilterValue(requestDataSet[DicomTags.PatientId]) + "%'" + "And PatientsName like '%" + EscapeFilterValue(requestDataSet[DicomTags.PatientsName]) + "%' ";
-                expression += "And StudyDescription like '%" + EscapeFilterValue(requestDataSet[DicomTags.StudyDescription]) + "%' ";
-                expression += "And Modality like '%" + EscapeFilterValue(requestDataSet[DicomTags.Modality]) + "%'";
+                string expression = "PatientID like '%" + EscapeLikeValue(requestDataSet[DicomTags.PatientId]) + "%'" + "And PatientsName like '%" + EscapeLikeValue(requestDataSet[DicomTags.PatientsName]) + "%' ";
+                expression += "And StudyDescription like '%" + EscapeLikeValue(requestDataSet[DicomTags.StudyDescription]) + "%' ";
+                expression += "And Modality like '%" + EscapeLikeValue(requestDataSet[DicomTags.Modality]) + "%'";
                 DataRow[] dataRow = studies.Tables["Studies"].Select(expression);
                 foreach (DataRow _studyDataRow in dataRow)
                 {
@@ -143,6 +143,22 @@ namespace Pellucid.Query_Retrieve
             private static string EscapeFilterValue(object value)
             {
                 return value == null ? string.Empty : value.ToString().Replace("'", "''");
+            }
+
+            private static string EscapeLikeValue(object value)
+            {
+                string text = string.Empty;
+                foreach (string part in EscapeFilterValue(value).Split('*', '?'))
+                    if (part.Length > text.Length) text = part;
+                System.Text.StringBuilder builder = new System.Text.StringBuilder();
+                foreach (char c in text)
+                {
+                    if (c == '[' || c == ']' || c == '%')
+                        builder.Append('[').Append(c).Append(']');
+                    else
+                        builder.Append(c);
+                }
+                return builder.ToString();
             }
 
         #region Load the dataset
@@ -263,7 +279,9 @@ namespace Pellucid.Query_Retrieve
                                                      birthdateTime.Value.Hour, birthdateTime.Value.Minute, birthdateTime.Value.Second);
                     }
 
-                    studyQueryIod .PatientsBirthDate =Convert.ToDateTime(studyRow["PatientBirthDate"].ToString());
+                    DateTime storedBirthDate;
+                    if (DateTime.TryParse(studyRow["PatientBirthDate"].ToString(), out storedBirthDate) || DateTime.TryParseExact(studyRow["PatientBirthDate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out storedBirthDate))
+                        studyQueryIod .PatientsBirthDate = storedBirthDate;
                     studyQueryIod.DicomAttributeProvider[DicomTags.NumberOfStudyRelatedSeries].SetStringValue(studyRow["NumberOfStudyRelatedSeries"].ToString());                
                    
                         if (studyRow["PatientID"].ToString()!=string.Empty)
@@ -315,7 +333,9 @@ namespace Pellucid.Query_Retrieve
                         birthdateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day,
                                                      birthdateTime.Value.Hour, birthdateTime.Value.Minute, birthdateTime.Value.Second);
                     }
-                    patientQueryIod.PatientsBirthDate =Convert.ToDateTime(studyRow["PatientBirthDate"].ToString());
+                    DateTime storedBirthDate;
+                    if (DateTime.TryParse(studyRow["PatientBirthDate"].ToString(), out storedBirthDate) || DateTime.TryParseExact(studyRow["PatientBirthDate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out storedBirthDate))
+                        patientQueryIod.PatientsBirthDate = storedBirthDate;
 
                     if (studyRow["PatientID"].ToString()!=string.Empty)
                     {

@@ -175,6 +175,28 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
             }
         }
 
+        [Fact]
+        public void QueryRetrieveScpMatchesDicomWildcardsAndDicomBirthDates()
+        {
+            string series = Path.Combine(work, "one");
+            CreateImageFile(series, "PID4", "QR PATIENT", "1.2.3.9", "1.2.3.9.1", 0);
+            File.Delete(Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "QueryStudies.xml"));
+            string studyList = Register("1.2.3.9", "1.2.3.9.1", series, "19800517");
+            int port = DcmtkPeer.FreePort();
+            DicomServerBase.StartListening("QRSCP", port);
+            QRScpExtension.QRStudiesXmlFilePath = studyList;
+            try
+            {
+                string found = Run("findscu", "-v -S -aet FINDSCU -aec QRSCP -k QueryRetrieveLevel=STUDY -k PatientName=QR*TIENT -k StudyInstanceUID -k PatientBirthDate 127.0.0.1 " + port);
+                Assert.Contains("(0020,000d) UI [1.2.3.9]", found);
+                Assert.Contains("(0010,0030) DA [19800517]", found);
+            }
+            finally
+            {
+                DicomServerBase.StopListening(port);
+            }
+        }
+
         /// <summary>Writes one image file as DicomCreation does: the modules it fills, then the pixel data of the image.</summary>
         private static string CreateImageFile(string folder, string patientId, string name, string studyUid, string seriesUid, int index, EnhancedContrastBolusSequenceIod contrastBolusAgent = null)
         {
@@ -222,11 +244,11 @@ namespace Trinethra.Tests.PellucidDorvetecInterface
         }
 
         /// <summary>Registers a series in the study list file, as DicomCreation does after writing its files.</summary>
-        private static string Register(string studyUid, string seriesUid, string location)
+        private static string Register(string studyUid, string seriesUid, string location, string birthDate = "1980-05-17")
         {
             var tags = new DicomCreation.DicomTags
             {
-                sPatientId = "PID4", sPatientName = "QR PATIENT", sPatientGender = "M", sPatientDoB = "1980-05-17",
+                sPatientId = "PID4", sPatientName = "QR PATIENT", sPatientGender = "M", sPatientDoB = birthDate,
                 sStudyDate = DateTime.Today, sStudyId = "1", sModality = "OP", sStudyDescription = "Fundus"
             };
             typeof(DicomCreation).GetMethod("SavePatientDetailsInfromation", BindingFlags.NonPublic | BindingFlags.Static)
