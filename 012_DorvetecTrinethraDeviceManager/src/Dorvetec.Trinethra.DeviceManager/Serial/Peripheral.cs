@@ -95,8 +95,7 @@ namespace Dorvetec.Trinethra.DeviceManager.Serial
 
         public int Open()
         {
-            Connect();
-            return 0;
+            return Connect() ? 0 : -1;
         }
 
         public int Read(byte[] packet, ref byte[] data)
