@@ -27,6 +27,7 @@ namespace Dorvetec.Trinethra.DeviceManager.Serial
         {
             sp = new SerialPort();
             ManagementObjectCollection ports;
+            bool found = false;
             using (var searcher = new ManagementObjectSearcher("Select * From Win32_SerialPort"))
             {
                 //connect through USB 
@@ -43,10 +44,11 @@ namespace Dorvetec.Trinethra.DeviceManager.Serial
                 if (name.Contains("Dorvetec")|| (vid=="VID_2341"&& pid=="PID_0043"))
                 {
                     sp.PortName = (port.GetPropertyValue("DeviceID").ToString());
+                    found = true;
                     break;
                 }
             }
-            if (sp.PortName != null && sp.PortName != "")
+            if (found && sp.PortName != null && sp.PortName != "")
             {
                 try
                 {
