@@ -341,6 +341,7 @@ namespace DicomExport
                            || bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
                        {
 
+                           _bitmapcheck = false;
                            if (bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format48bppRgb)
                            {
 
@@ -500,7 +501,7 @@ namespace DicomExport
             }
             catch(Exception)
             {
-                 return;
+                 throw;
 
             }
             finally
