@@ -13,9 +13,9 @@ namespace DicomExport
 
                 var format = "yyyyMMddHHmmss";
                 DateTime FromDate;
-                DateTime.TryParseExact(args[0], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out FromDate);
+                FromDate = DateTime.ParseExact(args[0], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);
                 DateTime ToDate;
-                DateTime.TryParseExact(args[1], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out ToDate);
+                ToDate = DateTime.ParseExact(args[1], format, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);
 
                 mobj.Fun_ConvertToDCM(FromDate, ToDate, args[2]);
                 Console.ReadKey();
