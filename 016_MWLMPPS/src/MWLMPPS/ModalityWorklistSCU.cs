@@ -85,6 +85,7 @@ namespace MWLMPPS
         public MWLItemCollection FetchModalityWorklist(MWLItem mwlItem, GenericClass.FetchDataFrom dataFrom, GenericClass.FetchDataUsing fetchDataUsing)
         {
             String error = String.Empty;
+            objMWLItemCollection = new MWLItemCollection();
             try
             {
                 if (dataFrom == GenericClass.FetchDataFrom.MWL)
