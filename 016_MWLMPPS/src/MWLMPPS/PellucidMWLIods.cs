@@ -52,9 +52,9 @@ namespace MWLMPPS.Pellucid
 
         public string CommentsOnTheScheduledProcedureStep
         {
-            get { return this.DicomAttributeProvider[0x00401400].GetString(0,string.Empty); }
+            get { return this.DicomAttributeProvider[0x00400400].GetString(0,string.Empty); }
 
-            set { this.DicomAttributeProvider[0x00401400].SetStringValue(value); }
+            set { this.DicomAttributeProvider[0x00400400].SetStringValue(value); }
 
         }
         public SequenceIodList<PellucidCodeSeqSchemMacros> PellucidScheduledProtocolCodeSequenceMacrosList
