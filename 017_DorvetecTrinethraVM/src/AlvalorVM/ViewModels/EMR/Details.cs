@@ -1018,7 +1018,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     return;
                 }
 
-                if (Directory.GetFiles(SelectedPath, "*.*", SearchOption.AllDirectories).Length != 0)
+                if (Directory.EnumerateFileSystemEntries(SelectedPath).Any())
                 {
                     if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != 0)
                     {
@@ -1171,7 +1171,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                                     PointF additionalInformation = new PointF(1f, 240f);
                                 }
                                 string laterality = image.Laterality;
-                                Bitmap imageToEdit = (Bitmap)Bitmap.FromFile(image.ImageName);
+                                using (Bitmap imageToEdit = (Bitmap)Bitmap.FromFile(image.ImageName))
                                 using (Graphics graphics = Graphics.FromImage(imageToEdit))
                                 {
                                     using (Font font = new Font("arial", fontSizeForExport, System.Drawing.FontStyle.Regular))
@@ -1341,7 +1341,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         Location
                     }, Formatting.Indented);
 
-                    json = String.IsNullOrEmpty(this.caption) ? json : json.Replace("Age", "Age(" + this.caption + ")");
+                    json = String.IsNullOrEmpty(this.caption) ? json : json.Replace("\"Age\":", "\"Age(" + this.caption + ")\":");
 
                     WriteStrm.Write(json);
                 }

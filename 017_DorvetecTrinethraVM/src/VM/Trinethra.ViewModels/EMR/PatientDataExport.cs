@@ -820,7 +820,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                     }).FirstOrDefault(), Formatting.Indented);
 
-                    pInfo = (string.IsNullOrEmpty(caption)) ? pInfo : pInfo.Replace("Age", "Age(" + caption + ")");
+                    pInfo = (string.IsNullOrEmpty(caption)) ? pInfo : pInfo.Replace("\"Age\":", "\"Age(" + caption + ")\":");
 
                     sw.Write(pInfo);
                 }
