@@ -121,6 +121,11 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     {
                         SpinAberroBtn = false;
                         AberroSyncBtnText = Localizer.GetText("ABERRO_SYNC");
+                        if (t1.IsFaulted)
+                        {
+                            Logger.LogError("Error while getting Aberro data ", t1.Exception.GetBaseException());
+                            DesktopAlertHelper.ShowDesktopAlert(Localizer.GetText("MESSAGE"), Localizer.GetText("GET_ABERRO_DATA_FAILED"), "");
+                        }
                     });
 
                 }); ;
