@@ -80,7 +80,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 if (Patient.Age != ageChecker)
                 {
                     Patient.DateOfBirth = null;
-                    this.Date = null;
+                    date = null;
+                    OnPropertyChanged("Date");
                     this.Month = null;
                     this.Year = null;
                     OnPropertyChanged("Patient");
@@ -256,7 +257,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 if (selectedAgeType != null && oldAgeType != null && selectedAgeType == oldAgeType)
                 {
                     Patient.DateOfBirth = null;
-                    this.Date = null;
+                    date = null;
+                    OnPropertyChanged("Date");
                     this.Month = null;
                     this.Year = null;
                     Age = 0;
