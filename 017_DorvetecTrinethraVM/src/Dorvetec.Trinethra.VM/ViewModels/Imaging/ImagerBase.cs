@@ -228,8 +228,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Imaging
 
 
             if (irBuffer != null &&
-                (settings.PosteriorIR && OperatingMode == ImageTypes.Fundus && (CaptureMode == CaptureModes.Single || CaptureMode == CaptureModes.External))
-                || (settings.AnteriorIR && (OperatingMode == ImageTypes.External || OperatingMode == ImageTypes.Sclera)))
+                ((settings.PosteriorIR && OperatingMode == ImageTypes.Fundus && (CaptureMode == CaptureModes.Single || CaptureMode == CaptureModes.External))
+                || (settings.AnteriorIR && (OperatingMode == ImageTypes.External || OperatingMode == ImageTypes.Sclera))))
             {
                 irimage = ImageUtil.GetBitmapFromByteArray(irBuffer,
                     ImageBuffers.LiveWidth,
