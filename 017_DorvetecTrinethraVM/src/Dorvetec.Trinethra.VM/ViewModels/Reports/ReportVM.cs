@@ -440,6 +440,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                                         File.Delete(file);
                                     }
                                     Directory.Delete(MarkedImageFolder);
+                                    MarkedImageZipFolder = string.Empty;
+                                    MarkedImageFolder = string.Empty;
                                 }
                                 DesktopAlertHelper.ShowRadInfoWindow(Localizer.GetText("EMAIL_NOTIFICATION"), Localizer.GetText("IFU_MARKED_IMAGES_SIZE"));
                                 return;
@@ -496,6 +498,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                                 File.Delete(file);
                             }
                             Directory.Delete(MarkedImageFolder);
+                            MarkedImageZipFolder = string.Empty;
+                            MarkedImageFolder = string.Empty;
                         }
                         catch (Exception dirError)
                         {
@@ -522,6 +526,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                         File.Delete(file);
                     }
                     Directory.Delete(MarkedImageFolder);
+                    MarkedImageZipFolder = string.Empty;
+                    MarkedImageFolder = string.Empty;
                 }
             }
         }
