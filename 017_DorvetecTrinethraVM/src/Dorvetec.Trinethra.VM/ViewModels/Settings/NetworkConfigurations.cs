@@ -253,7 +253,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
 
             }).ContinueWith(tcs =>
             {
-                if (resp == WebResponseCode.Success)
+                if (!tcs.IsFaulted && resp == WebResponseCode.Success)
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
@@ -578,6 +578,14 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             this.DicomStoreSettings = this.OldDicomStoreSettings.Clone();
             this.DicomWorklistSettings = this.OldDicomWorklistSettings.Clone();
             this.DicomPrintSettings = this.OldDicomPrintSettings.Clone();
+            dhpEnabled = DhpSettings.EnableDHP;
+            purgeDataEnabled = DhpSettings.PurgeData;
+            linkDicomUpload = DhpSettings.LinkDicomeStoreUpload;
+            autoUploadOfDicom = DicomStoreSettings.DicomAutoUpload;
+            OnPropertyChanged(nameof(DhpEnabled));
+            OnPropertyChanged(nameof(PurgeDataEnabled));
+            OnPropertyChanged(nameof(LinkDicomUpload));
+            OnPropertyChanged(nameof(AutoUploadOfDicom));
             this.InTransaction = false;
         }
     }
