@@ -293,7 +293,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
 
                         foreach (AuditTrailModel item in this.AuditList)
                         {
-                            string data = string.Format("{1},{2},{3},{4},{5},{6},{7}", string.Empty, item.PrimaryKey, item.ColumnName, item.TableName, item.NewValue, item.OldValue, item.Date, item.Action);
+                            string data = string.Format("{1},{2},{3},{4},{5},{6},{7}", string.Empty, EscapeCsv(item.PrimaryKey), EscapeCsv(item.ColumnName), EscapeCsv(item.TableName), EscapeCsv(item.NewValue), EscapeCsv(item.OldValue), EscapeCsv(item.Date), EscapeCsv(item.Action));
                             csvWriter.WriteLine(data);
                         }
                     }
@@ -309,6 +309,17 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             {
                 Logger.LogError("Exception during Export Audit details.", ex);
             }
+        }
+
+        private static string EscapeCsv(object value)
+        {
+            var text = Convert.ToString(value) ?? string.Empty;
+            if (text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return text;
+            }
+
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         private void BackupData()
@@ -373,7 +384,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
                 var currentUser = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
                 foreach (System.Security.AccessControl.AuthorizationRule rule in acl)
                 {
-                    if (rule is System.Security.AccessControl.FileSystemAccessRule fsAccessRule && (fsAccessRule.FileSystemRights & System.Security.AccessControl.FileSystemRights.FullControl) > 0)
+                    if (rule is System.Security.AccessControl.FileSystemAccessRule fsAccessRule && (fsAccessRule.FileSystemRights & System.Security.AccessControl.FileSystemRights.WriteData) != 0)
                     {
                         var ntAccount = rule.IdentityReference as System.Security.Principal.NTAccount;
                         if (ntAccount == null)
@@ -383,7 +394,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
 
                         if (currentUser.IsInRole(ntAccount.Value))
                         {
-                            return true;
+                            return fsAccessRule.AccessControlType == System.Security.AccessControl.AccessControlType.Allow;
                         }
 
                         Console.WriteLine("Current user is not in role of {0}, does not have full access", ntAccount.Value);
@@ -446,7 +457,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             {
                 int code = ex.HResult;
                 Logger.LogError("Error during DB backup", ex);
-                if ((ex.InnerException != null && ex.InnerException.ToString().Contains("Access is denied")) || code == -2146233088)
+                if (ex.InnerException != null && ex.InnerException.ToString().Contains("Access is denied"))
                 {
                     if (Directory.Exists(backupDestinationFilePath))
                     {
@@ -496,11 +507,16 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
                 using (System.Diagnostics.Process exeProcess = System.Diagnostics.Process.Start(startInfo))
                 {
                     exeProcess.WaitForExit();
+                    if (exeProcess.ExitCode > 1)
+                    {
+                        throw new InvalidOperationException("xcopy exited with code " + exeProcess.ExitCode);
+                    }
                 }
             }
             catch (Exception ex)
             {
                 Logger.LogError("Error during DB backup", ex);
+                throw;
             }
         }
 
