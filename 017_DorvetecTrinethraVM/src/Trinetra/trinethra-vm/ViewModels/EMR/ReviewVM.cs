@@ -1530,6 +1530,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         private void DisplayImageAndEditsFromDb(ImageDetails img)
         {
             bool isInvertImageJob = img.Brightness == 0 && img.Contrast == 0 && img.Sharpness == 0;
+            Image = img;
             ProcessBrightnessAndContrast(isInvertImageJob, img);
             if (hasUIloaded)
             {
@@ -2652,7 +2653,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
             }
             else
             {
-                originalImageBMP = ImageUtil.GetBitmapFromLocation(SelectedImage.FilePath);
+                originalImageBMP = ImageUtil.GetBitmapFromLocation(Image.FilePath);
             }
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
             Point[] gmap = new Point[gmapLength + 2];
