@@ -9,6 +9,7 @@ using Dorvetec.Trinethra.Util;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using CsvHelper;
@@ -171,7 +172,11 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                                         case "dateofbirth(dd/mm/yyyy)":
                                             if (reader.GetField(headerText) != null && !String.IsNullOrEmpty(reader.GetField(headerText)))
                                             {
-                                                DateTime date = Convert.ToDateTime(reader.GetField(headerText));
+                                                DateTime date;
+                                                if (!DateTime.TryParseExact(reader.GetField(headerText).Trim(), "d/M/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                                                {
+                                                    date = Convert.ToDateTime(reader.GetField(headerText));
+                                                }
                                                 patient.DateOfBirth = Convert.ToDateTime(date.Date.ToString("dd-MMM-yyyy"));
                                             }
                                             break;
