@@ -11,6 +11,7 @@ using Dorvetec.Trinethra.Util;
 using Dorvetec.Trinethra.Validation;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -276,8 +277,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     worklistp.LastName = name.Length > 1 ? name[1] : null;
                     worklistp.Gender = ImageUtil.GetGenderfromCode(pgender);
                     worklistp.LatestVisit = pdatetime;
-                    worklistp.DateOfBirth = pdateofbirth;
-                    worklistp.CurrentWeight = Convert.ToInt32(pweight);
+                    worklistp.DateOfBirth = pdateofbirth == new DateTime() ? (DateTime?)null : pdateofbirth;
+                    worklistp.CurrentWeight = Convert.ToInt32(Convert.ToDecimal(pweight, CultureInfo.InvariantCulture));
                     worklistp.ReferredDoctor = preferringphysician;
                     worklistp.AccessionNumber = paccessionnumber;
                     worklistp.StudyID = pstudyid;
