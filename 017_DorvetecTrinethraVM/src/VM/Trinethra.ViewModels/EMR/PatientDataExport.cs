@@ -388,7 +388,16 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         return;
                     }
 
-                    if (Directory.GetFiles(SelectedPath, "*.*", SearchOption.AllDirectories).Length != 0)
+                    bool existingFiles;
+                    try
+                    {
+                        existingFiles = Directory.GetFiles(SelectedPath, "*.*", SearchOption.AllDirectories).Length != 0;
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        existingFiles = Directory.EnumerateFileSystemEntries(SelectedPath).Any();
+                    }
+                    if (existingFiles)
                     {
                         if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != 0)
                             return;
@@ -602,7 +611,8 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                                         string textLineFour = imgPat.Laterality;
 
-                                        Bitmap image = (Bitmap)Bitmap.FromFile(imgPat.ImageName);
+                                        using (Bitmap image = (Bitmap)Bitmap.FromFile(imgPat.ImageName))
+                                        {
                                         using (var graphics = Graphics.FromImage(image))
                                         {
                                             using (var font = new Font("arial", fontSize, System.Drawing.FontStyle.Regular))
@@ -614,6 +624,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                                             }
                                         }
                                         image.Save(_ImagesDirectoryPath + imageName + ".jpeg");
+                                        }
                                     }
                                     else
                                     {
