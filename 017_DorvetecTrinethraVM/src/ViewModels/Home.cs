@@ -140,6 +140,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
         };
 
                         proc.Start();
+                        playerNotWorkingTime = 0;
                     }
 
                 }
