@@ -97,6 +97,7 @@ namespace Dorvetec.Trinethra.App
             catch (Exception ex)
             {
                 Logger.LogError("error loading application", ex);
+                Shutdown(ERROR);
             }
         }
 
