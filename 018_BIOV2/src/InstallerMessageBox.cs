@@ -64,7 +64,7 @@ namespace Dorvetec.Trinethra.App
             panel2.BackColor = System.Drawing.Color.White;
             panel3.BackColor = System.Drawing.Color.White;
             setButton(buttons, defaultButton, button1Text, button2Text, button3Text);
-            SetDefaultButton(MessageBoxDefaultButton.Button2);
+            SetDefaultButton(defaultButton);
         }
 
         private void setButton(MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton, string button1Text, string button2Text, string button3Text)
@@ -145,7 +145,7 @@ namespace Dorvetec.Trinethra.App
             {
                 case MessageBoxDefaultButton.Button1:
                     Install_Now.Select();
-                    Install_Now.ForeColor = System.Drawing.Color.White;
+                    Install_Now.FlatAppearance.BorderColor = System.Drawing.Color.Orange;
                     Install_Now.Font = new System.Drawing.Font(Install_Now.Font, FontStyle.Underline);
                     break;
                 case MessageBoxDefaultButton.Button2:
