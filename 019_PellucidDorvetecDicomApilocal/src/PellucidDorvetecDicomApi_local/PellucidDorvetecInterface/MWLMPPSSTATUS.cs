@@ -84,7 +84,7 @@ namespace PellucidDorvetecInterface
                     string errormessage = string.Empty;
 
 
-                    MWLItem _objmwlItem = new MWLItem();
+                    MWLItem _objmwlItem = null;
                     DicomConfigWrapper _objDicomConfigRead = new DicomConfigWrapper();
                     MPPSNode _objmppsNodewrite = new MPPSNode();
                     MPPSNode.MPPSStruct _mppsNodeStruct = new MPPSNode.MPPSStruct();
@@ -103,7 +103,7 @@ namespace PellucidDorvetecInterface
                         _objMPPSscu.ExplictVrBigEndian = ExplictVrBigEndian;
                     }
 
-                    if (_objmwlItem != null)
+                    if (_objMWLItemlist != null)
                     {
                         foreach (MWLItem item in _objMWLItemlist)
                         {
@@ -170,7 +170,7 @@ namespace PellucidDorvetecInterface
 
                     string errormessage = string.Empty;
 
-                    MWLItem _objMWLItem = new MWLItem();
+                    MWLItem _objMWLItem = null;
                     DicomConfigWrapper _objDicomConfigRead = new DicomConfigWrapper();
                     MPPSNode _objmppsNodewrite = new MPPSNode();
                     MPPSNode.MPPSStruct _mppsNodeStruct = new MPPSNode.MPPSStruct();
@@ -189,7 +189,7 @@ namespace PellucidDorvetecInterface
                         _objMPPSscu.ExplictVrBigEndian = ExplictVrBigEndian;
                     }
 
-                    if (_objMWLItem != null)
+                    if (_objMWLItemlist != null)
                     {
                         foreach (MWLItem item in _objMWLItemlist)
                         {
