@@ -304,6 +304,7 @@ namespace PellucidDorvetecInterface
                                 else
                                 {
                                     finalimage = _bitmap;
+                                    _bitmapcheck = false;
                                 }
                             }
                             if (!DicomFileWriter.SetPixelData(finalimage))
