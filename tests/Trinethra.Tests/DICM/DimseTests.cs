@@ -106,6 +106,20 @@ namespace Trinethra.Tests.DICM
         }
 
         [Fact]
+        public async Task PushFilesToStorageFailsWhenThePeerCannotStoreTheFile()
+        {
+            string received = Path.Combine(folder, "received");
+            Directory.CreateDirectory(received);
+            var files = new List<string> { Image("a.dcm", "P1", "1.2.3.10") };
+            using (var certificate = new TlsCertificate(true))
+            using (var peer = new DcmtkPeer("storescp", certificate.DcmtkOptions + " --aetitle PACS -od " + received))
+            {
+                Directory.Delete(received);
+                await Assert.ThrowsAsync<InvalidOperationException>(() => DIMSE.PushFilesToStorage(files, Node("PACS", peer.Port), me));
+            }
+        }
+
+        [Fact]
         public async Task PushFilesToStorageFailsWhenThePeerHasNoTlsOrAnUntrustedCertificate()
         {
             var files = new List<string> { Image("a.dcm", "P1", "1.2.3.10") };

@@ -55,11 +55,14 @@ namespace Dorvetec.Trinethra.DICM
             DicomRequest[] dcmIOD = new DicomRequest[files.Count];
 
             var i = 0;
+            var failed = 0;
             foreach(var file in files) 
             {
                 var request = new DicomCStoreRequest(file);
                 request.OnResponseReceived = delegate (DicomCStoreRequest req, DicomCStoreResponse rsp)
                 {
+                    if (rsp.Status.State == DicomState.Failure || rsp.Status.State == DicomState.Cancel)
+                        System.Threading.Interlocked.Increment(ref failed);
                 };
                 dcmIOD[i++] = request;
             }
@@ -69,6 +72,8 @@ namespace Dorvetec.Trinethra.DICM
             client.AssociationReleased += OnAssociationRelease;
             await client.AddRequestsAsync(dcmIOD);   
             await client.SendAsync();         
+            if (failed > 0)
+                throw new InvalidOperationException(failed + " file(s) were not stored by the storage server.");
         }
         #endregion
         #endregion
@@ -78,7 +83,7 @@ namespace Dorvetec.Trinethra.DICM
         public static async Task<List<DicomDataset>> GetC_Find(DicmServiceClass mwl, DicmServiceClass me,string mrn)
         {
             
-            DicomStatus status;
+            DicomStatus status = null;
             DicomClient dcmClient = new DicomClient(mwl.IP, mwl.Port,
                                               true, me.AET, mwl.AET,
                                               5000, 10000,
@@ -107,6 +112,8 @@ namespace Dorvetec.Trinethra.DICM
             dcmClient.AssociationReleased += OnAssociationRelease;
             await dcmClient.AddRequestAsync(dcmRequest);
             await dcmClient.SendAsync();           
+            if (status != null && (status.State == DicomState.Failure || status.State == DicomState.Cancel))
+                throw new InvalidOperationException("C-FIND failed with status: " + status);
             return cfind;
         }
         #endregion
@@ -120,12 +127,14 @@ namespace Dorvetec.Trinethra.DICM
                                                 50);
 
             List<DicomDataset> workList = new List<DicomDataset>();
+            DicomStatus status = null;
 
             var request = new DicomCFindRequest(DicomUID.ModalityWorklistInformationModelFind, DicomPriority.Medium);
             request.Dataset = Dorvetec.Trinethra.DICM.IOD.CreateWorkListIod(request.Dataset, me, sl);
            
           request.OnResponseReceived = delegate (DicomCFindRequest rq, DicomCFindResponse rsp)
             {
+                status = rsp.Status;
                 if (rsp.HasDataset)
                 {
                     var tU = new DicomTag(0x0008, 0x0005);
@@ -151,6 +160,8 @@ namespace Dorvetec.Trinethra.DICM
             await client.AddRequestAsync(request);
           
             await client.SendAsync();
+            if (status != null && (status.State == DicomState.Failure || status.State == DicomState.Cancel))
+                throw new InvalidOperationException("Worklist C-FIND failed with status: " + status);
             return workList;
         }
         #endregion
