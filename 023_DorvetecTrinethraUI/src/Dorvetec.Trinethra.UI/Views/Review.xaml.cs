@@ -291,7 +291,7 @@ namespace Dorvetec.Trinethra.UI.Views
             cmenu.Items.Add(item);
             item = new MenuItem();
             item.Header = Localizer.GetText("DELETE_DRAWING");
-            item.Click += (x, y) => DeleteSelectedPoint(selectedElement);
+            item.Click += (x, y) => DeleteSelectedPoint(t);
             cmenu.Items.Add(item);
             myCanvas.Children.Add(t);
             TextBoxControl.Add(t);
@@ -655,7 +655,7 @@ namespace Dorvetec.Trinethra.UI.Views
                 cmenu.Items.Add(item);
                 item = new MenuItem();
                 item.Header = Localizer.GetText("DELETE_DRAWING");
-                item.Click += (e, s) => DeleteSelectedPoint(selectedElement);
+                item.Click += (e, s) => DeleteSelectedPoint(t);
                 cmenu.Items.Add(item);
                 ImageCanvas.Children.Add(t);
                 TextBoxControl.Add(t);
@@ -1191,17 +1191,20 @@ namespace Dorvetec.Trinethra.UI.Views
         }
         private void VlcMediaPlayer_EndReached(object sender, EventArgs e)
         {
-            try
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                isVideoEnded = true;
-                vlcMediaPlayer.Position = 0.0f;
-                PauseBtn_Click(null, null);
-                RestartVideo();
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError("Error during end of video play", ex);
-            }
+                try
+                {
+                    isVideoEnded = true;
+                    vlcMediaPlayer.Position = 0.0f;
+                    PauseBtn_Click(null, null);
+                    RestartVideo();
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError("Error during end of video play", ex);
+                }
+            }));
         }
 
         private void RestartVideo()
