@@ -309,7 +309,7 @@ namespace Dorvetec.Trinethra.Util
             catch (Exception ex)
             {
                 Logger.LogError("Montage creator, error in GetImageFilePaths", ex);
-                return null;
+                return new List<string>();
             }
 
         }
