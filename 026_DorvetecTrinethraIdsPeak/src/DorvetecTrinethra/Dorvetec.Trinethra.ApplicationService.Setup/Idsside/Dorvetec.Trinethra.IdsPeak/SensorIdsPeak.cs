@@ -81,6 +81,8 @@ namespace Dorvetec.Trinethra.IdsPeak
 
         private readonly object _cameraLock = new object();
 
+        private readonly object _grabLock = new object();
+
         private CancellationTokenSource liveFramesCtsource;
 
         private CancellationToken liveFramesCtoken;
@@ -786,7 +788,9 @@ namespace Dorvetec.Trinethra.IdsPeak
         /// </summary>
         private void GrabFrame()
         {
-            while (running)
+            CancellationToken token = this.liveFramesCtoken;
+            lock (_grabLock)
+            while (running && token == this.liveFramesCtoken)
             {
                 try
                 {
@@ -801,8 +805,6 @@ namespace Dorvetec.Trinethra.IdsPeak
                     buffer.Height()
                     );
 
-                    dataStream.QueueBuffer(buffer);
-
                     if (isHotPixel)
                     {
                         //Apply Hot pixel
@@ -812,6 +814,8 @@ namespace Dorvetec.Trinethra.IdsPeak
                     //Convert to display 32 format
                     iplImg = iplImg.ConvertTo(PixelFormatName.BGRA8);
 
+                    dataStream.QueueBuffer(buffer);
+
                     if (isMirroring)
                     {
                         //Apply mirroring.
@@ -820,7 +824,7 @@ namespace Dorvetec.Trinethra.IdsPeak
 
 
                     stride = Convert.ToInt32(iplImg.PixelFormat().CalculateStorageSizeOfPixels((UInt64)iplImg.Width()));
-                    image = new Bitmap(this.width, this.height, stride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, iplImg.Data());
+                    image = new Bitmap(Convert.ToInt32(iplImg.Width()), Convert.ToInt32(iplImg.Height()), stride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, iplImg.Data());
 
                     onFrame(image, null);
 
@@ -1443,12 +1447,7 @@ namespace Dorvetec.Trinethra.IdsPeak
                 nodeMapRemoteDevice.FindNode<IntegerNode>("BinningHorizontal").Value();
                 if (this.running)
                 {
-                    this.running = false;
-                    Thread.Sleep(100);
-                    nodeMapRemoteDevice.FindNode<CommandNode>("AcquisitionStop").Execute();
-
-                    // Unlock parameters after acquisition stop
-                    nodeMapRemoteDevice.FindNode<IntegerNode>("TLParamsLocked").SetValue(0);
+                    this.StopAcquisition();
                     isRunning = true;
                 }
                 if (value == 1)
@@ -1464,10 +1463,7 @@ namespace Dorvetec.Trinethra.IdsPeak
 
                 if (isRunning)
                 {
-                    // Lock critical features to prevent them from changing during acquisition
-                    nodeMapRemoteDevice.FindNode<IntegerNode>("TLParamsLocked").SetValue(1);
-                    nodeMapRemoteDevice.FindNode<CommandNode>("AcquisitionStart").Execute();
-                    this.running = true;
+                    this.StartAcquisition();
                 }
             }
             catch (Exception e)
