@@ -113,7 +113,7 @@ namespace Dorvetec.Trinethra.Data
             {
                 if (dateOfBirth.HasValue)
                 {
-                    return dateOfBirth = DateTime.Parse(dateOfBirth.ToString(), Thread.CurrentThread.CurrentUICulture);
+                    return dateOfBirth;
                 }
                 else
                     return dateOfBirth;
