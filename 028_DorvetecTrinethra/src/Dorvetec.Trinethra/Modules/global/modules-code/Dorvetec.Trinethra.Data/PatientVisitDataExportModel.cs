@@ -38,7 +38,7 @@ namespace Dorvetec.Trinethra.Data
             {
                 if (dateOfBirth.HasValue)
                 {
-                    return dateOfBirth = DateTime.Parse(dateOfBirth.ToString(), Thread.CurrentThread.CurrentUICulture);
+                    return dateOfBirth;
                 }
                 else
                     return dateOfBirth;
