@@ -240,7 +240,7 @@ namespace Dorvetec.Trinethra.Com
             var action = whatToDo.ToString();
             var process = new Process();
             process.StartInfo.Verb = "runas";
-            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = true;
 
             process.StartInfo.Arguments = $"-p \"{productname?.Replace("\"", "")}\" -a {action} -v {versionToUpgrade}";
             Logger.LogInfo($"Upgrader arguments: {productname} {action} {versionToUpgrade}");
