@@ -11,9 +11,11 @@ namespace Dorvetec.Trinethra.Com
                 //Creating the HttpWebRequest
                 var request = WebRequest.Create(url) as HttpWebRequest;
                 //Getting the Web Response.
-                var response = request.GetResponse() as HttpWebResponse;
-                //Returns TURE if the Status code == 200
-                return (response.StatusCode == HttpStatusCode.OK);
+                using (var response = request.GetResponse() as HttpWebResponse)
+                {
+                    //Returns TURE if the Status code == 200
+                    return (response.StatusCode == HttpStatusCode.OK);
+                }
             }
             catch
             {
