@@ -574,6 +574,7 @@ namespace MWLMPPS
             DicomNode tempDicomNode = new DicomNode();
             DicomPrintNodeCollection dcmColPrintNode = new DicomPrintNodeCollection();
             DicomPrintNode tempPrintNode = new DicomPrintNode();
+            bool readFromConfig = false;
 
             DicomNode.DicomNodeStruct tempDcmNodeStr = new DicomNode.DicomNodeStruct();
             DicomPrintNode.DicomPrintStruct tempPrnNodeStr = new DicomPrintNode.DicomPrintStruct();
@@ -615,12 +616,16 @@ namespace MWLMPPS
                                         tempPrnNodeStr.SmoothType = printDicom.SelectSingleNode("SmoothType").InnerText;
                                         tempPrnNodeStr.Trim = printDicom.SelectSingleNode("Trim").InnerText;
                                         tempPrnNodeStr.EmptyDensity = printDicom.SelectSingleNode(" EmptyDensity").InnerText;
+                                        readFromConfig = true;
                                         break;
                                     }
                                 }
                             }
-                            tempPrintNode.ModuleReadWriteDicomPrintStruct(ref tempPrnNodeStr, GenericClass.DicomModuleReadWrite.MODULE_WRITE);
-                            dcmColPrintNode.Add(tempPrintNode);
+                            if (readFromConfig == true)
+                            {
+                                tempPrintNode.ModuleReadWriteDicomPrintStruct(ref tempPrnNodeStr, GenericClass.DicomModuleReadWrite.MODULE_WRITE);
+                                dcmColPrintNode.Add(tempPrintNode);
+                            }
                         }
                         else dcmColPrintNode = null;
                     }
