@@ -125,7 +125,7 @@ namespace Dorvetec.Trinethra.Resources.UiElements
             var scale = GetScale(child);
             var translate = GetTranslate(child);
             var zoom = scale.ScaleX + step;
-            if (zoom < MinZoom || zoom > MaxZoom)
+            if ((step < 0 && zoom < MinZoom) || zoom > MaxZoom)
             {
                 return;
             }
