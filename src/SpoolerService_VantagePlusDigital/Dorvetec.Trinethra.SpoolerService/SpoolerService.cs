@@ -36,6 +36,7 @@ namespace Dorvetec.Trinethra.SpoolerService
             catch (Exception ex)
             {
                 Logger.LogError("Error while starting the spooler service", ex);
+                throw;
             }
         }
 
