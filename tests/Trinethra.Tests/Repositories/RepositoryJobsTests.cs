@@ -68,11 +68,13 @@ namespace Trinethra.Tests.Repositories
                 Register("OTHER", "Ravi");
                 var repo = Resolver.Resolve<IPatientRepository>();
                 var duplicate = Register("MRN3", "Again");
+                var liveDuplicate = repo.Add(new PatientDetails { MRN = "MRN4", FirstName = "Live", Active = true });
                 Result(string.Join(",", repo.GetSearchPatientListCount("Asha"), repo.GetPatientsByKey("Asha", 2, 10).Count,
                     repo.GetPatientsByKey("MRN3", 1, 10).Single().FirstName, repo.GetPatientListCount(), repo.CountAllPatients(),
-                    duplicate == null, repo.GetPatientDetailsForVisitID(999) == null));
+                    duplicate == null, repo.GetPatientDetailsForVisitID(999) == null, liveDuplicate == null,
+                    repo.GetPatientExistId(new PatientDetails { MRN = "MRN5", Active = true }) > 0));
             });
-            Assert.Equal("2,1,Asha3,2,12,True,True", result);
+            Assert.Equal("2,1,Asha3,2,12,True,True,True,True", result);
         }
 
         [SQLiteFact]
@@ -160,12 +162,27 @@ namespace Trinethra.Tests.Repositories
                 Start();
                 var patient = Register("R1", "Uma");
                 int visit = NewVisit(patient);
-                var template = new ReportTemplate { HeaderTextLeft = "Clinic", HeaderTextCenter = "logo.png", FooterLeftText = "foot.png", CustomReportName = "MRN" };
+                var template = new ReportTemplate { HeaderTextLeft = "Clinic", HeaderTextCenter = "logo.png", FooterLeftText = "foot.png", CustomReportName = "MRN", PageType = "Landscape", IsHeaderLeft = true };
                 Resolver.Resolve<ISettingsRepository>().UpdateSettings(template, "reportsetting");
                 var content = Resolver.Resolve<IReportRepository>().GetReportContentData(patient.PatientID, visit);
-                Result(string.Join(",", content.HeaderText, content.HeaderLogo, content.FooterText, content.CustomReportName, content.Mrn));
+                var saved = Resolver.Resolve<ISettingsRepository>().GetSavedReportTemplates();
+                Result(string.Join(",", content.HeaderText, content.HeaderLogo, content.FooterText, content.CustomReportName, content.Mrn, saved.PageType, saved.IsHeaderLeft));
             });
-            Assert.Equal("Clinic,logo.png,foot.png,MRN,R1", result);
+            Assert.Equal("Clinic,logo.png,foot.png,MRN,R1,Landscape,True", result);
+        }
+
+        [SQLiteFact]
+        public void ADeviceIsRecordedOnceWhateverItsNumberCarries()
+        {
+            string result = TestDatabase.Run("device", () =>
+            {
+                Start();
+                var images = Resolver.Resolve<IImageRepository>();
+                int first = images.AddOrUpdateDeviceDetails(new DeviceModel { DeviceNumber = "SN100\0\0", DmrVersion = "1" });
+                int again = images.AddOrUpdateDeviceDetails(new DeviceModel { DeviceNumber = "SN100\0\0", DmrVersion = "2" });
+                Result(string.Join(",", first > 0, first == again, Repository.DataContext.Device.Count()));
+            });
+            Assert.Equal("True,True,1", result);
         }
 
         [SQLiteFact]
@@ -177,11 +194,14 @@ namespace Trinethra.Tests.Repositories
                 var patient = Register("E1", "Nila");
                 NewVisit(patient);
                 patient.FirstName = "Neela";
+                patient.City = "Pune";
                 Resolver.Resolve<IPatientRepository>().Update(patient);
-                var trail = Resolver.Resolve<ISettingsRepository>().GetSavedAuditTrail().Single(t => t.ColumnName == "FirstName");
-                Result(trail.TableName + "," + trail.OldValue + "," + trail.NewValue);
+                var trails = Resolver.Resolve<ISettingsRepository>().GetSavedAuditTrail();
+                var trail = trails.Single(t => t.ColumnName == "FirstName");
+                var city = trails.Single(t => t.ColumnName == "City");
+                Result(trail.TableName + "," + trail.OldValue + "," + trail.NewValue + "," + city.TableName + "," + city.OldValue + "," + city.NewValue);
             });
-            Assert.Equal("PersonalDetails,Nila,Neela", result);
+            Assert.Equal("PersonalDetails,Nila,Neela,ContactDetails,,Pune", result);
         }
 
         [SQLiteFact]
