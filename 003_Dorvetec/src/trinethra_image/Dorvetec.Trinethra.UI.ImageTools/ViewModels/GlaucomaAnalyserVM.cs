@@ -603,10 +603,10 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 });
                 if (resp != null && resp.status.ToLower() != "error")
                 {
-                    List<System.Windows.Point> en = resp.PointsDisc;
-                    List<System.Windows.Point> onf = new List<int>() { 0, 5, 2, 6, 1, 7, 3, 4 }.Select(i => en[i]).ToList();
-                    GlaucomaAnalyserAnnotator.AutoDiscPoints(onf);
-                    Image.CdrInfo.DiscPoints = onf;
+                    List<System.Windows.Point> discPoints = resp.PointsDisc;
+                    List<System.Windows.Point> orderedDiscPoints = new List<int>() { 0, 5, 2, 6, 1, 7, 3, 4 }.Select(i => discPoints[i]).ToList();
+                    GlaucomaAnalyserAnnotator.AutoDiscPoints(orderedDiscPoints);
+                    Image.CdrInfo.DiscPoints = orderedDiscPoints;
 
                     GlaucomaAnalyserAnnotator.AutoCupPoints(resp.PointsCup);
                     Image.CdrInfo.CupPoints = resp.PointsCup;
