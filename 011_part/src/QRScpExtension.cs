@@ -203,7 +203,6 @@ namespace Pellucid.Query_Retrieve
 
                 ReadXmlWithoutDtd(xmlDataSet, filePath);
 
-                XmlDocument xmldoc = new XmlDocument();
                 return xmlDataSet;
             }
 

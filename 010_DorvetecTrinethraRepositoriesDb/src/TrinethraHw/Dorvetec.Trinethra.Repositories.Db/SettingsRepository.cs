@@ -288,10 +288,9 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }
                 if (Dicom.DicomConfigurationID == 0)
                 {
-                    var dbconfig = dicomSetting;
-                    dbconfig.DateCreated = DateTime.Now;
-                    dbconfig.DateUpdated = DateTime.Now;
-                    context.DICOMConfigurations.Add(dbconfig);
+                    dicomSetting.DateCreated = DateTime.Now;
+                    dicomSetting.DateUpdated = DateTime.Now;
+                    context.DICOMConfigurations.Add(dicomSetting);
                 }
                 context.SaveChanges();
             }

@@ -137,7 +137,6 @@ namespace Dorvetec.Trinethra.DICM
                 status = rsp.Status;
                 if (rsp.HasDataset)
                 {
-                    var tU = new DicomTag(0x0008, 0x0005);
                     workList.Add(rsp.Dataset);
                     string nameAny = rsp.Dataset.GetSingleValueOrDefault(DicomTag.PatientName, string.Empty);
                     DateTime fetchedDate = rsp.Dataset.GetSingleValueOrDefault(DicomTag.StudyDate, new DateTime());

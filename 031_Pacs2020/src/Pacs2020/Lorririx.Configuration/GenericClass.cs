@@ -110,7 +110,6 @@ namespace MWLMPPS
         public static System.Xml.XmlDocument CheckXMLFileDirectory(string path)
         {
             System.Xml.XmlDocument doc = new XmlDocument();
-            string FileInfo = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Dicom.xml";
             if (File.Exists(path))
             {
                 doc.Load(path);

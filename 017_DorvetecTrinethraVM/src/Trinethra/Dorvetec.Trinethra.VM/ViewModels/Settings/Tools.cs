@@ -239,7 +239,6 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
 
             if (saveFileDialog.ShowDialog() == true)
             {
-                string filename = saveFileDialog.FileName;
                 this.ExportLogLocation = saveFileDialog.FileName;
                 this.UpdateAuditLog("AuditTrail", "ExportAuditLogs", saveFileDialog.FileName);
                 this.ExportAuditDetails();

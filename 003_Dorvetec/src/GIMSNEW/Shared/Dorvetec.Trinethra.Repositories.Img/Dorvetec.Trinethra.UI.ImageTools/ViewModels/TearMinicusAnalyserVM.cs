@@ -519,8 +519,6 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 {
                     for (int i = 0; i <= CurrentPoints?.Count - 1; i++)
                     {
-                        var currentCoordPoints = CurrentPoints[i];
-                        var oldCordPoint = OldPoints[i];
                         if ((Math.Abs(CurrentPoints[i].X - OldPoints[i].X) > 2) || (Math.Abs(CurrentPoints[i].Y - OldPoints[i].Y) > 2))
                         {
                             return true;
