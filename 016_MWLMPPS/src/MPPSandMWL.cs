@@ -204,14 +204,14 @@ namespace MWLMPPS.Pellucid
 		/// <summary>[(0040,1400)] Requested Procedure Comments</summary>
 		public string RequestedProcedureComments 
 		{
-			set { DicomAttributeProvider[(uint)DicomTags.RequestedProcedureComments].SetStringValue(value); }
-			get { return DicomAttributeProvider[(uint)DicomTags.RequestedProcedureComments].GetString(0, string.Empty); }
+			set { DicomAttributeProvider[DicomTags.RequestedProcedureComments].SetStringValue(value); }
+			get { return DicomAttributeProvider[DicomTags.RequestedProcedureComments].GetString(0, string.Empty); }
 		}
 
 		/// <summary>[(0032,1064)] Requested Procedure Code Sequence Type 3 Attribute</summary>
 		public SequenceIodList<PellucidCodeSequenceMacros> PellucidRequestedProcedureCodeSequenceList 
 		{
-			get { return new SequenceIodList<PellucidCodeSequenceMacros>(DicomAttributeProvider[(uint)DicomTags.RequestedProcedureCodeSequence] as DicomAttributeSQ); }
+			get { return new SequenceIodList<PellucidCodeSequenceMacros>(DicomAttributeProvider[DicomTags.RequestedProcedureCodeSequence] as DicomAttributeSQ); }
 		}
 
 		/// <summary>[(0008,1110)] Referenced Study Sequence</summary>
@@ -292,8 +292,8 @@ namespace MWLMPPS.Pellucid
 		/// </summary>
 		public string SpecificCharacterSet
 		{
-			set{ DicomAttributeProvider[(uint)DicomTags.SpecificCharacterSet].SetString(0, value);	}
-			get{ return DicomAttributeProvider[(uint)DicomTags.SpecificCharacterSet].GetString(0, string.Empty); }
+			set{ DicomAttributeProvider[DicomTags.SpecificCharacterSet].SetString(0, value);	}
+			get{ return DicomAttributeProvider[DicomTags.SpecificCharacterSet].GetString(0, string.Empty); }
 		}
 
 		/// <summary>[(0010 1000)] Other Patient IDs Type 3 Attribute</summary>
@@ -306,15 +306,15 @@ namespace MWLMPPS.Pellucid
 		/// <summary>[(0010,1010)] Patient's Age Type 3 Attribute</summary>
 		public string PatientsAge 
 		{
-			set{ DicomAttributeProvider[(uint)DicomTags.PatientsAge].SetString(0, value); }
-			get{return DicomAttributeProvider[(uint)DicomTags.PatientsAge].GetString(0, string.Empty);}
+			set{ DicomAttributeProvider[DicomTags.PatientsAge].SetString(0, value); }
+			get{return DicomAttributeProvider[DicomTags.PatientsAge].GetString(0, string.Empty);}
 		}
 
 		/// <summary>[(0010 4000)] Patient Comments Type 3 Attribute</summary>
 		public string PatientComments 
 		{
-			set{ DicomAttributeProvider[(uint)DicomTags.PatientComments].SetStringValue(value); }
-			get{return DicomAttributeProvider[(uint)DicomTags.PatientComments].GetString(0, string.Empty);}
+			set{ DicomAttributeProvider[DicomTags.PatientComments].SetStringValue(value); }
+			get{return DicomAttributeProvider[DicomTags.PatientComments].GetString(0, string.Empty);}
 		}
 		#endregion
 	}

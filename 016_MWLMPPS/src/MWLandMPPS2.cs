@@ -52,7 +52,7 @@ namespace MWLMPPS.Pellucid
 		/// </summary>
 		public SequenceIodList<PellucidPerformedSeriesSequenceIod> PerformedSeriesSequenceList
 		{
-			get { return new SequenceIodList<PellucidPerformedSeriesSequenceIod>(DicomAttributeProvider[(uint)DicomTags.PerformedSeriesSequence] as DicomAttributeSQ); }
+			get { return new SequenceIodList<PellucidPerformedSeriesSequenceIod>(DicomAttributeProvider[DicomTags.PerformedSeriesSequence] as DicomAttributeSQ); }
 		}
 	#endregion	
 }

@@ -337,7 +337,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
                 PageTitle(Pages.HomePage);
                 if (cam == null)
                 {
-                    cam = Resolver.Resolve<ImagePlayer>("Player") as ImagePlayer;
+                    cam = Resolver.Resolve<ImagePlayer>("Player");
                 }
                 cam.DeviceNotification = NotifyUI;
                 cam.DeviceNotificationUpdate = UpdateFooter;

@@ -337,11 +337,11 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
                 case "detect":
                     AutoDetection();
-                    oldImageDetails = Image.Clone() as ImageDetails;
+                    oldImageDetails = Image.Clone();
                     break;
                 case "compute":
                     ComputeDisctoCupDetails();
-                    oldImageDetails = Image.Clone() as ImageDetails;
+                    oldImageDetails = Image.Clone();
                     break;
                 case "disc":
                     DiscVisibility = !DiscVisibility;
@@ -376,7 +376,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                     
                     SaveCupAndDiscInformation();
 
-                    oldImageDetails = Image.Clone() as ImageDetails;
+                    oldImageDetails = Image.Clone();
                     break;
                 case "reportWindowPopup":
                     ShowReportFormat = true;
@@ -434,7 +434,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             GlaucomaAnalyserAnnotator?.ClearAllCanvasChildren();
             Image.CdrInfo.DiscandCupMessurePoints = string.Empty;
             resp = null;
-            oldImageDetails = Image.Clone() as ImageDetails;
+            oldImageDetails = Image.Clone();
 
         }
         private void DeleteGlaucomaAnalysis()
@@ -454,7 +454,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 OnPropertyChanged("Image");
                 reviewRepo.UpdateImageEditState(Image,false,"glaucoma"); 
                 reviewRepo.DeleteImageAnalysis(Image.ImageId, ImageAnalysisType.CDRANALYSIS);
-                oldImageDetails = Image.Clone() as ImageDetails;
+                oldImageDetails = Image.Clone();
                 CollectionViewSource.GetDefaultView(Images).Refresh();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
@@ -529,7 +529,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                         }
                     }
                     SelectedImage = img;
-                    oldImageDetails = img.Clone() as ImageDetails;
+                    oldImageDetails = img.Clone();
                     base.Image = img;
                     OnPropertyChanged("Image");
                     laterality = base.Image.Laterality;
@@ -732,7 +732,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             {
                 Logger.LogInfo("Error in Saving Cup and Disc Values ", ex);
             }
-            oldImageDetails = Image.Clone() as ImageDetails;
+            oldImageDetails = Image.Clone();
         }
         private void SaveResponseValuesToDB()
         {
@@ -878,17 +878,17 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                     if (res == 0)
                     {
                         SaveCupAndDiscInformation();
-                        oldImageDetails = Image.Clone() as ImageDetails;
+                        oldImageDetails = Image.Clone();
                     }
                     else
                     {
-                        oldImageDetails = Image.Clone() as ImageDetails;
+                        oldImageDetails = Image.Clone();
 
                     }
                 }
                 else
                 {
-                    oldImageDetails = Image.Clone() as ImageDetails;
+                    oldImageDetails = Image.Clone();
 
                 }
             }

@@ -2226,7 +2226,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         {
             if (!this.InTransaction)
             {
-                this.backup = (PatientDetails)this.patient.Clone();
+                this.backup = this.patient.Clone();
                 this.InTransaction = true;
                 this.BasicInfoEdit = true;
                 this.ViewMode = false;

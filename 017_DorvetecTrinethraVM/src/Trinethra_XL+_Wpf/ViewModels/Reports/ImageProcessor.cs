@@ -307,7 +307,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                 if (image.ImageCaptureMode == CaptureModes.RETRO || image.ImageCaptureMode == CaptureModes.OVERLAY || image.ImageCaptureMode == CaptureModes.MONTAGE)
                 {
                     ImageToolsUtil.ImagingTools_SetPrintPresets(blue, green, red);
-                    ImageToolsUtil.ImagingTools_ApplyBrightness(imageBuffer, imageBuffer, (int)brightness, currentMask, false);
+                    ImageToolsUtil.ImagingTools_ApplyBrightness(imageBuffer, imageBuffer, brightness, currentMask, false);
                 }
 
                 // Apply Print Enhancement

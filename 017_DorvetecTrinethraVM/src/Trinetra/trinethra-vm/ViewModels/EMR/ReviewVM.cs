@@ -1757,7 +1757,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     playerData.Unlock();
                     CurrentFrameNo++;
                     currentDuration = CurrentFrameNo / FPS;
-                    DryEyeVideoTracbarValue = (int)currentDuration;
+                    DryEyeVideoTracbarValue = currentDuration;
                     CurrentTime = string.Format("{0:D2}/{1:D2}", currentDuration, maxDuration);
                     await Task.Delay(500 / (FPS * 2));
                 }
