@@ -150,10 +150,6 @@ namespace Dicom.Network
 
     public class DicomCStoreRequest : DicomRequest
     {
-        private const uint MediaStorageSopClassUid = 0x00020002;
-        private const uint MediaStorageSopInstanceUid = 0x00020003;
-        private const uint TransferSyntaxUid = 0x00020010;
-
         public delegate void ResponseDelegate(DicomCStoreRequest request, DicomCStoreResponse response);
 
         /// <summary>Reads a Part-10 file (preamble, "DICM", file meta group, then the data set).</summary>
@@ -163,10 +159,10 @@ namespace Dicom.Network
         }
 
         private DicomCStoreRequest(Tuple<Core.DicomAttributeCollection, Core.DicomAttributeCollection> file)
-            : base(Core.DicomCommandField.CStoreRequest, file.Item1[MediaStorageSopClassUid].GetString(0, string.Empty), DicomPriority.Medium)
+            : base(Core.DicomCommandField.CStoreRequest, file.Item1[Core.DicomTags.MediaStorageSopClassUid].GetString(0, string.Empty), DicomPriority.Medium)
         {
-            SopInstanceUid = file.Item1[MediaStorageSopInstanceUid].GetString(0, string.Empty);
-            FileTransferSyntax = Core.TransferSyntax.GetTransferSyntax(file.Item1[TransferSyntaxUid].GetString(0, string.Empty));
+            SopInstanceUid = file.Item1[Core.DicomTags.MediaStorageSopInstanceUid].GetString(0, string.Empty);
+            FileTransferSyntax = Core.TransferSyntax.GetTransferSyntax(file.Item1[Core.DicomTags.TransferSyntaxUid].GetString(0, string.Empty));
             Dataset = new DicomDataset(file.Item2);
         }
 
@@ -207,7 +203,7 @@ namespace Dicom.Network
             }
             var meta = new Core.DicomAttributeCollection();
             int offset = Core.DicomCodec.Read(data, 132, data.Length, meta, Core.TransferSyntax.ExplicitVrLittleEndian, 0x00030000);
-            string syntaxUid = meta[TransferSyntaxUid].GetString(0, string.Empty);
+            string syntaxUid = meta[Core.DicomTags.TransferSyntaxUid].GetString(0, string.Empty);
             Core.TransferSyntax syntax = Core.TransferSyntax.GetTransferSyntax(syntaxUid);
             if (syntax == null)
             {
@@ -233,7 +229,7 @@ namespace Dicom.Network
 
         /// <summary>A Study Root query (Patient Root for the patient level) with QueryRetrieveLevel set.</summary>
         public DicomCFindRequest(DicomQueryRetrieveLevel level, DicomPriority priority = DicomPriority.Medium)
-            : base(Core.DicomCommandField.CFindRequest, level == DicomQueryRetrieveLevel.Patient ? "1.2.840.10008.5.1.4.1.2.1.1" : DicomUID.StudyRootQueryRetrieveInformationModelFind.UID, priority)
+            : base(Core.DicomCommandField.CFindRequest, level == DicomQueryRetrieveLevel.Patient ? Core.SopClass.PatientRootQueryRetrieveInformationModelFind.Uid : DicomUID.StudyRootQueryRetrieveInformationModelFind.UID, priority)
         {
             Dataset = new DicomDataset();
             Dataset.AddOrUpdate(DicomTag.QueryRetrieveLevel, level.ToString().ToUpperInvariant());
