@@ -430,7 +430,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
         private void DeleteLLIAnalysis()
         {
-            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == 0)
+            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
             {
                 //Clear LLi Results from view
                 ClearAnalysis();
@@ -771,7 +771,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             {
                 if (!isSaved)
                 {
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         //Save LLI changes
                         SaveLLIAnalysis();

@@ -713,7 +713,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 {
                     var res = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("GA_UNSAVED"), "Yes",
                         "No");
-                    if (res == 0)
+                    if (res == (int)CustomDialogResult.OkOrYes)
                     { 
                         this.SaveAnalysis();
                         oldImageDetails = Image.Clone();

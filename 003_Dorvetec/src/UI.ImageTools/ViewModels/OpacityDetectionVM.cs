@@ -330,7 +330,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         private void DeleteOpacityValues()
         {
             int selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No");
-            if (selectedValue == 0)
+            if (selectedValue == (int)CustomDialogResult.OkOrYes)
             {
                 Image.IsEdited = false;
                 Image.AddInReport = false;
@@ -446,7 +446,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 || !Equals(Image.PupilROI.PointXY.Y, oldImageToEdit.PupilROI.PointXY.Y))
                 {
                     int selectedValue = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No");
-                    if (selectedValue == 0)
+                    if (selectedValue == (int)CustomDialogResult.OkOrYes)
                     {
                         OpacityDetectionAnnotator.SaveAnnotations(Image);
                         SaveROI(Image);

@@ -519,7 +519,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
 
         private void CloseAcitvePatient(object pt)
         {
-            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("CLOSE_CURRENT_VISIT"), "Yes", "No") == 0)
+            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("CLOSE_CURRENT_VISIT"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
             {
                 try
                 {
@@ -1110,12 +1110,12 @@ namespace Dorvetec.Trinethra.VM.ViewModels
                 if (CurrentPage != null && CurrentPage.InTransaction)
                 {
                     int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_UNSAVEDDATA"), Localizer.GetText("SAVE_CONTINUE"), Localizer.GetText("DONT_SAVE"));
-                    if (result == 0)
+                    if (result == (int)CustomDialogResult.OkOrYes)
                     {
                         CurrentPage.EndEdit();
 
                     }
-                    else if (result == 1)
+                    else if (result == (int)CustomDialogResult.NoOrCancel)
                     {
                         CurrentPage.CancelEdit();
                     }
@@ -1181,7 +1181,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels
         public void ExitApp()
         {
             int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_EXIT"), "Yes", "No");
-            if (ApplicationData.IsOem || result == 0)
+            if (ApplicationData.IsOem || result == (int)CustomDialogResult.OkOrYes)
             {
                 try
                 {

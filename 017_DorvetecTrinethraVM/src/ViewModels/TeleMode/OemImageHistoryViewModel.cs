@@ -341,7 +341,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.TeleMode
             {
                 if (SelectedImage.Laterality != value)
                 {
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_LATERALITYCHANGE_OEM"), "Yes", "No") == 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_LATERALITYCHANGE_OEM"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         var directory = Path.GetDirectoryName(selectedImage.FilePath);
                         StringBuilder temporary = new StringBuilder(SelectedImage.ImageName);

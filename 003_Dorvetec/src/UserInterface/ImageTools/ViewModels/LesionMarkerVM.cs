@@ -335,7 +335,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
                 case "reset":
 
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         Image.IsEdited = false;
                         Image.AddInReport = false;
@@ -418,7 +418,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             {
                 if (Image.LesionInfo.Count != prevLesionCount)
                 {
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         SaveLesions();
                         oldImageToEdit = Image.Clone();

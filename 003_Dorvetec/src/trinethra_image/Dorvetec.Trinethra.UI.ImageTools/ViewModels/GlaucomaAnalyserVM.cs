@@ -439,7 +439,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
         }
         private void DeleteGlaucomaAnalysis()
         {
-            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == 0)
+            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
             {
                 resp = null;
                 Image.IsEdited = false;
@@ -875,7 +875,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 if (isDiscPointsModified || isCupPointsModified || isMeasurementsModified)
                 {
                     var res = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("GA_UNSAVED"), "Yes", "No");
-                    if (res == 0)
+                    if (res == (int)CustomDialogResult.OkOrYes)
                     {
                         SaveCupAndDiscInformation();
                         oldImageDetails = Image.Clone();

@@ -1020,7 +1020,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                 if (Directory.EnumerateFileSystemEntries(SelectedPath).Any())
                 {
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != (int)CustomDialogResult.OkOrYes)
                     {
                         return;
                     }
@@ -1529,7 +1529,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         {
             int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("VERIFY_PROBE_CONDITION"), Localizer.GetText("ABORT"), Localizer.GetText("PROCEED"));
 
-            if (result != 2)
+            if (result != (int)CustomDialogResult.Closed)
             {
                 var device = (DeviceModel)ApplicationData.CurrentDeviceData;
                 var dvcHealth = new DeviceHealthModel()
@@ -1728,7 +1728,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                         {
                             int response = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_SAMEDAYVISIT"), Localizer.GetText("USE_EXISTING"), Localizer.GetText("CREATE_NEW"));
                             if (ImageBuffers.PlayerType == Products.CALLISTO_EYE
-                                && response == 1
+                                && response == (int)CustomDialogResult.NoOrCancel
                                 && this.activeTimer.CheckForActiveTimerStatusForPatient(this.patient.PatientID))
                             {
                                 DesktopAlertHelper.ShowRadInfoWindow(Localizer.GetText("ALERT"),
@@ -1736,7 +1736,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                                 response = 0;
                             }
-                            if (response == 0)
+                            if (response == (int)CustomDialogResult.OkOrYes)
                             {
                                 if (this.SelectedVisit.IsActive == false)
                                 {
@@ -1761,7 +1761,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                                 return;
                             }
-                            else if (response == 2)
+                            else if (response == (int)CustomDialogResult.Closed)
                             {
                                 this.CurrentSetting = PAST_VISIT;
                                 this.IsNewVisit = false;

@@ -253,7 +253,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         {
             if (PatientSelectedList.Count > 0)
             {
-                if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("NOTIFICATION_PATIENTDELETE"), Localizer.GetText("YES"), Localizer.GetText("NO")) == 0)
+                if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("NOTIFICATION_PATIENTDELETE"), Localizer.GetText("YES"), Localizer.GetText("NO")) == (int)CustomDialogResult.OkOrYes)
                 {
                     PageTurner.ClearActivePatient();
                     if (ApplicationData.ProductCode == "NHD" || ApplicationData.ProductCode == "NHDFA" || ApplicationData.ProductCode == "VPD")

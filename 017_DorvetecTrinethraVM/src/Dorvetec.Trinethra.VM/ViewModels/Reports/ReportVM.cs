@@ -1110,11 +1110,11 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Reports
                 if (!string.IsNullOrEmpty(reportContent.ReportLocation))
                 {
                     int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("NOTIFICATION_REPORT_OVERWRITE"), Localizer.GetText("YES"), Localizer.GetText("NO"));
-                    if (result == 0)
+                    if (result == (int)CustomDialogResult.OkOrYes)
                     {
                         SaveReport();
                     }
-                    else if (result == 1)
+                    else if (result == (int)CustomDialogResult.NoOrCancel)
                     {
                         DesktopAlertHelper.ShowDesktopAlert(Localizer.GetText("MESSAGE"), Localizer.GetText("REPORT_NOT_SAVED"), String.Empty);
                     }

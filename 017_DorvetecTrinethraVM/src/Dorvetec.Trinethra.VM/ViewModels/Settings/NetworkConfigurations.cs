@@ -317,7 +317,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
         private void ConfirmPurgeData(bool purgeData)
         {
             int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("PURGE_DATA_CONFIRM"), "Yes", "No");
-            if (result == 0)
+            if (result == (int)CustomDialogResult.OkOrYes)
             {
                 DhpSettings.PurgeData = true;
             }

@@ -399,7 +399,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                     }
                     if (existingFiles)
                     {
-                        if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != 0)
+                        if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("FILE_ALREADY_EXISTS"), "Yes", "No") != (int)CustomDialogResult.OkOrYes)
                             return;
                     }
 

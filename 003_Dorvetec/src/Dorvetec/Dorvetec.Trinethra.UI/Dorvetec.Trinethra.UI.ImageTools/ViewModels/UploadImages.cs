@@ -309,7 +309,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
             if (purgeEnabled)
             {
                 var res = DesktopAlertHelper.ShowRadConfirmWindow(Resources.Localizer.GetText("UPLOAD_CONFIRM_PURGE"), Resources.Localizer.GetText("YES"), Resources.Localizer.GetText("NO"));
-                if (res == 0)
+                if (res == (int)CustomDialogResult.OkOrYes)
                 {
                     bool isUpload = UploadImagesForDhp();
                     if (isUpload)

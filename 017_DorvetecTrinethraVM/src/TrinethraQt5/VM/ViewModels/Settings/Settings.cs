@@ -68,11 +68,11 @@ namespace Dorvetec.Trinethra.VM.ViewModels.Settings
             {
                 int result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_UNSAVEDDATA"), Localizer.GetText("SAVE_CONTINUE"), Localizer.GetText("DONT_SAVE"));
 
-                if (result == 0)
+                if (result == (int)CustomDialogResult.OkOrYes)
                 {
                     (ActiveState as IEditable).EndEdit();
                 }
-                else if (result == 1)
+                else if (result == (int)CustomDialogResult.NoOrCancel)
                 {
                     (ActiveState as IEditable).CancelEdit();
                 }

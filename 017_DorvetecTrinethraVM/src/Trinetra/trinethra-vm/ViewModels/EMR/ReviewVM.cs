@@ -1303,7 +1303,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 case "reset":
                     if (isImageCanvasHasEdits())
                     {
-                        if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == 0)
+                        if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                         {
                             ResetReviewScreen();
                         }
@@ -1409,7 +1409,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
 
                 if ((oldImageToEdit != null) && !this.Image.Equals(this.oldImageToEdit))
                 {
-                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == 0)
+                    if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("UNSAVED_DATA"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         SaveEditedImage();
                         oldImageToEdit = Image.Clone();
@@ -2972,7 +2972,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         private bool ResetForEnhance()
         {
             bool result = false;
-            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == 0)
+            if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
             {
                 int index = imageIndex;
                 image.Brightness = 0;

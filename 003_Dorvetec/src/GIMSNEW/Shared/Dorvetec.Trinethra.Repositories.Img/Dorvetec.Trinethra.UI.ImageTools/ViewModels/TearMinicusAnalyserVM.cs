@@ -279,7 +279,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                     case "reset":
                         {
                             var result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes", "No");
-                            if (result == 0)
+                            if (result == (int)CustomDialogResult.OkOrYes)
                             {
                                 Image.IsEdited = false;
                                 Image.AddInReport = false;
@@ -488,7 +488,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 if (CheckPointsXandYValues(CurrentPoints, oldImageDetails?.TearInfo?.TearPoints))
                 {
                     var result = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("GA_UNSAVED"), "Yes", "No");
-                    if (result == 0)
+                    if (result == (int)CustomDialogResult.OkOrYes)
                     {
                         SaveAnalysis();
                         oldImageDetails = Image.Clone();
