@@ -5,6 +5,7 @@ using Dorvetec.Trinethra.Data;
 using Dorvetec.Trinethra.Loging;
 using Dorvetec.Trinethra.Persistance;
 using Dorvetec.Trinethra.Persistance.Entities;
+using Dorvetec.Trinethra.Util;
 
 namespace Dorvetec.Trinethra.Repositories.Db
 {
@@ -122,7 +123,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
 
         public List<int> GetActiveTimerStatusForAllPatients()
         {
-            return context.PatientVisits.Where(v => v.TimerStatus == 1 && v.PatientIDFK.Active == true).Select(v => v.VisitID).ToList();
+            return context.PatientVisits.Where(v => v.TimerStatus == (int)TimerState.RUNNING && v.PatientIDFK.Active == true).Select(v => v.VisitID).ToList();
         }
 
         private void Update(int visitID, Action<PatientVisit> change)

@@ -646,7 +646,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }).ToList();
                 foreach (var t in TimerVisitStatus)
                 {
-                    if (t.TimerStatus.GetValueOrDefault() == 1)
+                    if (t.TimerStatus.GetValueOrDefault() == (int)TimerState.RUNNING)
                     {
                         return t.TimerStatus.Value;
                     }
@@ -676,7 +676,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }).ToList();
                 foreach (var t in TimerVisitStatus)
                 {
-                    if (t.TimerStatus.GetValueOrDefault() == 1)
+                    if (t.TimerStatus.GetValueOrDefault() == (int)TimerState.RUNNING)
                     {
                         return t.VisitID;
                     }
