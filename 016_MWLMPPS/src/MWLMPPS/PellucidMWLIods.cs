@@ -24,9 +24,9 @@ namespace MWLMPPS.Pellucid
 
         public System.DateTime ScheduledProcedureStepStartTime
         {
-            get { return this.DicomAttributeProvider[0x00400003].GetDateTime(0, System.DateTime.MinValue); }
+            get { return this.DicomAttributeProvider[DicomTags.ScheduledProcedureStepStartTime].GetDateTime(0, System.DateTime.MinValue); }
 
-            set { this.DicomAttributeProvider[0x00400003].SetDateTime(0, value); }
+            set { this.DicomAttributeProvider[DicomTags.ScheduledProcedureStepStartTime].SetDateTime(0, value); }
 
         }
 
@@ -61,7 +61,7 @@ namespace MWLMPPS.Pellucid
 
         {
 
-            get { return new SequenceIodList<PellucidCodeSeqSchemMacros>(this.DicomAttributeProvider[0x00400008] as DicomAttributeSQ); }
+            get { return new SequenceIodList<PellucidCodeSeqSchemMacros>(this.DicomAttributeProvider[DicomTags.ScheduledProtocolCodeSequence] as DicomAttributeSQ); }
 
         }
 
@@ -69,7 +69,7 @@ namespace MWLMPPS.Pellucid
 
         static public void SetCommonTags(PellucidPatientIdentificationModuleSequenceIod pellucidPatientIdentificationModuleIod)
         {
-            pellucidPatientIdentificationModuleIod.SetAttributeNull(0x00400003);
+            pellucidPatientIdentificationModuleIod.SetAttributeNull(DicomTags.ScheduledProcedureStepStartTime);
         }
 
 
@@ -97,9 +97,9 @@ namespace MWLMPPS.Pellucid
         public string AdditionalPatientHistory
         {
 
-            get { return this.DicomAttributeProvider[0x001021B0].GetString(0,string.Empty); }
+            get { return this.DicomAttributeProvider[DicomTags.AdditionalPatientHistory].GetString(0,string.Empty); }
 
-            set { this.DicomAttributeProvider[0x001021B0].SetStringValue(value); }
+            set { this.DicomAttributeProvider[DicomTags.AdditionalPatientHistory].SetStringValue(value); }
 
         }
     }

@@ -605,7 +605,7 @@ namespace MWLMPPS
                     scheduledQueryTag.ScheduledProcedureStepLocation = queryParams["ScheduledProcedureStepLocation"];
                 }
 
-                scheduledQueryTag.DicomAttributeProvider[new DicomTag(0x0040, 0x0002)].SetStringValue(GetdateMethod(mwlNodeStruct.StudyDate));
+                scheduledQueryTag.DicomAttributeProvider[DicomTags.ScheduledProcedureStepStartDate].SetStringValue(GetdateMethod(mwlNodeStruct.StudyDate));
                 if (queryParams.ContainsKey("ScheduledProcedureStepStartTime"))
                 {
                     if (queryParams["ScheduledProcedureStepStartTime"] != string.Empty)
@@ -615,7 +615,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        scheduledQueryTag.DicomAttributeProvider[new DicomTag(0x0040, 0x0003)].SetStringValue(string.Empty);
+                        scheduledQueryTag.DicomAttributeProvider[DicomTags.ScheduledProcedureStepStartTime].SetStringValue(string.Empty);
                     }
                 }
                 if (queryParams.ContainsKey("ScheduledStationAeTitle"))
@@ -688,7 +688,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        echoIod.DicomAttributeProvider[new DicomTag(0x0010, 0x1030)].SetStringValue(string.Empty);
+                        echoIod.DicomAttributeProvider[DicomTags.PatientsWeight].SetStringValue(string.Empty);
                     }
                 }
                 if (queryParams.ContainsKey("PatientId"))
@@ -704,7 +704,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        echoIod.PatientIdentificationModule.DicomAttributeProvider[new DicomTag(0x0010, 0x0030)].SetStringValue(string.Empty);
+                        echoIod.PatientIdentificationModule.DicomAttributeProvider[DicomTags.PatientsBirthDate].SetStringValue(string.Empty);
                     }
                 }
                 if (queryParams.ContainsKey("PatientsAge"))
@@ -754,11 +754,11 @@ namespace MWLMPPS
                 }
                 if (queryParams.ContainsKey("StudyInstanceUID"))
                 {
-                    echoIod.PellucidRequestedProcedureStudySequence.DicomAttributeProvider[new DicomTag(0x0020, 0x000D)].SetStringValue(queryParams["StudyInstanceUID"]);
+                    echoIod.PellucidRequestedProcedureStudySequence.DicomAttributeProvider[DicomTags.StudyInstanceUid].SetStringValue(queryParams["StudyInstanceUID"]);
                 }
                 if (queryParams.ContainsKey("StudyId"))
                 {
-                    echoIod.PellucidRequestedProcedureStudySequence.DicomAttributeProvider[new DicomTag(0x0020, 0x0010)].SetStringValue(queryParams["StudyId"]);
+                    echoIod.PellucidRequestedProcedureStudySequence.DicomAttributeProvider[DicomTags.StudyId].SetStringValue(queryParams["StudyId"]);
                 }
 
                 echoIod.PellucidRequestedProcedureStudySequence.NamesOfIntendedRecipientsOfResults = new PersonName(string.Empty);
@@ -781,11 +781,11 @@ namespace MWLMPPS
 
                 if (queryParams.ContainsKey("Req_ReferencedSOPClassUID"))
                 {
-                    refStudySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x1150)].SetStringValue(queryParams["Req_ReferencedSOPClassUID"]);
+                    refStudySeq.DicomAttributeProvider[DicomTags.ReferencedSopClassUid].SetStringValue(queryParams["Req_ReferencedSOPClassUID"]);
                 }
                 if (queryParams.ContainsKey("Req_ReferencedSOPInstanceUID"))
                 {
-                    refStudySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x1155)].SetStringValue(queryParams["Req_ReferencedSOPInstanceUID"]);
+                    refStudySeq.DicomAttributeProvider[DicomTags.ReferencedSopInstanceUid].SetStringValue(queryParams["Req_ReferencedSOPInstanceUID"]);
                 }
                 echoIod.PellucidRequestedProcedureStudySequence.PellucidReferencedStudySequenceMacroList.Add(refStudySeq);
 
@@ -797,12 +797,12 @@ namespace MWLMPPS
 
                 if (queryParams.ContainsKey("ReferencedSOPClassUID"))
                 {
-                    refPatSeq.DicomAttributeProvider[new DicomTag(0x0008, 0x1150)].SetStringValue(queryParams["ReferencedSOPClassUID"]);
+                    refPatSeq.DicomAttributeProvider[DicomTags.ReferencedSopClassUid].SetStringValue(queryParams["ReferencedSOPClassUID"]);
                 }
 
                 if (queryParams.ContainsKey("ReferencedSOPInstanceUID"))
                 {
-                    refPatSeq.DicomAttributeProvider[new DicomTag(0x0008, 0x1155)].SetStringValue(queryParams["ReferencedSOPInstanceUID"]);
+                    refPatSeq.DicomAttributeProvider[DicomTags.ReferencedSopInstanceUid].SetStringValue(queryParams["ReferencedSOPInstanceUID"]);
                 }
                 if (queryParams.ContainsKey("CurrentPatientLocation"))
                 {
@@ -860,7 +860,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        setMPPSIod.PellucidPerformedProcedureStepRelationship.DicomAttributeProvider[new DicomTag(0x0010, 0x0030)].SetStringValue(string.Empty);
+                        setMPPSIod.PellucidPerformedProcedureStepRelationship.DicomAttributeProvider[DicomTags.PatientsBirthDate].SetStringValue(string.Empty);
                     }
                 }
                 if (queryParams.ContainsKey("PatientsSex"))
@@ -884,8 +884,8 @@ namespace MWLMPPS
                 #region Set to PellucidPerformedProcedureStepInformation 
 
                 // Mandatory
-                setMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[new DicomTag(0x0040, 0x0250)].SetDateTime(0, DateTime.Now); // Performed Procedure Step End Date              
-                setMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[new DicomTag(0x0040, 0x0251)].SetDateTime(0, DateTime.Now); // Performed Procedure Step End Time
+                setMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[DicomTags.PerformedProcedureStepEndDate].SetDateTime(0, DateTime.Now); // Performed Procedure Step End Date              
+                setMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[DicomTags.PerformedProcedureStepEndTime].SetDateTime(0, DateTime.Now); // Performed Procedure Step End Time
                 setMPPSIod.PellucidPerformedProcedureStepInformation.PerformedProcedureStepDescription = queryParams["ScheduledProcedureStepDescription"];
                 setMPPSIod.PellucidPerformedProcedureStepInformation.PerformedProcedureTypeDescription = string.Empty;
 
@@ -907,10 +907,10 @@ namespace MWLMPPS
                 setMPPSIod.PellucidPerformedProcedureStepInformation.ProcedureCodeSequenceList.Add(procedureCodeSequence);
 
                 CodeSequenceMacro performedActionItem = new CodeSequenceMacro();
-                performedActionItem.DicomAttributeProvider[new DicomTag(0x0008, 0x0100)].SetStringValue("PAI-1");
-                performedActionItem.DicomAttributeProvider[new DicomTag(0x0008, 0x0102)].SetStringValue("DVT");
-                performedActionItem.DicomAttributeProvider[new DicomTag(0x0008, 0x0104)].SetStringValue("Performed Action Item 1");
-                performedActionItem.DicomAttributeProvider[new DicomTag(0x0008, 0x0103)].SetStringValue(string.Empty);
+                performedActionItem.DicomAttributeProvider[DicomTags.CodeValue].SetStringValue("PAI-1");
+                performedActionItem.DicomAttributeProvider[DicomTags.CodingSchemeDesignator].SetStringValue("DVT");
+                performedActionItem.DicomAttributeProvider[DicomTags.CodeMeaning].SetStringValue("Performed Action Item 1");
+                performedActionItem.DicomAttributeProvider[DicomTags.CodingSchemeVersion].SetStringValue(string.Empty);
 
                 #endregion Set to PellucidPerformedProcedureStepInformation 
 
@@ -1002,10 +1002,10 @@ namespace MWLMPPS
                 QuantitySequenceIod quanitySeq = new QuantitySequenceIod();
 
                 // Mandatory
-                quanitySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x0103)].SetStringValue(string.Empty);
-                quanitySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x0104)].SetStringValue(string.Empty);
-                quanitySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x0100)].SetStringValue(string.Empty);
-                quanitySeq.DicomAttributeProvider[new DicomTag(0x0008, 0x0102)].SetStringValue(string.Empty);
+                quanitySeq.DicomAttributeProvider[DicomTags.CodingSchemeVersion].SetStringValue(string.Empty);
+                quanitySeq.DicomAttributeProvider[DicomTags.CodeMeaning].SetStringValue(string.Empty);
+                quanitySeq.DicomAttributeProvider[DicomTags.CodeValue].SetStringValue(string.Empty);
+                quanitySeq.DicomAttributeProvider[DicomTags.CodingSchemeDesignator].SetStringValue(string.Empty);
 
                 quanitySeq.DicomAttributeProvider[new DicomTag(0x0040, 0x0294)].SetStringValue(string.Empty);
                 //Mandatory
@@ -1034,7 +1034,7 @@ namespace MWLMPPS
             PellucidModalityPerformedProcedureStepIod createMPPSIod = new PellucidModalityPerformedProcedureStepIod();
             try
             {
-                createMPPSIod.DicomAttributeProvider[new DicomTag(0x0008, 0x0005)].SetStringValue(string.Empty);
+                createMPPSIod.DicomAttributeProvider[DicomTags.SpecificCharacterSet].SetStringValue(string.Empty);
                 #region Set to PellucidPerformedProcedureStepRelationship 
 
                 PellucidScheduledStepAttributesSequenceIod schStepAttributesSequence = new PellucidScheduledStepAttributesSequenceIod();
@@ -1108,7 +1108,7 @@ namespace MWLMPPS
                     }
                     else
                     {
-                        createMPPSIod.PellucidPerformedProcedureStepRelationship.DicomAttributeProvider[new DicomTag(0x0010, 0x0030)].SetStringValue(string.Empty);
+                        createMPPSIod.PellucidPerformedProcedureStepRelationship.DicomAttributeProvider[DicomTags.PatientsBirthDate].SetStringValue(string.Empty);
                     }
                 }
 
@@ -1148,9 +1148,9 @@ namespace MWLMPPS
                 createMPPSIod.PellucidPerformedProcedureStepInformation.PerformedProcedureStepStartTime = DateTime.Now;
 
                 // Mandatory
-                createMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[new DicomTag(0x0040, 0x0250)].SetStringValue(string.Empty);
+                createMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[DicomTags.PerformedProcedureStepEndDate].SetStringValue(string.Empty);
                 // Mandatory
-                createMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[new DicomTag(0x0040, 0x0251)].SetStringValue(string.Empty);
+                createMPPSIod.PellucidPerformedProcedureStepInformation.DicomAttributeProvider[DicomTags.PerformedProcedureStepEndTime].SetStringValue(string.Empty);
 
                 createMPPSIod.PellucidPerformedProcedureStepInformation.PerformedProcedureStepDescription = queryParams["ScheduledProcedureStepDescription"];
                 createMPPSIod.PellucidPerformedProcedureStepInformation.PerformedProcedureTypeDescription = string.Empty;
