@@ -33,7 +33,7 @@ namespace Stubs.AberrometerServer
                 string json;
                 if (context.Request.HttpMethod != "GET" || context.Request.Url.AbsolutePath != "/aberro/getreadings")
                 {
-                    context.Response.StatusCode = 404;
+                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
                     json = "{\"status\":\"failure\",\"message\":\"Not found\"}";
                 }
                 else if (readings == null || readings.Count == 0)

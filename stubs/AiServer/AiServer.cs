@@ -78,7 +78,7 @@ namespace Stubs.AiServer
                         answer = new JObject { ["status"] = "error", ["message"] = ex.Message };
                     }
                 }
-                int status = answer == null ? 404 : 200;
+                int status = answer == null ? (int)HttpStatusCode.NotFound : (int)HttpStatusCode.OK;
                 byte[] bytes = Encoding.UTF8.GetBytes((answer ?? new JObject { ["status"] = "error", ["message"] = "Not found" }).ToString());
                 context.Response.StatusCode = status;
                 context.Response.ContentType = "application/json";

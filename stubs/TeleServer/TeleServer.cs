@@ -43,7 +43,7 @@ namespace Stubs.TeleServer
                 string route = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath;
                 if (route == "GET /AP-foruscare-service/app/ping")
                 {
-                    Answer(context, 200, "{\"status\":\"UP\"}");
+                    Answer(context, (int)HttpStatusCode.OK, "{\"status\":\"UP\"}");
                 }
                 else if (route == "POST /AP-foruscare-service/oauth/token")
                 {
@@ -52,16 +52,16 @@ namespace Stubs.TeleServer
                     {
                         string token = Guid.NewGuid().ToString("N");
                         tokens.Add(token);
-                        Answer(context, 200, "{\"access_token\":\"" + token + "\",\"token_type\":\"bearer\",\"expires_in\":3600}");
+                        Answer(context, (int)HttpStatusCode.OK, "{\"access_token\":\"" + token + "\",\"token_type\":\"bearer\",\"expires_in\":3600}");
                     }
                     else
                     {
-                        Answer(context, 401, "{\"error\":\"invalid_grant\",\"error_description\":\"Bad credentials\"}");
+                        Answer(context, (int)HttpStatusCode.Unauthorized, "{\"error\":\"invalid_grant\",\"error_description\":\"Bad credentials\"}");
                     }
                 }
                 else if (!tokens.Contains((context.Request.Headers["Authorization"] ?? "").Replace("Bearer ", "")))
                 {
-                    Answer(context, 401, "{\"error\":\"unauthorized\"}");
+                    Answer(context, (int)HttpStatusCode.Unauthorized, "{\"error\":\"unauthorized\"}");
                 }
                 else
                 {
@@ -79,13 +79,13 @@ namespace Stubs.TeleServer
                 {
                     string fields = Path.Combine(folder, "custom-fields.json");
                     var data = File.Exists(fields) ? JObject.Parse(File.ReadAllText(fields)) : new JObject { ["customFields"] = new JArray() };
-                    Answer(context, 200, new JObject { ["status"] = "SUCCESS", ["data"] = data }.ToString());
+                    Answer(context, (int)HttpStatusCode.OK, new JObject { ["status"] = "SUCCESS", ["data"] = data }.ToString());
                 }
                 else if (route == "POST /AP-foruscare-service/app/patient-visit")
                 {
                     string visit = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                     File.WriteAllText(Path.Combine(Directory.CreateDirectory(CaseFolder((string)JObject.Parse(visit)["caseOfflineId"])).FullName, "visit.json"), visit);
-                    Answer(context, 200, "{\"status\":\"SUCCESS\"}");
+                    Answer(context, (int)HttpStatusCode.OK, "{\"status\":\"SUCCESS\"}");
                 }
                 else if (route == "POST /AP-foruscare-service/app/case/images")
                 {
@@ -96,12 +96,12 @@ namespace Stubs.TeleServer
                     Func<string, string> value = p => p.Substring(p.IndexOf("\r\n\r\n") + 4, p.Length - p.IndexOf("\r\n\r\n") - 6);
                     var form = parts.ToDictionary(p => p.Split('"')[1], value);
                     File.WriteAllBytes(Path.Combine(CaseFolder(form["offlineCaseId"]), Path.GetFileName(form["fileName"])), latin1.GetBytes(value(parts.Single(p => p.Contains("filename=")))));
-                    Answer(context, 200, "{\"status\":\"SUCCESS\"}");
+                    Answer(context, (int)HttpStatusCode.OK, "{\"status\":\"SUCCESS\"}");
                 }
                 else if (route == "PUT /AP-foruscare-service/app/case/complete" && Directory.Exists(CaseFolder(caseId)))
                 {
                     File.WriteAllText(Path.Combine(CaseFolder(caseId), "complete"), DateTime.Now.ToString("o"));
-                    Answer(context, 200, "{\"status\":\"SUCCESS\"}");
+                    Answer(context, (int)HttpStatusCode.OK, "{\"status\":\"SUCCESS\"}");
                 }
                 else if (route == "GET /AP-foruscare-service/app/case/diagnosis" && File.Exists(Path.Combine(CaseFolder(caseId), "diagnosis.json")))
                 {
@@ -110,20 +110,20 @@ namespace Stubs.TeleServer
                     {
                         data["reportURL"] = "/AP-foruscare-service/app/case/report?caseOfflineId=" + Uri.EscapeDataString(caseId);
                     }
-                    Answer(context, 200, new JObject { ["status"] = "SUCCESS", ["data"] = data }.ToString());
+                    Answer(context, (int)HttpStatusCode.OK, new JObject { ["status"] = "SUCCESS", ["data"] = data }.ToString());
                 }
                 else if (route == "GET /AP-foruscare-service/app/case/report" && File.Exists(Path.Combine(CaseFolder(caseId), "report.pdf")))
                 {
-                    Answer(context, 200, File.ReadAllBytes(Path.Combine(CaseFolder(caseId), "report.pdf")), "application/pdf");
+                    Answer(context, (int)HttpStatusCode.OK, File.ReadAllBytes(Path.Combine(CaseFolder(caseId), "report.pdf")), "application/pdf");
                 }
                 else
                 {
-                    Answer(context, 404, "{\"error\":\"not_found\"}");
+                    Answer(context, (int)HttpStatusCode.NotFound, "{\"error\":\"not_found\"}");
                 }
             }
             catch (Exception ex)
             {
-                Answer(context, 400, new JObject { ["error"] = ex.Message }.ToString());
+                Answer(context, (int)HttpStatusCode.BadRequest, new JObject { ["error"] = ex.Message }.ToString());
             }
         }
 
