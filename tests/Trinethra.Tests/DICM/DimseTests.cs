@@ -179,7 +179,7 @@ namespace Trinethra.Tests.DICM
         }
 
         [Fact]
-        public async Task EveryJobThrowsWhenNothingListensOrThePeerRejectsTheCall()
+        public async Task EveryCallThrowsWhenNothingListensOrThePeerRejectsTheCall()
         {
             DicmServiceClass down = Node("PACS", DcmtkPeer.FreePort());
             await Assert.ThrowsAnyAsync<SocketException>(() => DIMSE.Verify(down, me));

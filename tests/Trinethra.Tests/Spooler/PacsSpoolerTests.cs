@@ -125,28 +125,28 @@ namespace Trinethra.Tests.Spooler
         private static void QueueVisitImage()
         {
             string[] data = ((string)AppDomain.CurrentDomain.GetData("data")).Split('|');
-            RepositoryJobsTests.Start();
+            RepositoryTests.Start();
             var settings = Resolver.Resolve<ISettingsRepository>();
             settings.UpdateSettings(new Data.DicomStoreModel { LoaclAET = "TRINETHRA", ScpAET = "PACS", ScpAddress = "127.0.0.1", ScpPort = int.Parse(data[0]) }, "dicomstoresettings");
             settings.UpdateSettings(new Data.DhpConfigurationModel { EnableDHP = true, Address = data[2], UserName = "drrao", Password = "s3cret" }, "dhpsettings");
-            var patient = RepositoryJobsTests.Register("MRN42", "Jane");
-            int visit = RepositoryJobsTests.NewVisit(patient);
+            var patient = RepositoryTests.Register("MRN42", "Jane");
+            int visit = RepositoryTests.NewVisit(patient);
             var details = new Data.SpoolerImageDetails { MRN = "MRN42", PatientID = patient.PatientID.ToString(), FullName = "Jane Rao", VisitLocation = patient.LatestVisitPath, FhTeleVisitDate = "1700000000", ImageType = "Retina", Laterality = "OD" };
             Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { VisitID = visit, DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 1, DCMFile_Path = data[1], Details = JsonConvert.SerializeObject(details) });
             string visitPath = patient.LatestVisitPath;
-            int second = RepositoryJobsTests.NewVisit(patient);
+            int second = RepositoryTests.NewVisit(patient);
             var auto = new Data.SpoolerImageDetails { MRN = patient.MRN, PatientID = patient.PatientID.ToString(), FullName = patient.FullName, VisitDateTime = patient.LatestVisit.ToString("yyyyMMddHHmmss"), DCMFilePath = data[3],
                 VisitLocation = patient.LatestVisitPath, ImageType = "Retina", Laterality = "OS", FhTeleVisitDate = ((DateTimeOffset)patient.LatestVisit).ToUnixTimeSeconds().ToString() };
             Repository.DataContext.Spooler.Add(new Dorvetec.Trinethra.Persistance.Entities.Spooler { VisitID = second, DICOM_Status = 1, EHR_Status = 7, DorvetecCare_Status = 1, DCMFile_Path = data[3], Details = JsonConvert.SerializeObject(auto) });
             Repository.DataContext.SaveChanges();
-            RepositoryJobsTests.Result(visitPath + "|" + auto.FhTeleVisitDate);
+            RepositoryTests.Result(visitPath + "|" + auto.FhTeleVisitDate);
         }
 
         private static void ReadQueue()
         {
-            RepositoryJobsTests.Start();
+            RepositoryTests.Start();
             var rows = Repository.DataContext.Spooler.OrderBy(s => s.SpoolerID).ToList();
-            RepositoryJobsTests.Result(string.Join(";", rows.Select(row => row.DICOM_Status + "," + row.DorvetecCare_Status + "," + Repository.DataContext.PatientVisits.Single(v => v.VisitID == row.VisitID).ReportName)));
+            RepositoryTests.Result(string.Join(";", rows.Select(row => row.DICOM_Status + "," + row.DorvetecCare_Status + "," + Repository.DataContext.PatientVisits.Single(v => v.VisitID == row.VisitID).ReportName)));
         }
 
         [SQLiteFact]

@@ -24,7 +24,7 @@ namespace Trinethra.Tests.Util
     }
 
     /// <summary>
-    /// Jobs that read or write the current folder run one after another.
+    /// Tests that read or write the current folder run one after another.
     /// </summary>
     [CollectionDefinition("CurrentFolder", DisableParallelization = true)]
     public class CurrentFolderCollection
@@ -53,7 +53,7 @@ namespace Trinethra.Tests.Util
         }
     }
 
-    public class UtilJobsTests
+    public class UtilTests
     {
         [X64Fact]
         public void HdEnhancementChangesTheImageByLevelAndKeepsItsSize()
@@ -156,12 +156,12 @@ namespace Trinethra.Tests.Util
     }
 
     [Collection("CurrentFolder")]
-    public class CurrentFolderJobsTests : IDisposable
+    public class CurrentFolderTests : IDisposable
     {
         private readonly string previous = Environment.CurrentDirectory;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "trinethra-cwd-" + Guid.NewGuid().ToString("N"));
 
-        public CurrentFolderJobsTests()
+        public CurrentFolderTests()
         {
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;

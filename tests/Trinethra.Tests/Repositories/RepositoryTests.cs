@@ -15,7 +15,7 @@ namespace Trinethra.Tests.Repositories
     /// <summary>
     /// The repositories as the program joins them at start: migrate, set the context, register the repositories.
     /// </summary>
-    public class RepositoryJobsTests
+    public class RepositoryTests
     {
         internal static void Start()
         {
