@@ -603,8 +603,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
                 });
                 if (resp != null && resp.status.ToLower() != "error")
                 {
-                    List<System.Windows.Point> discPoints = resp.PointsDisc;
-                    List<System.Windows.Point> orderedDiscPoints = new List<int>() { 0, 5, 2, 6, 1, 7, 3, 4 }.Select(i => discPoints[i]).ToList();
+                    List<System.Windows.Point> receivedDiscPoints = resp.PointsDisc;
+                    List<System.Windows.Point> orderedDiscPoints = new List<int>() { 0, 5, 2, 6, 1, 7, 3, 4 }.Select(i => receivedDiscPoints[i]).ToList();
                     GlaucomaAnalyserAnnotator.AutoDiscPoints(orderedDiscPoints);
                     Image.CdrInfo.DiscPoints = orderedDiscPoints;
 
