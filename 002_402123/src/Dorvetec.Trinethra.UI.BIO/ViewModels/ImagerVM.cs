@@ -1426,7 +1426,7 @@ namespace Dorvetec.Trinethra.UI.BIO.ViewModels
             if (activeTimerStatus == (int)TimerStatus.Ticking)
             {
                 int deleteResult = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("TIMER_STOP_CONFIRMATION"), "Yes", "No");
-                if (deleteResult == 0)
+                if (deleteResult == (int)CustomDialogResult.OkOrYes)
                 {
                     activeTimer.StopTimer(patient.PatientID, patient.LatestVisitId);
                 }

@@ -556,7 +556,7 @@ namespace Dorvetec.Trinethra.UI.ImageTools.ViewModels
 
                     case "reset":
                         if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_IMAGE_RESET"), "Yes",
-                                "No") == 0)
+                                "No") == (int)CustomDialogResult.OkOrYes)
                         {
                             Image.IsEdited = false;
                             Image.AddInReport = false;

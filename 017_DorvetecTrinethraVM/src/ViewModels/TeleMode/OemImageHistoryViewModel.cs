@@ -264,7 +264,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.TeleMode
             try
             {
                 if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_DELETIONCONFIRMATION") + " " +
-                                                            Localizer.GetText("IMAGE_S"), "Yes", "No") == 0)
+                                                            Localizer.GetText("IMAGE_S"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                 {
                     ImagesCaptured.Remove(image);
                     repo.Remove(image);

@@ -168,7 +168,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         private void ExportReportData()
         {
             var confirmResult = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("Dialog_data_export"), "Yes", "No");
-            if (confirmResult == 0)
+            if (confirmResult == (int)CustomDialogResult.OkOrYes)
             {
                 ExportReportDetails();
             }
@@ -177,7 +177,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
         private void ExportPatientData()
         {
             var confirmResult = DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("Dialog_data_export"), "Yes", "No");
-            if (confirmResult == 0)
+            if (confirmResult == (int)CustomDialogResult.OkOrYes)
             {
                 ExportPatientDetails();
             }

@@ -2331,7 +2331,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 else
                 {
                     if (DesktopAlertHelper.ShowRadConfirmWindow(Localizer.GetText("DIALOG_DELETIONCONFIRMATION") + " " +
-                        SelectedImages.Count.ToString() + " " + Localizer.GetText("IMAGE_S"), "Yes", "No") == 0)
+                        SelectedImages.Count.ToString() + " " + Localizer.GetText("IMAGE_S"), "Yes", "No") == (int)CustomDialogResult.OkOrYes)
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                         foreach (var image in SelectedImages)
