@@ -61,7 +61,7 @@ namespace Dorvetec.Trinethra.DICM
                 var request = new DicomCStoreRequest(file);
                 request.OnResponseReceived = delegate (DicomCStoreRequest req, DicomCStoreResponse rsp)
                 {
-                    if (rsp.Status.State == DicomState.Failure || rsp.Status.State == DicomState.Cancel)
+                    if (IsFailure(rsp.Status))
                         System.Threading.Interlocked.Increment(ref failed);
                 };
                 dcmIOD[i++] = request;
@@ -112,7 +112,7 @@ namespace Dorvetec.Trinethra.DICM
             dcmClient.AssociationReleased += OnAssociationRelease;
             await dcmClient.AddRequestAsync(dcmRequest);
             await dcmClient.SendAsync();           
-            if (status != null && (status.State == DicomState.Failure || status.State == DicomState.Cancel))
+            if (status != null && IsFailure(status))
                 throw new InvalidOperationException("C-FIND failed with status: " + status);
             return cfind;
         }
@@ -159,12 +159,17 @@ namespace Dorvetec.Trinethra.DICM
             await client.AddRequestAsync(request);
           
             await client.SendAsync();
-            if (status != null && (status.State == DicomState.Failure || status.State == DicomState.Cancel))
+            if (status != null && IsFailure(status))
                 throw new InvalidOperationException("Worklist C-FIND failed with status: " + status);
             return workList;
         }
         #endregion
         #endregion
+        private static bool IsFailure(DicomStatus status)
+        {
+            return status.State == DicomState.Failure || status.State == DicomState.Cancel;
+        }
+
         private static void OnAssociationRelease(object sender, EventArgs e)
         {
         }
