@@ -278,9 +278,9 @@ namespace Pellucid.Query_Retrieve
                                                      birthdateTime.Value.Hour, birthdateTime.Value.Minute, birthdateTime.Value.Second);
                     }
 
-                    DateTime storedBirthDate;
-                    if (DateTime.TryParse(studyRow["PatientBirthDate"].ToString(), out storedBirthDate) || DateTime.TryParseExact(studyRow["PatientBirthDate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out storedBirthDate))
-                        studyQueryIod .PatientsBirthDate = storedBirthDate;
+                    DateTime? storedBirthDate = ParseStoredDate(studyRow["PatientBirthDate"].ToString());
+                    if (storedBirthDate.HasValue)
+                        studyQueryIod .PatientsBirthDate = storedBirthDate.Value;
                     studyQueryIod.DicomAttributeProvider[DicomTags.NumberOfStudyRelatedSeries].SetStringValue(studyRow["NumberOfStudyRelatedSeries"].ToString());                
                    
                         if (studyRow["PatientID"].ToString()!=string.Empty)
@@ -332,9 +332,9 @@ namespace Pellucid.Query_Retrieve
                         birthdateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day,
                                                      birthdateTime.Value.Hour, birthdateTime.Value.Minute, birthdateTime.Value.Second);
                     }
-                    DateTime storedBirthDate;
-                    if (DateTime.TryParse(studyRow["PatientBirthDate"].ToString(), out storedBirthDate) || DateTime.TryParseExact(studyRow["PatientBirthDate"].ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out storedBirthDate))
-                        patientQueryIod.PatientsBirthDate = storedBirthDate;
+                    DateTime? storedBirthDate = ParseStoredDate(studyRow["PatientBirthDate"].ToString());
+                    if (storedBirthDate.HasValue)
+                        patientQueryIod.PatientsBirthDate = storedBirthDate.Value;
 
                     if (studyRow["PatientID"].ToString()!=string.Empty)
                     {
@@ -379,6 +379,15 @@ namespace Pellucid.Query_Retrieve
                 }
             }
 
+            return null;
+        }
+
+        /// <summary>Reads a date as the study list stores it: in the machine's culture, or as a DICOM yyyyMMdd date.</summary>
+        private static DateTime? ParseStoredDate(string storedDate)
+        {
+            DateTime parsedResult;
+            if (DateTime.TryParse(storedDate, out parsedResult) || DateTime.TryParseExact(storedDate, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedResult))
+                return parsedResult;
             return null;
         }
 
