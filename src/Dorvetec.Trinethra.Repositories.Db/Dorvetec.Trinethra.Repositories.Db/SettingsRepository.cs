@@ -120,18 +120,13 @@ namespace Dorvetec.Trinethra.Repositories.Db
                 }).Single();
                 var general = context.ImagingSettings.Select(c => c.General).Single();
                 if (general != null)
-                    imagerSettings.GeneralImagerSetting = FromJson(imagerSettings.GeneralImagerSetting, general);
+                    imagerSettings.GeneralImagerSetting = JsonConvert.DeserializeObject<GeneralImagerSettings>(general);
             }
             catch (Exception ex)
             {
                 Loging.Logger.LogError("Error while fetching image settings", ex);
             }
             return imagerSettings;
-        }
-
-        private static T FromJson<T>(T current, string json)
-        {
-            return JsonConvert.DeserializeObject<T>(json);
         }
 
         private void UpdateReportTemplate(ReportTemplate Template)
@@ -272,24 +267,19 @@ namespace Dorvetec.Trinethra.Repositories.Db
         {
             try
             {
-                var dicomSetting = context.DICOMConfigurations.Where(c => c.ID == Dicom.DicomConfigurationID).FirstOrDefault();
-                dicomSetting = dicomSetting != null ? dicomSetting : new DICOMConfiguration();
-                if (dicomSetting != null)
-                {
-                    dicomSetting.ID = Dicom.DicomConfigurationID;
-                    dicomSetting.DICOMServerName = Dicom.DICOMServerName;
-                    dicomSetting.DICOMAETitle = Dicom.DICOMAETitle;
-                    dicomSetting.DICOMIPAddress = Dicom.DICOMIPAddress;
-                    dicomSetting.DICOMPort = Dicom.DICOMPort;
-                    dicomSetting.IPAddress = Dicom.IPAddress;
-                    dicomSetting.Port = Dicom.Port;
-                    dicomSetting.AETitle = Dicom.AETitle;
-                    dicomSetting.DateUpdated = DateTime.Now;
-                }
+                var dicomSetting = context.DICOMConfigurations.Where(c => c.ID == Dicom.DicomConfigurationID).FirstOrDefault() ?? new DICOMConfiguration();
+                dicomSetting.ID = Dicom.DicomConfigurationID;
+                dicomSetting.DICOMServerName = Dicom.DICOMServerName;
+                dicomSetting.DICOMAETitle = Dicom.DICOMAETitle;
+                dicomSetting.DICOMIPAddress = Dicom.DICOMIPAddress;
+                dicomSetting.DICOMPort = Dicom.DICOMPort;
+                dicomSetting.IPAddress = Dicom.IPAddress;
+                dicomSetting.Port = Dicom.Port;
+                dicomSetting.AETitle = Dicom.AETitle;
+                dicomSetting.DateUpdated = DateTime.Now;
                 if (Dicom.DicomConfigurationID == 0)
                 {
                     dicomSetting.DateCreated = DateTime.Now;
-                    dicomSetting.DateUpdated = DateTime.Now;
                     context.DICOMConfigurations.Add(dicomSetting);
                 }
                 context.SaveChanges();
