@@ -111,13 +111,7 @@ namespace Dorvetec.Trinethra.Data
         {
             get
             {
-                if (dateOfBirth.HasValue)
-                {
-                    return dateOfBirth;
-                }
-                else
-                    return dateOfBirth;
-
+                return dateOfBirth;
             }
             set
             {

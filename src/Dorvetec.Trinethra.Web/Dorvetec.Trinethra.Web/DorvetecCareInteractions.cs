@@ -139,12 +139,7 @@ namespace Dorvetec.Trinethra.Web
                 using (var response = (HttpWebResponse)((HttpWebRequest)
                   WebRequest.Create(url)).GetResponse())
                 {
-                    if (response.StatusCode == HttpStatusCode.OK)
-                    {
-                        return true;
-                    }
-                    else
-                        return false;
+                    return response.StatusCode == HttpStatusCode.OK;
                 }
             }
             catch
