@@ -306,6 +306,7 @@ namespace Dorvetec.Trinethra.Repositories.Db
             catch (Exception e)
             {
                 Logger.LogError("error adding worklist details", e);
+                DetachAddedEntries();
             }
         }
         /// <summary>

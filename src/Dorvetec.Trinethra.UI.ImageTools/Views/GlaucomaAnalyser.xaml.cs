@@ -984,8 +984,8 @@ namespace Dorvetec.Trinethra.UI.ImageTools.Views
 					enc.Frames.Add(BitmapFrame.Create(scaled));
 					enc.Save(outStream);
 					onlyImage = new Bitmap(outStream);
+					_mOpticDiscMask = ImageUtil.BitmapToByteArray(onlyImage, 0, 0);
 				}
-				_mOpticDiscMask = ImageUtil.BitmapToByteArray(onlyImage, 0, 0);
 			}
 			catch (Exception ex)
 			{

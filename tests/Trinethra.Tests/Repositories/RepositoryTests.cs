@@ -88,9 +88,12 @@ namespace Trinethra.Tests.Repositories
                 int second = NewVisit(patient);
                 var visits = Resolver.Resolve<IVisitRepository>().GetVisits(patient.PatientID);
                 var latest = Resolver.Resolve<IPatientRepository>().GetPatientDetailsForVisitID(second);
-                Result(string.Join(",", visits.Count, visits.Select(v => v.VisitID).Contains(first), latest.MRN, latest.LatestVisitId == second));
+                patient.AccessionNumber = new string('7', 51);
+                Resolver.Resolve<IPatientRepository>().AddWorklistDetails(patient);
+                Result(string.Join(",", visits.Count, visits.Select(v => v.VisitID).Contains(first), latest.MRN, latest.LatestVisitId == second,
+                    NewVisit(patient) > 0));
             });
-            Assert.Equal("2,True,V1,True", result);
+            Assert.Equal("2,True,V1,True,True", result);
         }
 
         [SQLiteFact]

@@ -1376,7 +1376,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
             {
                 var json = JsonConvert.SerializeObject(new
                 {
-                    VisitDate = PatientVisitData.VisitDate.ToString("dd-MM-yyyy hh:mm:ss"),
+                    VisitDate = PatientVisitData.VisitDate.ToString("dd-MM-yyyy HH:mm:ss"),
                     Complaint = PatientVisitData.Complaint == null ? string.Empty : PatientVisitData.Complaint,
                     OSFindings = PatientVisitData.OSFindings == null ? string.Empty : PatientVisitData.OSFindings,
                     ODFindings = PatientVisitData.ODFindings == null ? string.Empty : PatientVisitData.ODFindings,

@@ -846,7 +846,7 @@ namespace Dorvetec.Trinethra.VM.ViewModels.EMR
                 // Serialize to JSON
                 string pInfo = Newtonsoft.Json.JsonConvert.SerializeObject(PatientVisitDataList.Where(t => t.VisitID == VisitID).Select(t => new
                 {
-                    VisitDate = t.VisitDate.ToString("dd-MM-yyyy hh:mm:ss"),
+                    VisitDate = t.VisitDate.ToString("dd-MM-yyyy HH:mm:ss"),
                     Complaint = t.Complaint ?? string.Empty,
                     LEyeFindings = t.OSFindings ?? string.Empty,
                     REyeFindings = t.ODFindings ?? string.Empty,
